@@ -1,0 +1,9 @@
+namespace Fenlavio.Entity
+{
+    /// <summary>
+    /// Has no members, so deserialising into it keeps no data from the payload.
+    /// </summary>
+    public class JudgeForegroundRes
+    {
+    }
+}

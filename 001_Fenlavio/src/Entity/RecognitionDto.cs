@@ -1,0 +1,7 @@
+namespace Fenlavio.Entity
+{
+    public class RecognitionDto : DtoBase
+    {
+        public string image_base64 { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Food edit dialog with an empty layout grid; its code-behind only loads that markup.
+ */
+using POS.Windows;
+using System.Windows.Controls;
+using POS.ViewModels.Dialog;
+
+namespace POS.Views.Dialog
+{
+    public partial class FoodEditDialog : UserControl
+    {
+        public FoodEditDialog()
+        {
+            InitializeComponent();
+        }
+
+    }
+}

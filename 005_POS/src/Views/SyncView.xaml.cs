@@ -1,0 +1,18 @@
+/*
+ * Code-behind that only loads the XAML of a user control holding an empty Grid.
+ */
+namespace POS.Views
+{
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// SyncView.xaml 的交互逻辑
+    /// </summary>
+    public partial class SyncView : UserControl
+    {
+        public SyncView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,175 @@
+using POS.Business.Models;
+using POS.Common.Extensions;
+using POS.Data.DB;
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Linq;
+using System.Text;
+
+namespace POS.Business
+{
+    /// <summary>
+    /// Schema and utility operations on the local database.
+    /// </summary>
+    public class DBManager : DbBaseManager
+    {
+        /// <summary>
+        /// 查询相关的记录数
+        /// </summary>
+        /// <returns></returns>
+        public static int GetCount(string TableName, string Propertie, string Vaule)
+        {
+            var sql = $"select count(*) from {TableName} where {Propertie}='{SqlEscape(Vaule)}';";
+            object obj;
+            obj = ExecuteScalar(sql);
+            // This throws if the scalar result is null. -1 means the count could not be parsed.
+            if (Int32.TryParse(obj.ToString(), out int count))
+            {
+                return count;
+            }
+            else
+            {
+                return -1; 
+            }
+        }
+
+        /// <summary>
+        ///  查询某个表是否存在
+        /// </summary>
+        /// <param name="TableName"></param>
+        /// <returns></returns>
+        public static bool Exits(string TableName)
+        {
+            // The name is lowercased before matching, so tables created with uppercase names are
+            // not found.
+            string sql = $"select COUNT(*) from sqlite_master where type='table' AND name = '{SqlEscape(TableName.ToLower())}';";
+            object obj = DbBaseManager.ExecuteScalar(sql);
+            return (Int32.Parse(obj.ToString()) == 1);
+        }
+        /// <summary>
+        /// 创建数据库表
+        /// </summary>
+        /// <param name="TableName"></param>
+        /// <returns></returns>
+        public static void CreateTable(string TableName, List<string> cols, string primaryKey)
+        {
+            var colsstr = new List<string>();
+            foreach (var item in cols)
+            {
+                // Every column is created as quoted TEXT. Only the primary key column gets NOT
+                // NULL.
+                var col = $"\"{item}\" TEXT";
+                if (item == primaryKey)
+                {
+                    col += $" NOT NULL";
+                }
+                colsstr.Add(col);
+            }
+            // Contains is a substring test, so a column whose name merely includes the key name
+            // also passes.
+            if (!string.IsNullOrEmpty(primaryKey) && colsstr.Any(x => x.Contains(primaryKey)))
+            {
+                colsstr.Add($"PRIMARY KEY (\"{primaryKey}\")");
+            }
+            string sql = $"CREATE TABLE \"{TableName}\" ({string.Join(",", colsstr)})";
+            object obj = DbBaseManager.ExecuteScalar(sql);
+        }
+
+        /// <summary>
+        /// 表增加列
+        /// </summary>
+        /// <param name="TableName"></param>
+        /// <param name="ColumnName"></param>
+        /// <returns></returns>
+        public static bool TableAddColumn(string TableName, string ColumnName)
+        {
+            try
+            {
+                // Added columns are always TEXT. Any failure, including "duplicate column", gives
+                // false.
+                string sql = $"ALTER TABLE {TableName} ADD COLUMN {ColumnName} TEXT";
+                object obj = DbBaseManager.ExecuteScalar(sql);
+                return true;
+            }
+            catch (Exception) { }
+            return false;
+        }
+
+        /// <summary>
+        /// 表增加列
+        /// </summary>
+        /// <param name="TableName"></param>
+        /// <param name="Col"></param>
+        /// <returns></returns>
+        public static bool TableAddColumn(string TableName, DBTableColumn Col)
+        {
+            try
+            {
+                // Col.Type is written as its ToString text. When only Name is set, the type is
+                // whatever the model defaults to.
+                string sql = $"ALTER TABLE {TableName} ADD COLUMN {Col.Name} {Col.Type}";
+                object obj = DbBaseManager.ExecuteScalar(sql);
+                return true;
+            }
+            catch (Exception) { }
+            return false;
+        }
+
+        /// <summary>
+        /// 获取收银的最后更新时间
+        /// </summary>
+        /// <returns></returns>
+        public static string GetMaxUpdate(string TableName, string updatetimeColName = "UPDATETIME")
+        {
+            DateTime last = DateTime.MinValue;
+            try
+            {
+                // The selected column is always UPDATETIME; only the ORDER BY uses the parameter.
+                string strWhere = $"SELECT UPDATETIME FROM \'{TableName}\' ORDER BY {updatetimeColName} DESC";
+                var obj = ExecuteScalar(strWhere)?.ToString();
+
+                if (obj == null)
+                {
+                    last = DateTime.MinValue;
+                }
+                else if (long.TryParse(obj, out long seconds))
+                {
+                    last = seconds.ToDateTime();
+                }
+                else if (DateTime.TryParse(obj, out last))
+                {
+                }
+                else
+                {
+                    // Text that is neither whole-number seconds nor a date falls back to the
+                    // current time.
+                    last = DateTime.Now;
+                }
+            }
+            catch (Exception) { }
+            return last.ToString();
+        }
+
+        /// <summary>
+        /// 创建表
+        /// </summary>
+        /// <param name="TableName"></param>
+        /// <param name="columns"></param>
+        /// <returns></returns>
+        public static void CreateTable(string TableName, List<DBTableColumn> columns)
+        {
+            var colsstr = new List<string>();
+            foreach (var item in columns)
+            {
+                var strval = new StringBuilder();
+                strval.Append($"{item.Name}");
+                strval.Append($" {item.Type.ToString()} ");
+                if (item.IsPrimaryKey)
+                {
+                    strval.Append($"NOT NULL");
+                }
+            }
+        }
+    }
+}

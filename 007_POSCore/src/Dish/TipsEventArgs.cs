@@ -1,0 +1,18 @@
+using System;
+
+namespace POS.Core.Dish
+{
+    /// <summary>
+    /// Event payload that carries a TipsLeave level and a message text.
+    /// </summary>
+    public class TipsEventArgs : EventArgs
+    {
+        #region function
+        public TipsLeave Leave { get; set; }
+        /// <summary>
+        /// 返回数据
+        /// </summary>
+        public string Msg { get; set; }
+        #endregion
+    }
+}

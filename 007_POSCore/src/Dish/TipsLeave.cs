@@ -1,0 +1,26 @@
+using AForge.Video;
+using ArcSoftFace.Utils;
+using Fenlavio.Entity;
+using POS.Core.Dish.Vision;
+using POS.Web.Contract.Request.Client;
+namespace POS.Core.Dish
+{
+    /// <summary>
+    /// Tips离开信息
+    /// </summary>
+    public enum TipsLeave
+    {
+        /// <summary>
+        /// 信息
+        /// </summary>
+        Info = 0,
+        /// <summary>
+        /// 警告
+        /// </summary>
+        Warn,
+        /// <summary>
+        /// 错误
+        /// </summary>
+        Error,
+    }
+}

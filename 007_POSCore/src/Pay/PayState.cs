@@ -1,0 +1,34 @@
+namespace POS.Core.Pay
+{
+    /// <summary>
+    /// Lifecycle of a payment attempt. Prohibit marks a payment that is disabled rather than one
+    /// that failed.
+    /// </summary>
+    public enum PayState
+    {
+        /// <summary>
+        /// 正常
+        /// </summary>
+        Normal,
+        /// <summary>
+        /// 未确认
+        /// </summary>
+        Unconfirmed,
+        /// <summary>
+        /// 支付中
+        /// </summary>
+        Paying,
+        /// <summary>
+        /// 支付成功
+        /// </summary>
+        Success,
+        /// <summary>
+        /// 支付失败
+        /// </summary>
+        Fail,
+        /// <summary>
+        /// 禁用
+        /// </summary>
+        Prohibit
+    }
+}

@@ -1,0 +1,114 @@
+using POS.Business.Constant;
+using POS.Common.Extensions;
+using System;
+using System.IO.Ports;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace POS.Core.Serial
+{
+    /// <summary>
+    /// D3
+    /// 功放类读卡器
+    /// </summary>
+    class D3Serial : SerialBase
+    {
+
+        /// <summary>
+        /// This buffer is static, so every D3Serial instance shares it. It is filled on the serial
+        /// event thread and drained by the polling loop without a lock.
+        /// </summary>
+        static System.Collections.Generic.List<byte> SerialBuffer { get; set; } = new System.Collections.Generic.List<byte>();
+
+        public D3Serial(string ComName) : base(ComName)
+        {
+
+        }
+        public event Action<string> CardCallBack;
+
+        public override void Open()
+        {
+            base.Open();
+            ReadCard();
+        }
+        public override void SP_DataReceived(object sender, SerialDataReceivedEventArgs e)
+        {
+            byte[] data = Read();
+            if (data.Length > 0)
+            {
+                SerialBuffer.AddRange(data);
+            }
+        }
+
+        private byte[] ReadBuffer()
+        {
+            var data = SerialBuffer.ToArray();
+            SerialBuffer.Clear();
+            return data;
+        }
+
+        /// <summary>
+        /// Polls every 200 ms. It sends the detect frame until the reader reports a card, then
+        /// sends the read frame. The loop has no exit, so it keeps running even after the port is
+        /// closed.
+        /// </summary>
+        private void ReadCard()
+        {
+
+            Task.Run(async () =>
+            {
+                FindFlag ff = FindFlag.NotFound;
+                while (true)
+                {
+                    if (ff == FindFlag.FoundIt)
+                    {
+                        // Frames are sent as the UTF-8 bytes of these hex strings, and replies are
+                        // compared as text.
+                        Send("5507D10000000000D8");
+                    }
+                    else
+                    {
+                        Send("5503D000D3");
+                    }
+
+                    await Task.Delay(200);
+
+                    #region [ 处理数据 ]
+                    var readStr = ReadBuffer().ToString(Encoding.UTF8);
+
+                    if (readStr == "AAFF010001")
+                    {
+                        ff = FindFlag.NotFound;
+                    }
+                    else if (readStr == "AA0002040006")
+                    {
+                        ff = FindFlag.FoundIt;
+                    }
+                    else if (readStr.Length == 16)
+                    {
+                        ff = FindFlag.Readed;
+                        var cardData = readStr.Substring(6, 8).Split(2).ToList();
+
+                        var cardList = new System.Collections.Generic.List<byte>();
+                        foreach (var item in cardData)
+                        {
+                            var value = Convert.ToByte(item, 16);
+                            cardList.Add(value);
+                        }
+                        string cardNo = BitConverter.ToUInt32(cardList.ToArray(), 0).ToString().PadLeft(10, '0');
+                        CardCallBack?.Invoke(cardNo);
+                    }
+                    else
+                    {
+                        // Any unexpected reply, including an empty one, goes back to card
+                        // detection.
+                        ff = FindFlag.NotFound;
+                    }
+                    #endregion
+                }
+
+            });
+        }
+    }
+}

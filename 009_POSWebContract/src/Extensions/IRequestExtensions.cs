@@ -1,0 +1,78 @@
+using POS.Data;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+
+namespace POS.Web.Contract.Extensions
+{
+    /// <summary>
+    /// IRequest扩展方法
+    /// </summary>
+    public static class IRequestExtensions
+    {
+        /// <summary>
+        /// 请求数据转字符串
+        /// </summary>
+        /// <param name="t"></param>
+        /// <returns></returns>
+        public static string ToUriPath(this IRequestDto t)
+        {
+            return GetProperties(t);
+        }
+
+        /// <summary>
+        /// Builds name=value pairs sorted by property name so the output is stable across runs;
+        /// null or blank values are skipped. Example: {B=2, A=1} gives "A=1&amp;B=2". Values are
+        /// not URL-encoded.
+        /// </summary>
+        private static string GetProperties<T>(T t)
+        {
+            var tType = t.GetType();
+            var result = new StringBuilder();
+
+            foreach (var p in tType.GetProperties().OrderBy(p => p.Name))
+            {
+                var value = p.GetValue(t, null);
+                if (value == null) continue;
+                if (string.IsNullOrWhiteSpace(value.ToString())) continue;
+                result.Append(p.Name + "=");
+                // Nested items are appended straight after "name=" with no separator between
+                // items, and a generic property that is not a reference-type sequence leaves a
+                // dangling "name=".
+                if (p.PropertyType.IsGenericType)
+                {
+                    // An array of value types such as int[] does not cast to IEnumerable<object>,
+                    // so it is skipped after its name has been written.
+                    var lst = p.GetValue(t, null) as IEnumerable<object>;
+                    if (lst == null)
+                        continue;
+                    foreach (var a in lst)
+                    {
+                        result.Append(GetProperties(a));
+                    }
+                }
+                else if (p.PropertyType.IsArray)
+                {
+                    var lst = p.GetValue(t, null) as IEnumerable<object>;
+                    if (lst == null)
+                        continue;
+                    foreach (var a in lst)
+                    {
+                        result.Append(GetProperties(a));
+                    }
+                }
+                else
+                {
+                    result.Append(p.GetValue(t, null));
+                    result.Append("&");
+                }
+            }
+            // Trims only the trailing separator; nested output can still contain "&" between
+            // parts.
+            var str = result.ToString().Trim('&');
+            return str;
+        }
+    }
+}
