@@ -31,8 +31,8 @@ namespace POS.Core
                 DataCache.FaceList = DbBaseManager.GetAll<tf_face>();
                 DataCache.MemberList = DbBaseManager.GetAll<tf_memberinfo>();
                 DataCache.MealtimeList = DbBaseManager.GetAll<tf_mealtimes>();
-                // Only the first store_config row is used. With no rows it stays null.
-                DataCache.StoreConfig = DbBaseManager.GetAll<store_config>()?.FirstOrDefault();
+                // Only the first tf_store_record row is used. With no rows it stays null.
+                DataCache.StoreConfig = DbBaseManager.GetAll<tf_store_record>()?.FirstOrDefault();
                 DataCache.Discount = ConsumeDBM.GetDiscount();
             });
         }
@@ -103,7 +103,7 @@ namespace POS.Core
             return System.Threading.Tasks.Task.Run(() =>
             {
                 DataCache.MealtimeList = DbBaseManager.GetAll<tf_mealtimes>();
-                DataCache.StoreConfig = DbBaseManager.GetAll<store_config>()?.FirstOrDefault();
+                DataCache.StoreConfig = DbBaseManager.GetAll<tf_store_record>()?.FirstOrDefault();
                 DataCache.Discount = ConsumeDBM.GetDiscount();
             });
         }

@@ -1,5 +1,5 @@
 using Fenlavio.Entity;
-using Fenlavio.Extensions;
+using POS.Common.Extensions;
 using NLog;
 using System;
 using System.Net.Http;

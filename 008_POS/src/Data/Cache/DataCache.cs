@@ -11,7 +11,7 @@ namespace POS.Data.Cache
     {
         public static tf_userinfo tf_Userinfo { get; set; }
         public static tf_meter_config_record tf_Meter_Config_Record { get; set; }
-        public static store_config StoreConfig { get; set; }
+        public static tf_store_record StoreConfig { get; set; }
         public static tf_discount_record Discount { get; set; }
         public static ConfigCould ConfigCould { get; set; }
 

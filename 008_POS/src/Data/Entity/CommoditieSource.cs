@@ -20,6 +20,24 @@ namespace POS.Data.Entity
         /// </summary>
         FixPrice,
         Vision,
-        ClickPay
+        ClickPay,
+        /// <summary>
+        /// 商品列表
+        /// </summary>
+        Default,
+        /// <summary>
+        /// 条码商品
+        /// </summary>
+        ERP,
+        /// <summary>
+        /// 自定义商品
+        /// </summary>
+        SelfDefine,
+        DishAI = Vision,
+        KeyboardPriceAdd = FixedPrice,
+        VisionArtificial = FixedPrice,
+        KeyboardFix = FixPrice,
+        OtherArtificial = Click,
+        speck = Click
     }
 }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using POS.Data.MSSQL;
 
 namespace POS.Data.Response
 {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System;
 
-namespace Fenlavio.Extensions
+namespace POS.Common.Extensions
 {
     /// <summary>
     /// String helpers for JSON, URIs and slicing.

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Fenlavio.Extensions
+namespace POS.Common.Extensions
 {
     /// <summary>
     /// Object helpers built on Newtonsoft.Json.
@@ -25,11 +25,11 @@ namespace Fenlavio.Extensions
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public static Dictionary<string, string> ToDictionary(this object obj)
+        public static Dictionary<string, object> ToDictionary(this object obj)
         {
             // Maps public property names to their ToString text. A property that is null or throws
             // is left out, because the exception is swallowed.
-            Dictionary<string, string> dic = new Dictionary<string, string>();
+            Dictionary<string, object> dic = new Dictionary<string, object>();
             Type type = obj.GetType();
             var pps = type.GetProperties();
             foreach (var pp in pps)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace Fenlavio.Extensions
+namespace POS.Common.Extensions
 {
     /// <summary>
     /// Byte array helpers; each throws on a null buffer.

@@ -1,0 +1,8 @@
+namespace POS.Data.DB
+{
+    public class OneMealsStatisticsModel
+    {
+        public string MT_ID { get; set; }
+        public int SUM { get; set; }
+    }
+}
