@@ -5,7 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using Dapper.Contrib.Extensions;
 
 namespace POS.Business
 {
@@ -14,6 +16,27 @@ namespace POS.Business
     /// </summary>
     public class DBManager : DbBaseManager
     {
+        /// <summary>
+        /// The table name goes in unquoted. -1 comes back when the query throws, yields null, or
+        /// gives a result that does not parse as an int.
+        /// </summary>
+        public static int GetCount(string tableName)
+        {
+            try
+            {
+                var strsql = "SELECT COUNT(*) FROM " + tableName + ";";
+                var reuslt = ExecuteScalar(strsql);
+                if (int.TryParse(reuslt.ToString(), out int count))
+                    return count;
+                else
+                    return -1;
+            }
+            catch (Exception)
+            {
+
+                return -1;
+            }
+        }
         /// <summary>
         /// 查询相关的记录数
         /// </summary>
@@ -170,6 +193,75 @@ namespace POS.Business
                     strval.Append($"NOT NULL");
                 }
             }
+        }
+
+        public static void CreateTable<T>() where T:new()
+        {
+            var result = new T();
+            var type = result.GetType();
+            var tableAttr = type.GetCustomAttribute<TableAttribute>();
+        }
+
+        /// <summary>
+        /// Returns null unless the type carries an attribute whose class name is TableAttribute.
+        /// Otherwise the column list is returned whether or not a table was created.
+        /// </summary>
+        public static List<DBTableColumn> CreateTable(Type type)
+        {
+            if (type.CustomAttributes.ToList().Any(x => x.AttributeType.Name == "TableAttribute"))   //实体类中是否存在做数据表特性
+            {
+                List<DBTableColumn> DBCollection = new List<DBTableColumn>();
+                foreach (PropertyInfo property in type.GetProperties())
+                {
+                    //把实体中的所有属性类型和数据表的字段类型一一对应
+                    DBTableColumn dbModel = new DBTableColumn()
+                    {
+                        Name = property.Name,
+                        IsNullable = false,
+                        IsPrimaryKey = property.CustomAttributes.ToList().Any(x => x.AttributeType.Name == "ExplicitKeyAttribute"),
+                        Type = DataType.TEXT
+                    };
+                    // Only byte[] properties become BLOB; every other type, numbers included,
+                    // becomes TEXT.
+                    switch (property.PropertyType.Name)
+                    {
+                        case "Byte[]":
+                            dbModel.Type = DataType.BLOB;
+                            break;
+                        default:
+                            dbModel.Type = DataType.TEXT;
+                            break;
+                    }
+                    DBCollection.Add(dbModel);
+                }
+                if (!Exits(type.Name))
+                {
+                    var ss = new List<string>();
+                    foreach (var e in DBCollection)
+                    {
+                        var s = $"\"{e.Name}\" {e.Type}";
+                        if (e.IsPrimaryKey)
+                        {
+                            s += " NOT NULL";
+                        }
+                        ss.Add(s);
+                    }
+                    // Every property marked with an attribute named ExplicitKeyAttribute gets NOT
+                    // NULL, but Find puts only the first one into the PRIMARY KEY clause. For
+                    // example, an [ExplicitKey] string Id plus a byte[] Photo gives ("Id" TEXT NOT
+                    // NULL,"Photo" BLOB,PRIMARY KEY ("Id")).
+                    var prim = DBCollection.Find(x => x.IsPrimaryKey == true);
+                    if(prim != null)
+                    {
+                        ss.Add($"PRIMARY KEY (\"{prim.Name}\")");
+                    }
+                    // The table takes the CLR type name, not any name given in the TableAttribute.
+                    var sql = $@"CREATE TABLE ""{type.Name}"" ({string.Join(",", ss)})";
+                    ExecuteScalar(sql);
+                }
+                return DBCollection;
+            }
+            return null;
         }
     }
 }

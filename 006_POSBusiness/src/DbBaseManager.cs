@@ -256,7 +256,7 @@ namespace POS.Business
                 {
                     string table_name = match.Groups[1].Value;
                     string col_name = match.Groups[2].Value;
-                    if (DBManager.TableAddColumn(table_name, new Models.DBTableColumn() { Name = col_name }))
+                    if (DBManager.TableAddColumn(table_name, new Models.DBTableColumn() { Name = col_name, Type = Models.DataType.TEXT }))
                     {
                         LogManager.GetCurrentClassLogger().Debug("表 " + table_name + " 添加字段 " + col_name + " 成功");
 

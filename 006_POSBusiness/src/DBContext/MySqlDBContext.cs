@@ -25,6 +25,7 @@ namespace POS.Business.DBContext
         public MySqlDBContext()
         {
             ConnectionString = INI.Read("sqlStr");
+            SqlDapper = new SqlDapperUtil("mysql");
         }
 
 
@@ -32,7 +33,7 @@ namespace POS.Business.DBContext
 
         private IDbConnection GetDbConnection()
         {
-            return null;
+            return SqlDapper.GetDbConnection();
         }
 
         #region MyRegion

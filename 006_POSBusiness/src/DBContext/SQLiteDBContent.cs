@@ -2,14 +2,15 @@
  * Implements IDBContext on SQLite through the SqlDapperUtil that the constructor creates for
  * "sqlite". Every method opens its own connection from SqlDapper and writes a Trace line of the
  * form ORM -> method -> type -> payload. It then makes one Dapper or Dapper.Contrib call and
- * disposes the connection, so no connection outlives a call. Only GetAll catches errors; every
- * other method lets exceptions reach the caller.
+ * disposes the connection, so no connection outlives a call. Only GetAll catches errors, to log
+ * them; every method lets exceptions reach the caller.
  */
 using Dapper;
 using Dapper.Contrib.Extensions;
 using NLog;
 using POS.Business.Model;
 using POS.Common;
+using POS.Common.Extensions;
 using POS.Data;
 using System;
 using System.Collections.Generic;
@@ -32,8 +33,8 @@ namespace POS.Business.DBContext
 
 
         /// <summary>
-        /// On any error the full exception is logged and null is returned. Callers therefore see
-        /// null on failure but an empty list for an empty table.
+        /// On any error the full exception is logged and rethrown, so DbBaseManager can repair
+        /// and retry.
         /// </summary>
         public  List<T> GetAll<T>() where T : class
         {
@@ -48,7 +49,7 @@ namespace POS.Business.DBContext
             catch (Exception e)
             {
                 LogManager.GetCurrentClassLogger().Error(e.ToString());
-                return null;
+                throw;
             }
         }
 

@@ -1,6 +1,5 @@
 using NLog;
 using POS.Business;
-using POS.Business.Contrib;
 using POS.Business.Constant;
 using POS.Business.Models;
 using POS.Common.Extensions;
