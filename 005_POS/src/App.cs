@@ -22,6 +22,14 @@ namespace POS
     using System.Windows;
     using System.Windows.Threading;
     using POS.Views;
+    using POS.Views.Dialog;
+    using POS.Views.StatisticsSub;
+    using POS.Views.Trade;
+    using POS.Views.Windows;
+    using POS.ViewModels;
+    using POS.ViewModels.Dialog;
+    using POS.ViewModels.StatisticsSub;
+    using POS.ViewModels.Trade;
 
     /// <summary>
     /// App.xaml 的交互逻辑
@@ -186,6 +194,30 @@ namespace POS
             {
                  
             }
+        }
+
+        /// <summary>
+        /// Every page under its NameLocator name with its view model, both dialogs, and the one
+        /// customer display.
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<LoginView, LoginViewModel>(NameLocator.LoginPage);
+            containerRegistry.RegisterForNavigation<HomeView, HomeViewModel>(NameLocator.HomePage);
+            containerRegistry.RegisterForNavigation<AuthView, AuthViewModel>(NameLocator.AuthPage);
+            containerRegistry.RegisterForNavigation<SetView, SetViewModel>(NameLocator.SetPage);
+            containerRegistry.RegisterForNavigation<StatisticsView, POS.ViewModels.StatisticsViewModel>(NameLocator.StatisticsPage);
+            containerRegistry.RegisterForNavigation<Overview, OverviewViewModel>(NameLocator.OverviewSubPage);
+            containerRegistry.RegisterForNavigation<Detail, DetailViewModel>(NameLocator.DetailSubPage);
+            containerRegistry.RegisterForNavigation<Retail, RetailViewModel>(NameLocator.RetailSubPage);
+            containerRegistry.RegisterForNavigation<Statistics, POS.ViewModels.StatisticsSub.StatisticsViewModel>(NameLocator.StatisticsSubPage);
+            containerRegistry.RegisterForNavigation<SyncView, SyncViewModel>(NameLocator.SyncPage);
+            containerRegistry.RegisterForNavigation<VisionView, VisionViewModel>(NameLocator.CashRegisterPage);
+            containerRegistry.RegisterForNavigation<VisionVideoView, VisionVideoViewModel>(NameLocator.VisionSubPage);
+            containerRegistry.RegisterForNavigation<VisionArtificialView, VisionArtificialViewModel>(NameLocator.VisionArtificialSubPage);
+            containerRegistry.RegisterDialog<MsgBoxDialog, MsgBoxViewModel>(NameLocator.MsgBoxDialog);
+            containerRegistry.RegisterDialog<FoodEditDialog, FoodEditViewModel>(NameLocator.FoodEditBoxDialog);
+            containerRegistry.RegisterSingleton<VisionAnnexeWindow>();
         }
 
         protected override Window? CreateShell()

@@ -176,7 +176,7 @@ namespace POS.Business
         /// <param name="TableName"></param>
         /// <param name="TimeColName"></param>
         /// <returns></returns>
-        public static string GetMaxUpdate(string TableName, string TimeColName)
+        public static string GetMaxUpdate(string TableName, string TimeColName = "UPDATETIME")
         {
             DateTime last = DateTime.MinValue;
             try

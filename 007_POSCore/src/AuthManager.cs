@@ -151,9 +151,9 @@ namespace POS.Core
             if (System.IO.File.Exists(AppCache.DatPath))
             {
                 var enData = System.IO.File.ReadAllText(AppCache.DatPath);
-                var data = Des.Decrypt(enData, AppCache.Key);
+                var data = Des.Decrypt(enData, AppCache.DesKey);
                 if (data == enData) return false;
-                if (data.TryFromJson(ref could))
+                if (data.TryFromJson(out could))
                 {
                     return true;
                 }

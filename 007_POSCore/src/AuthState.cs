@@ -20,6 +20,10 @@ namespace POS.Core
         /// <summary>
         /// 错误
         /// </summary>
-        Error
+        Error,
+        Fail = Error,
+        認證 = Normal,
+        認證_配置更新 = Warn,
+        認證占用 = ToAuth
     }
 }

@@ -1,6 +1,5 @@
 using POS.Business;
 using POS.Common.Extensions;
-using POS.Common.Extensions.ForChar;
 using POS.Common.Write;
 using POS.Data.DB;
 using POS.Data.Entity;

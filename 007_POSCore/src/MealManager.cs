@@ -1,13 +1,10 @@
 using POS.Business;
 using POS.Common.Extensions;
-using POS.Common.Extensions.ForChar;
 using POS.Common.Security.Cryptography;
 using POS.Core.Video;
 using POS.Data.Cache;
 using POS.Data.DB;
 using POS.Data.Entity;
-using POS.Data.Enum;
-using POS.Data.EventArg;
 using POS.Web.Contract;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using POS.Core.Video;
 using POS.Data.Cache;
 using POS.Data.Entity;
 using POS.Common.Write;
-using POS.Data.Enum;
 using POS.Data.Request;
 using POS.Data.Response;
 using POS.Web.Contract;

@@ -21,12 +21,9 @@ using POS.Common.Write;
 using POS.Data.Cache;
 using POS.Data.DB;
 using POS.Data.Entity;
-using POS.Data.Bucket;
 using POS.Core.Video;
 using POS.Core.Sync;
 using POS.Data;
-using POS.Common.Enum;
-using POS.Core.Pay.Bank;
 
 namespace POS.ViewModels
 {
@@ -46,7 +43,7 @@ namespace POS.ViewModels
             _Journal?.GoBack();
         }
 
-        public void OnNavigatedTo(NavigationContext navigationContext)
+        public virtual void OnNavigatedTo(NavigationContext navigationContext)
         {
             this._Journal = navigationContext.NavigationService.Journal;
         }

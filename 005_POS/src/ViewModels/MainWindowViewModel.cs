@@ -6,6 +6,7 @@
  * do. A background loop started in the constructor refreshes DateTime twice a second for the
  * clock.
  */
+using POS.Common;
 using POS.Common.Write;
 using POS.Core;
 using POS.Core.Sync;
@@ -13,8 +14,12 @@ using POS.Message;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
+using POS.ViewModels.Dialog;
+using POS.Windows.Common;
+using System.Windows;
 using System;
 using System.Threading.Tasks;
+using IconStatus = POS.Core.Sync.IconStatus;
 
 namespace POS.ViewModels
 {
@@ -83,6 +88,10 @@ namespace POS.ViewModels
 
             //加载遮罩
             _eventAggregator.GetEvent<LoadingEvent>().Subscribe(OnLoading);
+            _eventAggregator.GetEvent<ExitEvent>().Subscribe(OnExit);
+            MsgBox._eventAggregator = eventAggregator;
+            // The activation check runs at start; its answer picks the first page.
+            Task.Run(CheckAuth);
 
             // The returned task is not awaited; the loop keeps running for the life of the
             // process.
@@ -175,6 +184,26 @@ namespace POS.ViewModels
 				FPS = "网络异常";
 			}
 		}
+
+        /// <summary>
+        /// A usable licence (online, or pos.dat offline) goes on to the sync, anything else to
+        /// activation; its message is shown first.
+        /// </summary>
+        private void CheckAuth()
+        {
+            var state = AuthManager.Checked(SystemInfo.GetMac(), out string msg);
+            if (!string.IsNullOrEmpty(msg))
+            {
+                MsgBox.ShowDialog(msg, "提示");
+            }
+            var page = state == AuthState.Normal || state == AuthState.Warn ? NameLocator.SyncPage : NameLocator.AuthPage;
+            _regionManager.SyncRequestNavigate(NameLocator.MainRegion, page);
+        }
+
+        private void OnExit()
+        {
+            Application.Current.Dispatcher.Invoke(Application.Current.Shutdown);
+        }
 
         /// <summary>
         /// A single event both sets the overlay text and switches it on or off. Callers hide the

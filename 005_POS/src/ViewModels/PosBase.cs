@@ -535,7 +535,7 @@ namespace POS.ViewModels
 		/// <param name="WaitSeconds">等待时间</param>
 		/// <param name="callback">成功回调</param>
 		/// <param name="tokenSource">取消源</param>
-		internal void PayedAutoInit(double WaitSeconds, Action callback, CancellationTokenSource tokenSource)
+		internal void PayedAutoInit(double WaitSeconds, Action callback, CancellationTokenSource tokenSource = null)
 		{
 			//支付成功后等待
 			if (tokenSource == null)

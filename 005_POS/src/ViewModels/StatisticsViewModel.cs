@@ -5,7 +5,6 @@
  * to. On leaving, it publishes a default LoadingEvent so that a loading indicator a sub-page left
  * open does not stay on screen.
  */
-using POS.Common.IniConfig;
 using POS.Data.DB;
 using POS.Data.Entity;
 using POS.Message;

@@ -5,7 +5,6 @@
  * failure logs the exception and leaves the user on this page with Retry and Exit. IsSyncing keeps
  * a second sync from starting while one is running and is cleared in finally on both paths.
  */
-using POS.Common.IniConfig;
 using POS.Core;
 using POS.Core.Sync;
 using POS.Data.DB;

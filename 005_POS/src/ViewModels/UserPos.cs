@@ -9,7 +9,6 @@
 using NLog;
 using POS.Common.Extensions;
 using POS.Common.Speech;
-using POS.Common.WCF;
 using POS.Core.Face.FaceMachine;
 using POS.Core.Order;
 using POS.Core.Pay;

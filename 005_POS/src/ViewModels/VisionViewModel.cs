@@ -18,7 +18,6 @@ using POS.Core;
 using POS.Core.Dish;
 using POS.Core.Dish.Vision;
 using POS.Core.Face.FaceMachine;
-using POS.Core.MealManager;
 using POS.Core.Order;
 using POS.Core.Pay;
 using POS.Core.Pay.Fenvitia;
@@ -38,19 +37,12 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using POS.Core.Pay.Enum;
 using POS.ViewModels.Dialog;
-using POS.Core.Other;
 using System.Windows;
 using POS.Views.Windows;
-using POS.Common.Voice;
-using POS.Common.Helper;
-using POS.Core.Net;
 using System.Windows.Controls;
-using POS.Core.AiCamera;
 using POS.Core.Sync;
-using POS.Service.Review;
-using POS.Service;
+using VideoDishState = POS.Core.Dish.VisionState;
 
 namespace POS.ViewModels
 {

@@ -2,7 +2,6 @@ using AForge.Video;
 using ArcSoftFace.Utils;
 using Fenlavio.Entity;
 using POS.Core.Dish.Vision;
-using POS.Web.Contract.Request.Client;
 namespace POS.Core.Dish
 {
     /// <summary>

@@ -17,5 +17,7 @@ namespace POS.Core.Dish
         /// 菜品
         /// </summary>
         Dish = 2,
+        菜品 = Dish,
+        档口 = Pan,
     }
 }

@@ -48,5 +48,22 @@ namespace POS.Core.Dish
         /// 有未识别
         /// </summary>
         HasUnrecognized=912,
+        Init = Initializing,
+        VisionEnd = CLosed,
+        NoDish = DishLeave,
+        WaitPut = DishEnter,
+        WaitTakePut = DishMoving,
+        WaitTakeAway = Normal,
+        WaitRecognized = Visioning,
+        Recognized = VisionSuccess,
+        UnRecognized = HasUnrecognized,
+        /// <summary>
+        /// 识别完成，等待支付
+        /// </summary>
+        等待支付 = VisionSuccess,
+        /// <summary>
+        /// 托盘离开
+        /// </summary>
+        支付中 = DishLeave,
     }
 }

@@ -25,5 +25,8 @@ namespace POS.Core.Order
         /// 完成支付
         /// </summary>
         Payed,
+        Delete = Remove,
+        Page = Clear,
+        Vision = DishAI
     }
 }

@@ -1,5 +1,4 @@
 using POS.Common.Extensions;
-using POS.Common.Helpers;
 using POS.Core.Pay;
 using POS.Core.Video;
 using POS.Data.Cache;

@@ -29,6 +29,18 @@ namespace POS.Core.Pay
         /// <summary>
         /// 禁用
         /// </summary>
-        Prohibit
+        Prohibit,
+        /// <summary>
+        /// 识别检查
+        /// </summary>
+        VisionCheck,
+        WaitPay = Normal,
+        Pending = Normal,
+        Start = Normal,
+        PayPrepare = Unconfirmed,
+        Wait = Unconfirmed,
+        PaySuccess = Success,
+        WeChatPaySuccess = Success,
+        Paid = Success
     }
 }

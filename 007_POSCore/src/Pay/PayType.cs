@@ -36,6 +36,8 @@ namespace POS.Core.Pay
         /// <summary>
         /// 人脸机
         /// </summary>
-        FaceMachine = 6
+        FaceMachine = 6,
+        WeChat = WeXin,
+        Alipay = AliPay
     }
 }

@@ -1,5 +1,4 @@
 using NLog;
-using POS.Business.Constant;
 using POS.Data.Cache;
 using POS.Data.Entity;
 using POS.Data.Exceptions;
@@ -39,7 +38,7 @@ namespace POS.Core.Pay
 
             // The order record is built before the try block, so a failure here throws without
             // raising PayResult.
-            var payment = GetConsume(PayType, args.PayMoney.ToString("0.00"), commodities);
+            var payment = GetConsume(PayType, args.PayMoney.ToString("0.00"), commodities, null);
 
             try
             {
@@ -77,7 +76,7 @@ namespace POS.Core.Pay
                 if (OccService.QrScan(dto))
                 {
                     SetAddSave(payment, true, false);
-                    resp = PaySucc(PayType, string.Empty, payment.tf_consume_order_record.COR_ID, args.PayMoney, result: true);
+                    resp = PaySucc(PayType, string.Empty, payment.tf_consume_order_record.COR_ID, args.PayMoney, IsOnline: true);
                 }
                 else
                 {

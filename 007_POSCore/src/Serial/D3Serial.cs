@@ -1,4 +1,3 @@
-using POS.Business.Constant;
 using POS.Common.Extensions;
 using System;
 using System.IO.Ports;

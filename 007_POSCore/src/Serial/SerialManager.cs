@@ -1,6 +1,4 @@
 using NLog;
-using POS.Business.Cache;
-using POS.Business.Const;
 using POS.Common.Extensions;
 using POS.Common.Threading;
 using POS.Common.Write;

@@ -1,6 +1,5 @@
 using NLog;
 using POS.Business;
-using POS.Business.Constant;
 using POS.Business.Models;
 using POS.Common.Extensions;
 using POS.Common.Threading;
@@ -38,7 +37,7 @@ namespace POS.Core.Sync
         /// namespace or name happens to contain one of these pairs will also be synced.
         /// </summary>
         public static List<Type> OCC_Types { get; } =
-                    (from type in System.Reflection.Assembly.Load(System.Reflection.Assembly.GetAssembly(typeof(tf_meal_period_record)).GetName()).ExportedTypes
+                    (from type in System.Reflection.Assembly.Load(System.Reflection.Assembly.GetAssembly(typeof(POS.Data.DB.tf_mealtimes)).GetName()).ExportedTypes
                      where type.FullName.Contains("tf") ||
                      type.FullName.Contains("tb") ||
                      type.FullName.Contains("te") ||
@@ -49,7 +48,7 @@ namespace POS.Core.Sync
         /// 只建立本地数据，但是不需要从OCC同步
         /// </summary>
         public static List<Type> Local_Types { get; } =
-                (from type in System.Reflection.Assembly.Load(System.Reflection.Assembly.GetAssembly(typeof(tl_serialport_record)).GetName()).ExportedTypes
+                (from type in System.Reflection.Assembly.Load(System.Reflection.Assembly.GetAssembly(typeof(POS.Data.DB.tf_mealtimes)).GetName()).ExportedTypes
                  where type.FullName.Contains("tl_") ||
                  type.FullName.Contains("tr_")
                  select type).ToList();
@@ -272,7 +271,11 @@ namespace POS.Core.Sync
     {
         Using = 1,
 
-        Ready=2
+        Ready=2,
+
+        Red = 0,
+        Yellow = Using,
+        Green = Ready
     }
     #endregion
 }

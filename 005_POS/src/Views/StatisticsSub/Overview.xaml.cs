@@ -3,10 +3,8 @@
  * markup.
  */
 using Microsoft.Win32;
-using POS.Common.ClientServices;
-using POS.Event;
 using POS.Model;
-using POS.ViewModels.Windows.StatisticsSub;
+using POS.ViewModels.StatisticsSub;
 using POS.Windows;
 using System.Windows;
 using System.Windows.Controls;

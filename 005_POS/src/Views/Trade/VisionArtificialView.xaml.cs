@@ -5,7 +5,6 @@
  */
 using NLog;
 using Prism.Events;
-using POS.Common.Utils;
 using POS.Common.Write;
 using POS.Data.Entity;
 using POS.Lib;

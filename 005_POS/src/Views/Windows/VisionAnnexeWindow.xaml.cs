@@ -6,11 +6,8 @@
  * detaches the dish player, so each show starts the feed again.
  */
 using AForge.Video.DirectShow;
-using POS.Common.ClientServices;
-using POS.Configure;
 using POS.Core.EventArg;
 using POS.Core.Video;
-using POS.Event;
 using POS.Model;
 using POS.ViewModels.Windows;
 using POS.Windows;

@@ -13,6 +13,7 @@ using POS.Data.Cache;
 using POS.Data.DB;
 using POS.Data.Entity;
 using POS.Data.Response;
+using MatchInformation = Fenlavio.Entity.MatchInformation;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -71,7 +72,7 @@ namespace POS.Core.Dish.Vision
 
         private VideoDish()
         {
-            Core.Nutrition.NutritionManager.IngestionInfoChanged += new Action<IngestionInfoArgs>(NutritionManager_IngestionInfoChanged);
+            NutritionManager.IngestionInfoChanged += new Action<IngestionInfoArgs>(NutritionManager_IngestionInfoChanged);
         }
         /// <summary>
         /// 单例

@@ -25,9 +25,9 @@ namespace POS.Data.Entity
         public double UnitPriceMember { get; set; }
         public int Number { get; set; } = 1;
         /// <summary>
-        /// 0荤菜 1素菜 4主食 5单品
+        /// 0荤菜 1素菜 3其他 4主食 5单品; lines priced by hand are 3, so they count in no set meal.
         /// </summary>
-        public int FoodType { get; set; }
+        public int FoodType { get; set; } = 3;
         public double Subtotal => UnitPrice * Number;
         public double SubtotalMember => UnitPriceMember * Number;
         /// <summary>
