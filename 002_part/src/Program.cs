@@ -1,12 +1,13 @@
 using System;
 using System.IO;
 using POS.Common.Security.Cryptography;
+using POS.Data.Cache;
 
 class Program
 {
-    static void Main()
+    static void Main(string[] args)
     {
-        string encryptedFilePath = @"D:\Projects\POSAI\POS\bin\SampleCustomer\Debug\pos.dat";
+        string encryptedFilePath = args.Length > 0 ? args[0] : AppCache.DatPath;
 
         if (!File.Exists(encryptedFilePath))
         {
@@ -18,7 +19,7 @@ class Program
         string encryptedContent = File.ReadAllText(encryptedFilePath);
 
         // 解密
-        string decryptedContent = Des.Decrypt(encryptedContent, "YOUR_DES_KEY");
+        string decryptedContent = Des.Decrypt(encryptedContent, AppCache.DesKey);
         Console.WriteLine(decryptedContent);
     }
 }

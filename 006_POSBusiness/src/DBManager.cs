@@ -148,8 +148,7 @@ namespace POS.Business
             DateTime last = DateTime.MinValue;
             try
             {
-                // The selected column is always UPDATETIME; only the ORDER BY uses the parameter.
-                string strWhere = $"SELECT UPDATETIME FROM \'{TableName}\' ORDER BY {updatetimeColName} DESC";
+                string strWhere = $"SELECT {updatetimeColName} FROM \'{TableName}\' ORDER BY {updatetimeColName} DESC";
                 var obj = ExecuteScalar(strWhere)?.ToString();
 
                 if (obj == null)
@@ -171,7 +170,7 @@ namespace POS.Business
                 }
             }
             catch (Exception) { }
-            return last.ToString();
+            return DateFormat(last);
         }
 
         /// <summary>

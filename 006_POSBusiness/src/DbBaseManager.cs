@@ -196,8 +196,8 @@ namespace POS.Business
                 }
             }
             catch (Exception) { }
-            // The result is formatted using the current culture.
-            return last.ToString();
+            // The server reads the watermark as yyyy-MM-dd HH:mm:ss.
+            return DateFormat(last);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace POS.Core
                 {
                     // The config is serialized to JSON, encrypted with DES, and overwrites the
                     // whole .dat file.
-                    File.WriteAllText(AppCache.DatPath, Des.Encrypt(DataCache.ConfigCould.ToJson(), "DES_KEY_PLACEHOLDER"));
+                    File.WriteAllText(AppCache.DatPath, Des.Encrypt(DataCache.ConfigCould.ToJson(), AppCache.DesKey));
                 }
                 catch (System.Exception e)
                 {

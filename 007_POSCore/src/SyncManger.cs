@@ -54,6 +54,7 @@ namespace POS.Core
                         SyncPar?.Invoke(i + 1, tables.Count);
                         SyncTable(tables[i]);
                     }
+                    GetFaceToDB();
                     DataManager.Init(); //更新本地缓存
                 }
                 catch (Exception ex)
@@ -136,7 +137,7 @@ namespace POS.Core
                     {
                         int i = DbBaseManager.Execute(sql.ToString());
                     }
-                    catch (DbException ex)
+                    catch (System.Data.Common.DbException ex)
                     {
                         LogManager.GetCurrentClassLogger().Error(ex.Message);
                         if (DbExceptionExecute(ex))
@@ -265,7 +266,7 @@ namespace POS.Core
 
 
         #region 监听数据同步情况，自动重试修复可能的错误
-        private static bool DbExceptionExecute(DbException ex)
+        private static bool DbExceptionExecute(System.Data.Common.DbException ex)
         {
             // 定义正则表达式来匹配错误消息
             string pattern = @"table\s+(\w+)\s+has\s+no\s+column\s+named\s+(\w+)";

@@ -1,3 +1,4 @@
+using POS.Common;
 using POS.Data;
 using POS.Data.Entity;
 using POS.Web.Contract;
@@ -9,9 +10,9 @@ namespace POS.Web.Contract
     {
         /// <summary>
         /// Static and settable, so every caller in the process shares whatever value was assigned
-        /// last.
+        /// last. It starts from crmUrl in pos.ini.
         /// </summary>
-        public static string BaseUri { get; set; } = "http://crm.example:7000";
+        public static string BaseUri { get; set; } = INI.Read("crmUrl") ?? "http://crm.example:7000";
 
         public static ConfigCould GetConfig(ConfigDto dto) => GetResult<ConfigCould>("/k-crm/machine/bind/config/mac", dto);
 

@@ -49,9 +49,10 @@ namespace POS.ViewModels
             }
             AppVer = ver.ToString(level) + "-dev";
             CommandInit();
-            // These background jobs start when the home view model is created, before any command
-            // is used.
+            // These background jobs start when the home view model is first created, before any
+            // command is used; each starts only once.
             POS.Core.Sync.DataDown.Start();
+            POS.Core.SyncManger.RunSync();
             POS.Core.AppManager.RunHeartbeat();
             POS.Core.AppManager.RunUpload();
             POS.Core.Serial.SerialManager.RunD3();

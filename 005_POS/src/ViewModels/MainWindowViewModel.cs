@@ -107,6 +107,7 @@ namespace POS.ViewModels
 			UserPos.FaceIconChanged += Singleton_FaceIconChanged;
 
 			DataDown.SyncIconChanged += DataDown_SyncIconChanged;
+			SyncManger.SyncIconChanged += SyncManger_SyncIconChanged;
 		}
 
         private void SysManager_NetChanged(bool arg1, long arg2) => HasNet = arg1;

@@ -102,7 +102,7 @@ namespace POS.ViewModels
                     DataDown.SyncAll();
                     // Runs only after SyncAll returns without throwing, so the cache is reloaded
                     // from freshly synced data and a failed sync never reaches it.
-                    DataManager.LoadDbData();
+                    await DataManager.LoadDbData();
 
                     // i counts 2, 1, 0, so the text shows 3, 2 and 1 seconds, each held for one
                     // second before navigating.

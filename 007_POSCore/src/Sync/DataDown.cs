@@ -32,16 +32,16 @@ namespace POS.Core.Sync
         public static event Action<Type, int> TableSyncFinish;
 
         /// <summary>
-        /// Every exported type whose full name contains "tf", "tb", "te" or "ta" anywhere, not just
-        /// as a prefix, is treated as a table to copy from the server, so a new type whose
-        /// namespace or name happens to contain one of these pairs will also be synced.
+        /// Every exported [Table] class whose name begins with "tf", "tb", "te" or "ta" is a table
+        /// to copy from the server.
         /// </summary>
         public static List<Type> OCC_Types { get; } =
                     (from type in System.Reflection.Assembly.Load(System.Reflection.Assembly.GetAssembly(typeof(POS.Data.DB.tf_mealtimes)).GetName()).ExportedTypes
-                     where type.FullName.Contains("tf") ||
-                     type.FullName.Contains("tb") ||
-                     type.FullName.Contains("te") ||
-                     type.FullName.Contains("ta")
+                     where type.IsDefined(typeof(Dapper.Contrib.Extensions.TableAttribute), false) &&
+                     (type.Name.StartsWith("tf") ||
+                     type.Name.StartsWith("tb") ||
+                     type.Name.StartsWith("te") ||
+                     type.Name.StartsWith("ta"))
                      select type).ToList();
 
         /// <summary>
@@ -56,20 +56,23 @@ namespace POS.Core.Sync
         #region Process
 
         /// <summary>
-        /// Nothing shown assigns this, so Start and Stop depend on it being set before they are
-        /// called.
+        /// Set by Start while the periodic sync runs.
         /// </summary>
         private    static CancellationTokenSource CancelTokenSource { get; set; }
 
         public static void Start()
         {
+            // Started once; later calls do nothing until Stop.
+            if (CancelTokenSource != null) return;
+            CancelTokenSource = new CancellationTokenSource();
             // Runs a full incremental sync every 30000 ms until the token is cancelled.
             MethodSingleton.RunWhile(SyncAll, 30000, CancelTokenSource.Token);
         }
 
         public static void Stop()
         {
-            CancelTokenSource.Cancel();
+            CancelTokenSource?.Cancel();
+            CancelTokenSource = null;
         }
 
         public static void SyncAll()

@@ -6,8 +6,10 @@ namespace POS.Windows.MySQL
     /// Chip record tying a chip number to a user and chip category, with its sync status and owning
     /// client and store.
     /// </summary>
+    [Dapper.Contrib.Extensions.Table("tf_chipinfo")]
     public class tf_chipinfo
     {
+        [Dapper.Contrib.Extensions.ExplicitKey]
         public string CP_NO { get; set; }
 
         public string CREATETIME { get; set; }

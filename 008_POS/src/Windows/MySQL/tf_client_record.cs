@@ -6,8 +6,10 @@ namespace POS.Windows.MySQL
     /// Client (tenant) record; CLIENT_CODE is the code that the store and terminal rows carry to
     /// name their owner.
     /// </summary>
+    [Dapper.Contrib.Extensions.Table("tf_client_record")]
     public class tf_client_record
     {
+        [Dapper.Contrib.Extensions.ExplicitKey]
         public string CLIENT_ID { get; set; }
 
         public string CLIENT_CODE { get; set; }

@@ -6,8 +6,10 @@ namespace POS.Windows.MySQL
     /// Relation row linking a meal time, a chip category and a commodity type for one client and
     /// store.
     /// </summary>
+    [Dapper.Contrib.Extensions.Table("tf_mealtimes_chipcategory_relation")]
     public class tf_mealtimes_chipcategory_relation
     {
+        [Dapper.Contrib.Extensions.ExplicitKey]
         public string SEQNO { get; set; }
         public string MT_ID { get; set; }
 

@@ -6,8 +6,10 @@ namespace POS.Windows.MySQL
     /// Terminal registration row; VAILD_TIME keeps its spelling, since property names bind to
     /// columns by name.
     /// </summary>
+    [Dapper.Contrib.Extensions.Table("tf_meter_record")]
     public class tf_meter_record
     {
+        [Dapper.Contrib.Extensions.ExplicitKey]
         public string SEQNO { get; set; }
 
         public string MACHINE_NO { get; set; }

@@ -6,8 +6,10 @@ namespace POS.Windows.MySQL
     /// Meal-line terminal row; DISH_ID and MK_TYPE_ID are nullable, so a terminal may have no dish
     /// or type assigned.
     /// </summary>
+    [Dapper.Contrib.Extensions.Table("tf_mk_meter_record")]
     public class tf_mk_meter_record
     {
+        [Dapper.Contrib.Extensions.ExplicitKey]
         public int MK_ID { get; set; }
 
         public string MK_NAME { get; set; }

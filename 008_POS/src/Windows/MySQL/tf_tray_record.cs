@@ -5,8 +5,10 @@ namespace POS.Windows.MySQL
     /// <summary>
     /// Tray chip row; the TEMPORARY columns are untyped spare string fields.
     /// </summary>
+    [Dapper.Contrib.Extensions.Table("tf_tray_record")]
     public class tf_tray_record
     {
+        [Dapper.Contrib.Extensions.ExplicitKey]
         public string CHIP_ID { get; set; }
 
         public string CREATETIME { get; set; }
