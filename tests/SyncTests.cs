@@ -72,8 +72,11 @@ namespace POS.Tests
                 // tf_face is a local table that the program's first sync (DataDown) makes.
                 TestDb.Reset(typeof(tf_face));
                 DataCache.MemberList = null;
+                DataCache.StoreConfig = null;
 
                 SyncManger.SyncStart().Wait();
+                // SyncStart ends by starting DataManager.Init without waiting for it.
+                for (int i = 0; i < 50 && DataCache.StoreConfig == null; i++) System.Threading.Thread.Sleep(100);
 
                 Assert.Equal("20.00", DbBaseManager.ExecuteScalar("SELECT PRICE FROM setmeal_record WHERE MEAT_DIET_NUM = '2'"));
                 Assert.Equal(4, DataCache.MemberList.Count);
