@@ -45,5 +45,19 @@ namespace POS.Tests
             };
             return cloud;
         }
+
+        /// <summary>
+        /// The cloud stand-in and a local store synced from it, as the program has them on its home
+        /// page: the start-up sync (DataDown) and the first run of SyncManger.
+        /// </summary>
+        public static CloudServer.Server StartCloudAndSync()
+        {
+            var cloud = StartCloud();
+            TestDb.Reset();
+            POS.Core.Sync.DataDown.SyncAll();
+            SyncManger.SyncStart().Wait();
+            DataManager.LoadDbData().Wait();
+            return cloud;
+        }
     }
 }

@@ -224,7 +224,7 @@ namespace POS.ViewModels
 					CDR_NO = DataCache.StoreConfig.PRICING,
 					TradeName = "定价商品",
 					UnitPrice = price,
-				});
+				}, true);
 				InputPrice = "";
 			}
 		}
@@ -247,7 +247,7 @@ namespace POS.ViewModels
 
 				if (price <= 0)
 				{
-					OrderManager.Remove(CommoditieSource.KeyboardFix);
+					OrderManager.Remove(CommoditieSource.KeyboardFix, true);
 				}
 				else
 				{
@@ -575,7 +575,7 @@ namespace POS.ViewModels
 				CDR_NO = DataCache.StoreConfig.PRICING,
 				TradeName = "定价商品",
 				UnitPrice = price,
-			});
+			}, true);
 		}
 
         /// <summary>
