@@ -20,6 +20,12 @@ namespace POS.Tests
         public static void Set(object vm, string property, object value) => vm.GetType().GetProperty(property).SetValue(vm, value);
 
         /// <summary>
+        /// Calls a method of the view model that its events call.
+        /// </summary>
+        public static void Call(object vm, string method, params object[] args) =>
+            vm.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(vm, args);
+
+        /// <summary>
         /// Makes the program's static MsgBox show its messages to a dialog service the test reads.
         /// </summary>
         public static ShownDialogs UseDialogs()

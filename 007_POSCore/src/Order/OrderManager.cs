@@ -61,7 +61,7 @@ namespace POS.Core.Order
                     // The condition tests the incoming dish, not the listed one, so a dish whose
                     // CDR_NO equals the timed-pricing code never merges and always gets its own
                     // row.
-                    var item = CommoditieList.Find(x => x.ID == commoditie.ID&& commoditie.CDR_NO != DataCache.StoreConfig.PRICING);
+                    var item = CommoditieList.Find(x => x.ID == commoditie.ID&& commoditie.CDR_NO != DataCache.StoreConfig?.PRICING);
                     if (item == null)
                     {
                         // A clone is stored so later changes to the caller's object cannot alter
@@ -249,13 +249,13 @@ namespace POS.Core.Order
         /// <returns></returns>
         public static double CommPriceAdd(List<Commoditie> Commodities, bool IsMember = false) {
             // 计算计时收费的菜品金额
-            double PricingMoney = Commodities.FindAll(x => x.CDR_NO ==DataCache.StoreConfig.PRICING).Sum(x => x.Subtotal);
+            double PricingMoney = Commodities.FindAll(x => x.CDR_NO ==DataCache.StoreConfig?.PRICING).Sum(x => x.Subtotal);
             // Timed-pricing rows always use Subtotal; member pricing covers only the remaining
             // rows.
             double result = 0;
             
             // 计算统一金额（会员非会员）
-            var List = Commodities.FindAll(x => x.CDR_NO != DataCache.StoreConfig.PRICING);
+            var List = Commodities.FindAll(x => x.CDR_NO != DataCache.StoreConfig?.PRICING);
             if (IsMember)
             {
                 result = List.Sum(x => x.SubtotalMember);

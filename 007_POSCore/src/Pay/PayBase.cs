@@ -238,8 +238,8 @@ namespace POS.Core.Pay
         /// </summary>
         public virtual double GetMoney(List<Commoditie> Commodities, bool IsMember = false)
         {
-            double PCsub = Commodities.FindAll(x => x.CDR_NO == DataCache.StoreConfig.PRICING).Sum(x => x.Subtotal);
-            var DgCommodities = Commodities.FindAll(x => x.CDR_NO != DataCache.StoreConfig.PRICING);
+            double PCsub = Commodities.FindAll(x => x.CDR_NO == DataCache.StoreConfig?.PRICING).Sum(x => x.Subtotal);
+            var DgCommodities = Commodities.FindAll(x => x.CDR_NO != DataCache.StoreConfig?.PRICING);
             double DgSub = 0;
             if (IsMember)
             {

@@ -49,8 +49,8 @@ namespace POS.Core.Pay
             }
             LogManager.GetCurrentClassLogger().Info("支付结果：" + result.ToJson());
             // Each listener runs on its own task, and the WhenAll is not awaited, so this returns
-            // without waiting for them. It throws if there are no listeners, because PayResult
-            // would be null.
+            // without waiting for them.
+            if (PayResult == null) return;
             var taskes = PayResult.GetInvocationList().Cast<Func<PayResult, Task>>().Select(h => Task.Run(() => h(result)));
             Task.WhenAll(taskes);
         }

@@ -27,8 +27,7 @@ namespace POS.Core.Pay
 
         /// <summary>
         /// Sends a scanned-code payment for the order to the server and saves the consume record as
-        /// paid or failed. The PayResult event always fires once in finally, so it must have a
-        /// subscriber or the call throws.
+        /// paid or failed. The PayResult event always fires once.
         /// </summary>
         public void Pay(PayArgs args)
         {
@@ -36,9 +35,18 @@ namespace POS.Core.Pay
 
             List<Commoditie> commodities = args.Commodities;
 
-            // The order record is built before the try block, so a failure here throws without
-            // raising PayResult.
-            var payment = GetConsume(PayType, args.PayMoney.ToString("0.00"), commodities, null);
+            // The order record is built before the try block; outside a meal period the refusal is
+            // the result.
+            ConsumeOnline payment;
+            try
+            {
+                payment = GetConsume(PayType, args.PayMoney.ToString("0.00"), commodities, null);
+            }
+            catch (PayException px)
+            {
+                PayResult?.Invoke(PayFail(PayType, string.Empty, px.Message));
+                return;
+            }
 
             try
             {
@@ -103,7 +111,7 @@ namespace POS.Core.Pay
             }
             finally
             {
-                PayResult.Invoke(resp);
+                PayResult?.Invoke(resp);
             }
 
 

@@ -31,9 +31,9 @@ namespace POS.Core.Pay.Fenvitia
                 LogManager.GetCurrentClassLogger().Trace($"刷卡支付开始：" + CardNo);
                 if (AppManager.HasHeartbeat)
                 {
-                    // Online payment passes an empty MI_ID and performs no card status check; the
-                    // server is left to decide.
-                    payResult = MemberOnlinePay(PayType.Card, args.PayMoney, args.Commodities, "", CardNo);
+                    // Online payment passes the card's member and performs no card status check; the
+                    // server is left to decide. With no answer the sale is booked for that member.
+                    payResult = MemberOnlinePay(PayType.Card, args.PayMoney, args.Commodities, member?.MI_ID ?? CardDbm.QueryCard(CardNo)?.MI_ID, CardNo);
                 }
                 else
                 {

@@ -1,0 +1,115 @@
+using Newtonsoft.Json.Linq;
+using POS.Business;
+using POS.Core;
+using POS.Core.Order;
+using POS.Core.Pay;
+using POS.Data.Entity;
+using POS.ViewModels;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace POS.Tests
+{
+    public class PaymentTests
+    {
+        /// <summary>
+        /// Orders 红烧肉 (12.00) and sends what arrives to the till as the program does (a scanner's
+        /// code or a card swipe); gives the payment's result.
+        /// </summary>
+        static PayResult PayAtTheTill(string method, string code)
+        {
+            PayManager.SetPayState(PayState.Normal);
+            OrderManager.Clear();
+            OrderManager.AddOrder(CommoditieService.GetCommodity("1001", CommoditieSource.Click));
+            var result = new TaskCompletionSource<PayResult>();
+            Func<PayResult, Task> onResult = r => { result.TrySetResult(r); return Task.CompletedTask; };
+            PayManager.PayResult += onResult;
+            try
+            {
+                ViewModels.Call(new PosBase(null), method, code);
+                Assert.True(result.Task.Wait(15000), "no PayResult");
+                return result.Task.Result;
+            }
+            finally
+            {
+                PayManager.PayResult -= onResult;
+            }
+        }
+
+        static double Balance(CloudServer.Server cloud, string accountId) =>
+            (double)JArray.Parse(File.ReadAllText(Path.Combine(cloud.DataDir, "tf_member_account_record.json")))
+                .Single(a => (string)a["ACCOUNT_ID"] == accountId)["BALANCE"];
+
+        [Fact]
+        public void ACardPaidOnlineIsDeductedOnTheServer()
+        {
+            using (var cloud = Stands.StartCloudAndSync())
+            {
+                Assert.True(AppManager.CheckHeartbeat());
+
+                var result = PayAtTheTill("OnQrCode", "1000000001");
+
+                Assert.True(result.State, result.Msg);
+                Assert.True(result.IsOnline);
+                Assert.Equal(12, result.PayMoney);
+                Assert.Equal(50 - 12, Balance(cloud, "A0012"));
+                Assert.Equal("1", ConsumeDBM.GetConsumeCard(result.COR_ID).Single().CCR_STATUS);
+                Assert.Empty(ConsumeDBM.GetConsumeOrderOff());
+            }
+        }
+
+        [Fact]
+        public void WithoutTheServerACardIsBookedLocallyAndUploadedLater()
+        {
+            using (var cloud = Stands.StartCloudAndSync())
+            {
+                cloud.Stop();
+                Assert.False(AppManager.CheckHeartbeat());
+
+                var result = PayAtTheTill("SerialManager_CardOut", "1000000001");
+
+                Assert.True(result.State, result.Msg);
+                Assert.False(result.IsOnline);
+                Assert.Equal(result.COR_ID, ConsumeDBM.GetConsumeOrderOff().Single().COR_ID);
+
+                cloud.Start();
+                Assert.Equal(1, AppManager.Upload());
+                Assert.Contains(result.COR_ID, File.ReadAllText(Path.Combine(cloud.DataDir, "received", "tf_consume_order_record.json")));
+                Assert.Equal(50 - 12, Balance(cloud, "A0012"));
+            }
+        }
+
+        [Fact]
+        public void TheServerRefusesABalanceTooLowAndALostCard()
+        {
+            using (var cloud = Stands.StartCloudAndSync())
+            {
+                Assert.True(AppManager.CheckHeartbeat());
+
+                var poor = PayAtTheTill("OnQrCode", "1000000002");
+                Assert.False(poor.State);
+                Assert.StartsWith("余额不足", poor.Msg);
+                Assert.Equal(3, Balance(cloud, "A0021"));
+
+                Assert.Equal("挂失卡", PayAtTheTill("OnQrCode", "1000000003").Msg);
+            }
+        }
+
+        [Fact]
+        public void AScannedWeChatCodeIsChargedOnTheServer()
+        {
+            using (var cloud = Stands.StartCloudAndSync())
+            {
+                var result = PayAtTheTill("OnQrCode", "134567890123456789");
+
+                Assert.True(result.State, result.Msg);
+                Assert.Equal(PayType.WeXin, result.PayMod);
+                Assert.Contains("134567890123456789", File.ReadAllText(Path.Combine(cloud.DataDir, "received", "scan_pay.json")));
+                Assert.Equal("2", ConsumeDBM.GetConsumeCard(result.COR_ID).Single().CCR_PAY_TYPE);
+            }
+        }
+    }
+}
