@@ -25,9 +25,9 @@ namespace POS.Core
             List<OverviewModel> overview = new List<OverviewModel>();
             // Only records with status "1" count toward the totals.
             List<tf_consume_card_record> cards = ConsumeDBM.GetConsumeCard(dtStart, dtEnd).Where(x => x.CCR_STATUS == "1").ToList();
-            // Inclusive day loop. From the 1st to the 3rd gives 3 daily rows, then one total row.
-            // Days truncates, so a partial last day adds no row unless the span reaches it.
-            for (int i = 0; i <= (dtEnd - dtStart).Days; i++)
+            // Inclusive loop over calendar days. From the 1st to the 3rd gives 3 daily rows, then
+            // one total row.
+            for (int i = 0; i <= (dtEnd.Date - dtStart.Date).Days; i++)
             {
                 //dtNow为统计日期
                 var dtNow = dtStart.AddDays(i);
@@ -37,7 +37,7 @@ namespace POS.Core
                 {
                     Date = dtNow.Date.ToDefaultDateString(),
                     CashTotal = (double)cards_day.FindAll(x => x.CCR_PAY_TYPE == "0").Sum(x => x.CCR_MONEY).Value,
-                    CardTotal = (double)cards_day.FindAll(x => x.CCR_PAY_TYPE == "1").Sum(x => x.CCR_MONEY).Value,
+                    CardTotal = (double)cards_day.FindAll(x => x.CCR_PAY_TYPE == "1" || x.CCR_PAY_TYPE == "6").Sum(x => x.CCR_MONEY).Value,
                     WeiXinTotal = (double)cards_day.FindAll(x => x.CCR_PAY_TYPE == "2").Sum(x => x.CCR_MONEY).Value,
                     AliTotal = (double)cards_day.FindAll(x => x.CCR_PAY_TYPE == "3").Sum(x => x.CCR_MONEY).Value,
                     BankCardTotal = (double)cards_day.FindAll(x => x.CCR_PAY_TYPE == "4").Sum(x => x.CCR_MONEY).Value
@@ -72,7 +72,7 @@ namespace POS.Core
             {
                 var cards_meal = cards.FindAll(x => x.MT_ID == item.MT_ID);
                 var cardList = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "0");
-                var cardvip = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "1");
+                var cardvip = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "1" || x.CCR_PAY_TYPE == "6");
                 var cardwx = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "2");
                 var cardzfb = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "3");//支付宝支付记录
                 var model = new StatisticModel
@@ -80,7 +80,7 @@ namespace POS.Core
                     Meals = item.MT_NAME,
                     MoneyTotal = (double)cards_meal.Sum(x => x.CCR_MONEY).Value,
                     OrderCount = cards_meal.Count,
-                    MemberCount = cards_meal.GroupBy(x => x.MI_ID).Count(),
+                    MemberCount = cards_meal.Where(x => !string.IsNullOrEmpty(x.MI_ID)).GroupBy(x => x.MI_ID).Count(),
                     CashTotal = (double)cardList.Sum(x => x.CCR_MONEY).Value,
                     CashCount = cardList.Count,
                     CardTotal = (double)cardvip.Sum(x => x.CCR_MONEY).Value,
@@ -139,7 +139,7 @@ namespace POS.Core
                 var model = new RetailModel
                 {
                     CI_Name = item.CI_NAME,
-                    SaleCount = details_commodity.Count(),
+                    SaleCount = details_commodity.Sum(x => int.Parse(x.CDR_NUMBER)),
                     UnitPrice = item.SALE_PRICE,
                     SaleMoneyTotal = details_commodity.Sum(x => double.Parse(x.CDR_MONEY))
                 };
