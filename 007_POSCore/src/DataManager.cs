@@ -53,8 +53,7 @@ namespace POS.Core
         /// </summary>
         public static async System.Threading.Tasks.Task SaveConfig()
         {
-            // Failures are only logged. The awaiting caller never sees an exception, so a failed
-            // save looks like success.
+            // Failures are logged and rethrown, so an awaiting caller sees that the save failed.
             await System.Threading.Tasks.Task.Run(() =>
             {
                 try
@@ -66,6 +65,7 @@ namespace POS.Core
                 catch (System.Exception e)
                 {
                     LogManager.GetCurrentClassLogger().Error(e);
+                    throw;
                 }
             });
         }

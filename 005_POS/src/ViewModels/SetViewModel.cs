@@ -134,22 +134,20 @@ namespace POS.ViewModels
         /// </summary>
         private async void ExecuteSaveCommand()
         {
-            // Only keys present in both dictionaries are compared; keys found only in the new
-            // config are never uploaded. Null values count as "" before Equals, so a null in one
-            // and "" in the other is not a change. The new value is recorded under its key.
+            // ToDictionary leaves out null values, so a key missing from the old config counts as
+            // "": a setting filled in where the cloud sent none is a change. Null values count as
+            // "" before Equals, so a null in one and "" in the other is not a change. The new value
+            // is recorded under its key.
             Dictionary<string, object> newConfig = Config.ToDictionary();
             Dictionary<string, object> oldConfig = DataCache.ConfigCould.ToDictionary();
             var changeList = new List<KeyValuePair>();
             foreach (var item in newConfig)
             {
-                if (oldConfig.ContainsKey(item.Key))
+                var newV = newConfig[item.Key];
+                oldConfig.TryGetValue(item.Key, out var oldV);
+                if (!((newV ?? "").Equals(oldV ?? "")))
                 {
-                    var newV = newConfig[item.Key];
-                    var oldV = oldConfig[item.Key];
-                    if (!((newV ?? "").Equals(oldV ?? "")))
-                    {
-                        changeList.Add(new KeyValuePair() { englishValue = item.Key, parameterValue = item.Value });
-                    }
+                    changeList.Add(new KeyValuePair() { englishValue = item.Key, parameterValue = item.Value });
                 }
             }
 
@@ -182,7 +180,7 @@ namespace POS.ViewModels
             }
             catch (Exception)
             {
-                MsgBox.ShowDialog("保存成功", "提示");
+                MsgBox.ShowDialog("保存失败", "提示");
             }
 
         }
