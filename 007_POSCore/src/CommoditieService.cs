@@ -69,9 +69,9 @@ namespace POS.Core
         /// </summary>
         public static Commoditie GetCommodity(string ci_id, CommoditieSource source, string rfid = "")
         {
-            // Queries by ci_id only. The result is tagged ERP regardless of the source argument.
+            // Queries by ci_id only; the result is tagged with the caller's source.
             var result = POS.Business.ErpCommodityDBM.GetCommodity(ci_id);
-            return DbToComm(result, CommoditieSource.ERP);
+            return DbToComm(result, source);
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace POS.Core
             // Matching uses both the pan id and the meal period, so the same pan can hold a
             // different dish in another period.
             var result = POS.Business.ErpCommodityDBM.GetCommodityOfMealChip(pan_id, mT_ID);
-            return DbToComm(result, CommoditieSource.ERP);
+            return DbToComm(result, source);
         }
     }
 }
