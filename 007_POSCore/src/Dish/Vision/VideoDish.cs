@@ -760,10 +760,10 @@ namespace POS.Core.Dish.Vision
                         d5temp = d5;
                     }
                 }
-                // If every matching item costs 0 or less, d5temp stays null and no dish is found
-                // here.
+                // If every matching item costs 0 or less, d5temp stays null and none of them is
+                // priced.
                 VideoDishInfo dish = list.Find(x => x.Active?.dish_id == d5temp?.CDR_NO);
-                dish.IsValuation = true;
+                if (dish != null) dish.IsValuation = true;
             }
         }
 
@@ -894,11 +894,12 @@ namespace POS.Core.Dish.Vision
             foreach (VideoDishInfo item in dishinfos)
             {
                 MatchInformation dish = item.Active;
-                // Location values are fractions of the image. For example, left 0.25 on a
-                // 1024-wide frame gives x = 256. DishLocation keeps the raw fractions for the
-                // area-based size lookup.
+                // Location values are fractions of the recognised crop, which is the frame less
+                // 200 px each way drawn at its top left. For example, left 0.25 on a 1024-wide
+                // frame gives x = 206. DishLocation keeps the raw fractions for the area-based
+                // size lookup.
                 RectangleF rectangle = new RectangleF(
-                    item.Location.left * bitmap.Width, item.Location.top * bitmap.Height, item.Location.width * bitmap.Width, item.Location.height * bitmap.Height);
+                    item.Location.left * (bitmap.Width - 200), item.Location.top * (bitmap.Height - 200), item.Location.width * (bitmap.Width - 200), item.Location.height * (bitmap.Height - 200));
 
                 DrawInfo drawInfo = new DrawInfo
                 {
@@ -958,7 +959,7 @@ namespace POS.Core.Dish.Vision
             {
                 MatchInformation pan = item.Active;
                 RectangleF rectangle = new RectangleF(
-                    item.Location.left * bitmap.Width, item.Location.top * bitmap.Height, item.Location.width * bitmap.Width, item.Location.height * bitmap.Height);
+                    item.Location.left * (bitmap.Width - 200), item.Location.top * (bitmap.Height - 200), item.Location.width * (bitmap.Width - 200), item.Location.height * (bitmap.Height - 200));
                 DrawInfo drawInfo = new DrawInfo
                 {
                     Image = bitmap,
@@ -978,7 +979,7 @@ namespace POS.Core.Dish.Vision
                 {
                     // A plate is mapped to a product through the current mealtime, so the same
                     // plate can show different items and prices at different times of day.
-                    tf_erp_commodity info = ErpCommodityDBM.GetCommodityOfMealChip(pan.pan_id, MealService.GetMealtimeByTime().MT_ID);
+                    tf_erp_commodity info = ErpCommodityDBM.GetCommodityOfMealChip(pan.pan_id, MealService.GetMealtimeByTime()?.MT_ID);
                     if (info == null)
                     {
                         SetErrorWarn(ref drawInfo, "未绑定商品");
@@ -1019,7 +1020,7 @@ namespace POS.Core.Dish.Vision
             {
                 MatchInformation pan = item.Active;
                 RectangleF rectangle = new RectangleF(
-                    item.Location.left * bitmap.Width, item.Location.top * bitmap.Height, item.Location.width * bitmap.Width, item.Location.height * bitmap.Height);
+                    item.Location.left * (bitmap.Width - 200), item.Location.top * (bitmap.Height - 200), item.Location.width * (bitmap.Width - 200), item.Location.height * (bitmap.Height - 200));
 
                 DrawInfo drawInfo = new DrawInfo
                 {
@@ -1039,7 +1040,7 @@ namespace POS.Core.Dish.Vision
                 }
                 else
                 {
-                    tf_erp_commodity panModel = ErpCommodityDBM.GetCommodityOfMealChip(pan.pan_id, MealService.GetMealtimeByTime().MT_ID);
+                    tf_erp_commodity panModel = ErpCommodityDBM.GetCommodityOfMealChip(pan.pan_id, MealService.GetMealtimeByTime()?.MT_ID);
                     if (panModel == null)
                     {
                         SetErrorWarn(ref drawInfo, "未绑定商品");
