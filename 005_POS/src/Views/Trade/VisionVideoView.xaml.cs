@@ -1,9 +1,9 @@
 /*
  * Live camera view of the tray where clicking a recognised dish opens a correction dialog. The
- * click is mapped to the dish whose stored rectangle, given as fractions of the frame, contains
- * it. The dish is cut out of the last recognition frame and passed to the dialog. If the user
- * confirms, the cut-out is uploaded as a base64 JPEG data URL with the chosen ID, and VideoDish is
- * told the new match. The player starts the first time the view becomes visible.
+ * click is mapped to the dish whose stored rectangle, given as fractions of the recognised crop,
+ * contains it. The dish is cut out of the last recognition frame and passed to the dialog. If
+ * the user confirms, the cut-out is uploaded as a base64 JPEG data URL with the chosen ID, and
+ * VideoDish is told the new match. The player starts the first time the view becomes visible.
  */
 using AForge.Video.DirectShow;
 using Fenlavio;
@@ -117,14 +117,16 @@ namespace POS.Views.Trade
 
         private VideoDishInfo ClickInDish(System.Drawing.Point eLoca)
         {
-            if (VideoDish.Singleton.DishInfoList == null)
+            var crop = VideoDish.Singleton.Dish_Information_Frame;
+            if (VideoDish.Singleton.DishInfoList == null || crop == null)
             {
                 return null;
             }
-            // The click is turned into a fraction of the player size to compare with the
-            // fractional dish rectangles: (320, 240) in a 640×480 player gives 0.5, 0.5.
-            double pLeft = eLoca.X / (double)vspDish.Width;
-            double pTop = eLoca.Y / (double)vspDish.Height;
+            // The player shows the whole frame, with the recognised crop (the frame less 200 px
+            // each way) at its top left, and the dish rectangles are fractions of that crop: the
+            // click (220, 140) in a 640×480 player over a 640×480 frame gives 0.5, 0.5.
+            double pLeft = eLoca.X / (double)vspDish.Width * (crop.Width + 200) / crop.Width;
+            double pTop = eLoca.Y / (double)vspDish.Height * (crop.Height + 200) / crop.Height;
             foreach (VideoDishInfo item in VideoDish.Singleton.DishInfoList)
             {
                 // Edges count as inside, and where rectangles overlap, the first dish in the list
