@@ -1,5 +1,6 @@
 /*
- * Food edit dialog with an empty layout grid; its code-behind only loads that markup.
+ * Food edit dialog: the dish image, the candidate lists and the confirm and cancel buttons of
+ * FoodEditViewModel; its code-behind only loads that markup.
  */
 using POS.Windows;
 using System.Windows.Controls;
