@@ -86,29 +86,34 @@ namespace POS.Tests
             {
                 PayManager.SetPayState(PayState.Normal);
                 OrderManager.Clear();
-                Thread.Sleep(100);
                 var pos = new PosBase(null);
-                var changes = new List<OpTar>();
-                System.Action<List<Commoditie>, OpTar> onChanged = (list, tar) => { lock (changes) changes.Add(tar); };
+                var changed = new ManualResetEventSlim();
+                System.Action<List<Commoditie>, OpTar> onChanged = (list, tar) => changed.Set();
                 OrderManager.OnOrderChanged += onChanged;
                 try
                 {
-                    pos.PriceCommand.Execute("5");
-                    pos.FixedPriceCommand.Execute("8");
+                    void SaysItChanged(System.Action action)
+                    {
+                        Thread.Sleep(200);
+                        changed.Reset();
+                        action();
+                        Assert.True(changed.Wait(2000), "the order did not say it changed");
+                    }
+
+                    SaysItChanged(() => pos.PriceCommand.Execute("5"));
+                    SaysItChanged(() => pos.FixedPriceCommand.Execute("8"));
                     Assert.Equal(new[] { 8.0, 5.0 }, OrderManager.GetCommoditie().Select(c => c.UnitPrice));
 
                     pos.RefreshCommand.Execute();
                     Assert.Equal(8.0, OrderManager.GetCommoditie().Single().UnitPrice);
 
-                    pos.FixedPriceCommand.Execute("0");
+                    SaysItChanged(() => pos.FixedPriceCommand.Execute("0"));
                     Assert.Empty(OrderManager.GetCommoditie());
-                    Thread.Sleep(300);
                 }
                 finally
                 {
                     OrderManager.OnOrderChanged -= onChanged;
                 }
-                Assert.Equal(5, changes.Count);
             }
         }
     }

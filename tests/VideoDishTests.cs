@@ -49,6 +49,10 @@ namespace POS.Tests
             DataCache.ConfigCould.CI_CAMERA_INDEX = "0";
             PayManager.SetPayState(PayState.Normal);
             OrderManager.Clear();
+            // As the till's refresh leaves them for a new tray (a payment freezes the last frame).
+            VideoDish.IsUse = true;
+            VideoDish.IsShowLastFrame = false;
+            VideoDish.IsUse_OnlyState = false;
             VideoDish.Singleton.SetDish5List(CommoditieManager.GetCommodityByMeal()?.FindAll(x => x.FoodType == 5));
             VideoDish.Singleton.DishInfoChanged += DishInfoChanged;
         }

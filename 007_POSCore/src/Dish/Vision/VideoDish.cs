@@ -636,7 +636,7 @@ namespace POS.Core.Dish.Vision
             // Previous ids are kept first in their old order. Null ids and the PRICING id are
             // dropped from this ordering. Each kept id consumes one matching new id, and the
             // remaining new ids follow.
-            oldids.RemoveAll(x => x == null || x == DataCache.StoreConfig.PRICING);
+            oldids.RemoveAll(x => x == null || x == DataCache.StoreConfig?.PRICING);
             List<string> ids_all = new List<string>();
             foreach (var item in oldids)
             {
