@@ -62,19 +62,19 @@ namespace POS.Core.Serial
                 {
                     if (ff == FindFlag.FoundIt)
                     {
-                        // Frames are sent as the UTF-8 bytes of these hex strings, and replies are
-                        // compared as text.
-                        Send("5507D10000000000D8");
+                        // Frames are sent as the bytes these hex strings name, and replies are
+                        // compared as hex text.
+                        Send("5507D10000000000D8".Split(2).Select(h => Convert.ToByte(h, 16)).ToArray());
                     }
                     else
                     {
-                        Send("5503D000D3");
+                        Send("5503D000D3".Split(2).Select(h => Convert.ToByte(h, 16)).ToArray());
                     }
 
                     await Task.Delay(200);
 
                     #region [ 处理数据 ]
-                    var readStr = ReadBuffer().ToString(Encoding.UTF8);
+                    var readStr = ReadBuffer().ToHexString("");
 
                     if (readStr == "AAFF010001")
                     {
