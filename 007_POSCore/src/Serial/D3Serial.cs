@@ -49,8 +49,8 @@ namespace POS.Core.Serial
 
         /// <summary>
         /// Polls every 200 ms. It sends the detect frame until the reader reports a card, then
-        /// sends the read frame. The loop has no exit, so it keeps running even after the port is
-        /// closed.
+        /// sends the read frame; a card read is reported once, until the reader reports no card.
+        /// The loop has no exit, so it keeps running even after the port is closed.
         /// </summary>
         private void ReadCard()
         {
@@ -82,7 +82,7 @@ namespace POS.Core.Serial
                     }
                     else if (readStr == "AA0002040006")
                     {
-                        ff = FindFlag.FoundIt;
+                        ff = ff == FindFlag.Readed ? ff : FindFlag.FoundIt;
                     }
                     else if (readStr.Length == 16)
                     {
