@@ -50,7 +50,7 @@ namespace POS.Core.Serial
         /// <summary>
         /// Polls every 200 ms. It sends the detect frame until the reader reports a card, then
         /// sends the read frame; a card read is reported once, until the reader reports no card.
-        /// The loop has no exit, so it keeps running even after the port is closed.
+        /// The loop ends when the port is closed.
         /// </summary>
         private void ReadCard()
         {
@@ -58,7 +58,7 @@ namespace POS.Core.Serial
             Task.Run(async () =>
             {
                 FindFlag ff = FindFlag.NotFound;
-                while (true)
+                while (IsOpen)
                 {
                     if (ff == FindFlag.FoundIt)
                     {
