@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Text;
 using Fenvitia.Machine;
+using POS.Common;
 using POS.Common.Extensions;
 using POS.Common.Security.Cryptography;
 
@@ -9,6 +10,11 @@ namespace Fenvitia.FuFen
 {
     public class FuFenService
     {
+        /// <summary>
+        /// The points service's address: pointsUrl in pos.ini, else the fixed host.
+        /// </summary>
+        public static string BaseUri { get; set; } = INI.Read("pointsUrl") ?? "http://points.example/";
+
         /// <summary>
         /// 积分扣减
         /// </summary>
@@ -37,7 +43,7 @@ namespace Fenvitia.FuFen
         {
             HttpClient http = new HttpClient
             {
-                BaseAddress = new Uri("http://points.example/")
+                BaseAddress = new Uri(BaseUri)
             };
             return http;
         }
