@@ -16,7 +16,7 @@ namespace Fenvitia.Machine
         {
             Load();
         }
-        static string ConfigFileName = "fenvitia.json";
+        static string ConfigFileName = Path.Combine(POS.Common.FileAndFolderConstants.BaseDirectory, "fenvitia.json");
 
         /// <summary>
         /// 指定商户号,这个必须要指定，一个APP只接受一个POS机的服务器响应
