@@ -1,0 +1,78 @@
+using Fenvitia.FuFen;
+using Fenvitia.Machine;
+using Newtonsoft.Json.Linq;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace POS.Tests
+{
+    public class FenvitiaTests
+    {
+        static DeductionDto Dto(string payOrderNo, string userAccount, decimal payMoney) => new DeductionDto
+        {
+            payOrderNo = payOrderNo,
+            userAccount = userAccount,
+            accountType = "1",
+            payMoney = payMoney,
+            payTime = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
+        };
+
+        static decimal Points(PointsServer.Server points, string account) =>
+            (decimal)JObject.Parse(File.ReadAllText(Path.Combine(points.DataDir, "points.json")))["accounts"][account];
+
+        [Fact]
+        public void DeductionLowersThePointsByTheAmountAndRefusesOnePastTheBalance()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            using (var points = new PointsServer.Server { Quiet = true })
+            {
+                points.Start(port, Stands.CopySeed("PointsServer"));
+                FuFenService.BaseUri = points.BaseUrl;
+
+                var res = FuFenService.Deduction(Dto("P0001", "13900000002", 12.00m));
+                Assert.True(res.status, res.msg);
+                Assert.Equal(12.00m, res.realFee);
+                Assert.Equal(8.50m, res.lastFee);
+                Assert.Equal(8.50m, Points(points, "13900000002"));
+
+                res = FuFenService.Deduction(Dto("P0002", "13900000002", 12.00m));
+                Assert.False(res.status);
+                Assert.Equal(8.50m, Points(points, "13900000002"));
+            }
+        }
+
+        [Fact]
+        public void FenvitiaJsonIsLoadedAndSavedBesideTheProgramWhateverTheWorkingFolder()
+        {
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fenvitia.json");
+            var shipped = File.ReadAllText(file);
+            var cwd = Environment.CurrentDirectory;
+            var elsewhere = Path.Combine(Path.GetTempPath(), "pos-tests", "cwd-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(elsewhere);
+            Environment.CurrentDirectory = elsewhere;
+            try
+            {
+                FenvitiaConfig.Load();
+                Assert.Equal((string)JObject.Parse(shipped)["RSA_Public_Key"], FenvitiaConfig.fenvitiaConfig.RSA_Public_Key);
+
+                FenvitiaConfig.AddRecentTeps("T9");
+                FenvitiaConfig.Load();
+                Assert.Equal(new[] { "T9" }, FenvitiaConfig.fenvitiaConfig.RecentTepsIds);
+                Assert.Contains("\"T9\"", File.ReadAllText(file));
+                Assert.False(File.Exists(Path.Combine(elsewhere, "fenvitia.json")));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+                File.WriteAllText(file, shipped);
+                FenvitiaConfig.Load();
+            }
+        }
+    }
+}
