@@ -49,8 +49,8 @@ namespace POS.Core.Serial
 
         /// <summary>
         /// Polls every 200 ms. It sends the detect frame until the reader reports a card, then
-        /// sends the read frame. The loop has no exit, so it keeps running even after the port is
-        /// closed.
+        /// sends the read frame; a card read is reported once, until the reader reports no card.
+        /// The loop ends when the port is closed.
         /// </summary>
         private void ReadCard()
         {
@@ -58,23 +58,23 @@ namespace POS.Core.Serial
             Task.Run(async () =>
             {
                 FindFlag ff = FindFlag.NotFound;
-                while (true)
+                while (IsOpen)
                 {
                     if (ff == FindFlag.FoundIt)
                     {
-                        // Frames are sent as the UTF-8 bytes of these hex strings, and replies are
-                        // compared as text.
-                        Send("5507D10000000000D8");
+                        // Frames are sent as the bytes these hex strings name, and replies are
+                        // compared as hex text.
+                        Send("5507D10000000000D8".Split(2).Select(h => Convert.ToByte(h, 16)).ToArray());
                     }
                     else
                     {
-                        Send("5503D000D3");
+                        Send("5503D000D3".Split(2).Select(h => Convert.ToByte(h, 16)).ToArray());
                     }
 
                     await Task.Delay(200);
 
                     #region [ 处理数据 ]
-                    var readStr = ReadBuffer().ToString(Encoding.UTF8);
+                    var readStr = ReadBuffer().ToHexString("");
 
                     if (readStr == "AAFF010001")
                     {
@@ -82,7 +82,7 @@ namespace POS.Core.Serial
                     }
                     else if (readStr == "AA0002040006")
                     {
-                        ff = FindFlag.FoundIt;
+                        ff = ff == FindFlag.Readed ? ff : FindFlag.FoundIt;
                     }
                     else if (readStr.Length == 16)
                     {
