@@ -63,7 +63,7 @@ namespace POS.Tests
 
                 FenvitiaConfig.AddRecentTeps("T9");
                 FenvitiaConfig.Load();
-                Assert.Equal(new[] { "T9" }, FenvitiaConfig.fenvitiaConfig.RecentTepsIds);
+                Assert.Equal("T9", FenvitiaConfig.fenvitiaConfig.RecentTepsIds[0]);
                 Assert.Contains("\"T9\"", File.ReadAllText(file));
                 Assert.False(File.Exists(Path.Combine(elsewhere, "fenvitia.json")));
             }

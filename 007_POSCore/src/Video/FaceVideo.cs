@@ -298,38 +298,45 @@ namespace POS.Core.Video
                 return;
             }
             float MaxSimilarity = 0f;
-            foreach (var item in DataCache.FaceList)
+            tf_face item = null;
+            foreach (var face in DataCache.FaceList)
             {
-                // The similarity is written into MaxSimilarity by each compare, so it holds the
-                // latest score, not the highest, and the first member over the threshold wins.
-                var result = ASFFunctions.ASFFaceFeatureCompare(pVideoRGBImageEngine, feature, ByteToFace(item.SDK_Face), ref MaxSimilarity);
-
-                // The SDK score is 0 to 1 while the configured threshold is a percentage; 0.82
-                // against a setting of 80 passes.
-                if (MaxSimilarity * 100 >= DataCache.ConfigCould.FaceSimilarity)
+                // The member with the highest score is the match.
+                float similarity = 0f;
+                var faceFeature = ByteToFace(face.SDK_Face);
+                var result = ASFFunctions.ASFFaceFeatureCompare(pVideoRGBImageEngine, feature, faceFeature, ref similarity);
+                FreeFace(faceFeature);
+                if (similarity > MaxSimilarity)
                 {
-                    FeFaceFail.Reset();
-                    // Matching the same member again inside the FaceIE interval is reported as a
-                    // risk-control refusal instead of a second success.
-                    if (Last_MI_ID == item.MI_ID && !FaceIE.IsCanExe)
-                    {
-                        FaceCheckedInvokeAsyncError("人脸识别风控");
-                    }
-                    else
-                    {
-                        Last_MI_ID = item.MI_ID;
-                        // A success restarts the interval so the next repeat of this member is
-                        // measured from now.
-                        FaceIE.Clear();
-                        FaceCheckedInvokeAsync(new FaceCheckedArgs
-                        {
-                            State = true,
-                            MI_ID = Last_MI_ID,
-                            Msg = "成功"
-                        });
-                    }
-                    return;
+                    MaxSimilarity = similarity;
+                    item = face;
                 }
+            }
+            // The SDK score is 0 to 1 while the configured threshold is a percentage; 0.82
+            // against a setting of 80 passes.
+            if (MaxSimilarity * 100 >= DataCache.ConfigCould.FaceSimilarity)
+            {
+                FeFaceFail.Reset();
+                // Matching the same member again inside the FaceIE interval is reported as a
+                // risk-control refusal instead of a second success.
+                if (Last_MI_ID == item.MI_ID && !FaceIE.IsCanExe)
+                {
+                    FaceCheckedInvokeAsyncError("人脸识别风控");
+                }
+                else
+                {
+                    Last_MI_ID = item.MI_ID;
+                    // A success restarts the interval so the next repeat of this member is
+                    // measured from now.
+                    FaceIE.Clear();
+                    FaceCheckedInvokeAsync(new FaceCheckedArgs
+                    {
+                        State = true,
+                        MI_ID = Last_MI_ID,
+                        Msg = "成功"
+                    });
+                }
+                return;
             }
             FeFaceFail.Accumulation();
             if (FeFaceFail.IsCanExe)
@@ -386,10 +393,9 @@ namespace POS.Core.Video
         private float threshold = 0.7f;
         public void InitEngines()
         {
-            // The flag is set before activation, so a failed or skipped activation is not retried
-            // on later Init calls.
+            // The flag is set once the engines are made, so an activation skipped for want of keys
+            // is tried again on the next Init.
             if (EnginesIsLoaded) return;
-            EnginesIsLoaded = true;
             string appid = DataCache.ConfigCould.arc_appid;
             string sdkKey64 = DataCache.ConfigCould.arc_sdkkey64;
             string sdkKey32 = DataCache.ConfigCould.arc_sdkkey32;
@@ -441,6 +447,7 @@ namespace POS.Core.Video
             retCode = ASFFunctions.ASFInitEngine(detectMode, ASF_OrientPriority.ASF_OP_0_ONLY, 16, detectFaceMaxNum, combinedMask, ref pVideoIRImageEngine);
 
             Console.WriteLine("InitVideoEngine Result:" + retCode);
+            EnginesIsLoaded = true;
             FaceIconChanged?.Invoke(1, "成功");
         }
         /// <summary>
@@ -537,6 +544,7 @@ namespace POS.Core.Video
                 return null;
             }
             int MaxArea = 0;
+            ASF_SingleFaceInfo singleFaceInfo = new ASF_SingleFaceInfo();
             for (int i = 0; i < multiFaceInfo.faceNum; i++)
             {
                 MRECT rect = MemoryUtil.PtrToStructure<MRECT>(multiFaceInfo.faceRects + MemoryUtil.SizeOf<MRECT>() * i);
@@ -545,13 +553,12 @@ namespace POS.Core.Video
                 if (width * height > MaxArea)
                 {
                     MaxArea = width * height;
+                    singleFaceInfo.faceRect = rect;
                 }
             }
             //特征提取
             DateTime dateTime = DateTime.Now;
-            ASF_SingleFaceInfo singleFaceInfo = new ASF_SingleFaceInfo();
-            // Extraction picks its face through singleFaceInfo, which is left empty here; the
-            // largest-area loop above does not feed it.
+            // Extraction takes the largest face found above.
             IntPtr FaceFeaturePtr = ArcSoftFace.Utils.FaceUtil.ExtractFeature(pImageEngine, image1, ref singleFaceInfo);
             return FaceToByte(FaceFeaturePtr);
         }
@@ -574,6 +581,15 @@ namespace POS.Core.Video
                 MemoryUtil.StructureToPtr(detectedFaces0Feature, features);
             }
             return features;
+        }
+        /// <summary>
+        /// Frees both blocks that ByteToFace allocated.
+        /// </summary>
+        private void FreeFace(IntPtr features)
+        {
+            if (features == IntPtr.Zero) return;
+            MemoryUtil.Free(MemoryUtil.PtrToStructure<ASF_FaceFeature>(features).feature);
+            MemoryUtil.Free(features);
         }
         private byte[] FaceToByte(IntPtr obj)
         {

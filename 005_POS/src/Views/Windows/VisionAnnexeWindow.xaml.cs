@@ -2,8 +2,8 @@
  * Shows a live dish camera feed next to a label that reports failed face checks. The constructor
  * sets a VisionAnnexeViewModel as the data context and subscribes to
  * FaceVideo.Singleton.FaceChecked. The window's visibility drives the cameras. Showing it
- * initialises VideoDish and starts vspDish. Hiding it disposes the face video, then stops and
- * detaches the dish player, so each show starts the feed again.
+ * initialises VideoDish and FaceVideo and starts vspDish and vspFace. Hiding it disposes the face
+ * video, then stops and detaches the dish player, so each show starts the feed again.
  */
 using AForge.Video.DirectShow;
 using POS.Core.EventArg;
@@ -75,6 +75,9 @@ namespace POS.Views.Windows
                 Core.Dish.Vision.VideoDish.Singleton.Init();
                 vspDish.VideoSource = Core.Dish.Vision.VideoDish.VideoCaptureDevice ;
                 vspDish.Start();
+                FaceVideo.Singleton.Init();
+                vspFace.VideoSource = FaceVideo.VideoCaptureDevice;
+                vspFace.Start();
             }
             else
             {

@@ -87,8 +87,8 @@ namespace POS.Core.Face.FaceMachine
             Logger.Info($"人脸机-监听启动: RemoteIP={RemoteIP}, RemoteHeartPort={RemoteHeartPort}, RemoteDataPort={RemoteDataPort}");
             Logger.Info($"人脸机-监听启动: LocalHeartPort={heartPort}, LocalDataPort={dataPort}");
 
-            // Listener creates a new token source each time without cancelling the old one, so
-            // call it only once per instance.
+            // Listens once per instance; a second call would bind the same ports again.
+            if (TokenSource != null) return;
             TokenSource = new CancellationTokenSource();
             Task heart = HeartListener(LocalHeartPort);
             Task data = DataListener(LocalDataPort);
@@ -166,9 +166,7 @@ namespace POS.Core.Face.FaceMachine
                         int bytesRead = netstream.Read(recBytes, 0, recBytes.Length);
                         // A read of 0 bytes means the peer closed the connection.
                         if (bytesRead <= 0) break;
-                        // Received with the system default encoding, while replies are sent as
-                        // UTF-8.
-                        string reqData = Encoding.Default.GetString(recBytes.Take(bytesRead).ToArray());
+                        string reqData = Encoding.UTF8.GetString(recBytes.Take(bytesRead).ToArray());
                         Logger.Info("人脸机-心跳 ↓ " + reqData);
                         // A read without EndStr is logged and dropped, not kept, so a message
                         // split across two reads is lost.
@@ -180,7 +178,7 @@ namespace POS.Core.Face.FaceMachine
                         var heart = reqData.FromJson<FM_Res_Heart>();
                         if (heart != null)
                         {
-                            string json  = "{\"code\":\"0000\",\"message\":\"success\"}";
+                            string json  = "{\"code\":\"0000\",\"message\":\"success\"}" + EndStr;
                             byte[] send = System.Text.Encoding.UTF8.GetBytes(json);
                             netstream.Write(send, 0, send.Length);
                             FaceIconChanged?.Invoke(1, "正常");
@@ -270,7 +268,7 @@ namespace POS.Core.Face.FaceMachine
                         byte[] recBytes = new byte[client.ReceiveBufferSize];
                         System.Net.Sockets.NetworkStream netstream = client.GetStream();
                         int bytesRead = netstream.Read(recBytes, 0, recBytes.Length);
-                        string reqData = Encoding.Default.GetString(recBytes.Take(bytesRead).ToArray());
+                        string reqData = Encoding.UTF8.GetString(recBytes.Take(bytesRead).ToArray());
                         Logger.Info("人脸机-数据 ↓ " + reqData);
                         // An empty read ends the connection here, since no bytesRead check comes
                         // first.
@@ -280,9 +278,9 @@ namespace POS.Core.Face.FaceMachine
                             continue;
                         reqData = reqData.Replace(EndStr, "");
                         FM_Res_Pay res_ = default;
-                        // Only text that parses as FM_Res_Pay reaches PayCallback; other text is
-                        // ignored without an error.
-                        if (reqData.TryFromJson(out res_))
+                        // Only a pay/face request reaches PayCallback; other text is ignored without
+                        // an error.
+                        if (reqData.TryFromJson(out res_) && res_?.method == "pay/face")
                         {
                             Logger.Info($"人脸机-收到支付结果: person_no={res_?.person_no}");
                             PayCallback?.Invoke(res_);
