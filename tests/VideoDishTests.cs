@@ -6,9 +6,11 @@ using POS.Common.Extensions;
 using POS.Core;
 using POS.Core.Dish;
 using POS.Core.Dish.Vision;
+using POS.Core.EventArg;
 using POS.Core.Order;
 using POS.Core.Pay;
 using POS.Core.Sync;
+using POS.Core.Video;
 using POS.Data.Cache;
 using POS.Data.DB;
 using POS.Data.Entity;
@@ -18,6 +20,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -173,6 +176,48 @@ namespace POS.Tests
             VideoDish.Singleton.SetDishInfoList(dishes);
 
             Assert.True(changed.WaitOne(0));
+        }
+
+        /// <summary>
+        /// Raises FaceChecked as FaceVideo does on a match (or a failed check) and waits for the
+        /// member's nutrition that NutritionManager loads for it.
+        /// </summary>
+        static void FaceChecked(bool state, string miId)
+        {
+            var loaded = new ManualResetEventSlim();
+            Action<IngestionInfoArgs> onLoaded = a => loaded.Set();
+            NutritionManager.IngestionInfoChanged += onLoaded;
+            try
+            {
+                var raise = (Action<object, FaceCheckedArgs>)typeof(FaceVideo).GetField("FaceChecked", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(FaceVideo.Singleton);
+                raise(FaceVideo.Singleton, new FaceCheckedArgs { State = state, MI_ID = miId });
+                Assert.True(loaded.Wait(10000), "no IngestionInfoChanged");
+            }
+            finally
+            {
+                NutritionManager.IngestionInfoChanged -= onLoaded;
+            }
+        }
+
+        [Fact]
+        public void AFaceMatchMarksTheMembersForbiddenDish()
+        {
+            var dishes = Recognise("tray_dishes.png");
+            // 李四 (M002) forbids 1001 and 1005.
+            FaceChecked(true, "M002");
+            try
+            {
+                Thread.Sleep(500);
+                var frame = Interlocked.Exchange(ref lastFrame, null);
+                Color Box(VideoDishInfo dish) => frame.GetPixel((int)Math.Round(dish.Location.left * (frame.Width - 200)),
+                    (int)Math.Round((dish.Location.top + dish.Location.height / 2) * (frame.Height - 200)));
+                Assert.Equal(Color.FromArgb(247, 49, 49).ToArgb(), Box(dishes[0]).ToArgb());
+                Assert.Equal(Color.FromArgb(0, 63, 165).ToArgb(), Box(dishes[1]).ToArgb());
+            }
+            finally
+            {
+                FaceChecked(false, null);
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using POS.Core.Dish.Vision;
 using POS.Core.EventArg;
+using POS.Core.Order;
 using POS.Core.Video;
 using POS.Data.Cache;
 using POS.Data.Entity;
@@ -29,6 +30,7 @@ namespace POS.Core
                 if (args.State)
                 {
                     if (VideoDish.Singleton.DishInfoList == null) return;
+                    GetIngestionInfoAsync(args.MI_ID, OrderManager.GetCommoditie().ToList());
                 }
                 else
                 {
