@@ -42,6 +42,8 @@ namespace POS.ViewModels.Windows
             // for its whole lifetime.
             FaceVideo.Singleton.FaceChecked += Singleton_FaceChecked;
             VideoDish.Singleton.DishStateChanged += Singleton_DishStateChanged;
+            VideoDish.Singleton.TipsChanged += Singleton_TipsChanged;
+            NutritionManager.IngestionInfoChanged += NutritionManager_IngestionInfoChanged;
             SerialManager.CardOut += SerialManager_CardOut;
             AppManager.DebugChanged += AppManager_DebugChanged;
 
@@ -481,9 +483,10 @@ namespace POS.ViewModels.Windows
                 case PayState.Paid:
                     IsShowUser = true;
                     // Paid resets FaceVideo's face interval and shows the member panel with the
-                    // done label.
+                    // done label, which counts down to a fresh checkout.
                     FaceVideo.Singleton.FaceIntervalReset();
                     BackText = "完成";
+                    AutoInit("完成", PayState.Paid);
                     break;
                 case PayState.Fail:
                     BackText = "重试";
