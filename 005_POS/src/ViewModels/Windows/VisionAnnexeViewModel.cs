@@ -514,7 +514,7 @@ namespace POS.ViewModels.Windows
                 {
                     LoadNutritionDetails("0661798336");
                 }
-                else LoadNutritionDetails(result.FenvitiaMember.MI_ID);
+                else LoadNutritionDetails(result.MI_ID);
             }
         }
 
@@ -623,8 +623,8 @@ namespace POS.ViewModels.Windows
 
         private async Task ShowDishDetails(ZennedexDetailsResp resp, string miid = "")
         {
-            // A null response clears the panel instead of showing stale figures.
-            if (resp == null)
+            // A response without nutrition clears the panel instead of showing stale figures.
+            if (resp?.nutritionInfo == null)
             {
                 await UnShowDishDetails();
                 return;
@@ -707,11 +707,12 @@ namespace POS.ViewModels.Windows
             var mem = FaceManager.GetMember(MI_ID);
             // When FaceManager has no record, the previous Member is kept unchanged.
             if (mem == null) return;
-            Member = Member.Parse(mem);
-            // The member's face image path and the balance from AccountManager are filled in after
-            // parsing.
-            Member.HeadImg = Common.FileAndFolderConstants.GetFacePath(MI_ID);
-            Member.Surplus = AccountManager.GetMoney(MI_ID);
+            var member = Member.Parse(mem);
+            // The member's face image path and the balance from AccountManager are filled in before
+            // the member is shown, as Member raises no change of its own.
+            member.HeadImg = Common.FileAndFolderConstants.GetFacePath(MI_ID);
+            member.Surplus = AccountManager.GetMoney(MI_ID);
+            Member = member;
         }
 
         internal override void SetFenvitiaMemberInfo(FenvitiaMember member)
