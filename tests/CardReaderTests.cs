@@ -97,8 +97,7 @@ namespace POS.Tests
 
             public D3Stand(uint card)
             {
-                var name = Path.Combine(Path.GetTempPath(), "pos-tests", "d3-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(Path.GetDirectoryName(name));
+                var name = Path.Combine(Stands.TempDir("d3"), "tty");
                 readerEnd = name + "-reader";
                 posEnd = name + "-pos";
                 socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={readerEnd} pty,raw,echo=0,link={posEnd}") { UseShellExecute = false });

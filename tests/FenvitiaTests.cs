@@ -3,8 +3,6 @@ using Fenvitia.Machine;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace POS.Tests
@@ -26,10 +24,7 @@ namespace POS.Tests
         [Fact]
         public void DeductionLowersThePointsByTheAmountAndRefusesOnePastTheBalance()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = Stands.FreePort();
             using (var points = new PointsServer.Server { Quiet = true })
             {
                 points.Start(port, Stands.CopySeed("PointsServer"));
@@ -53,8 +48,7 @@ namespace POS.Tests
             var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fenvitia.json");
             var shipped = File.ReadAllText(file);
             var cwd = Environment.CurrentDirectory;
-            var elsewhere = Path.Combine(Path.GetTempPath(), "pos-tests", "cwd-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(elsewhere);
+            var elsewhere = Stands.TempDir("cwd");
             Environment.CurrentDirectory = elsewhere;
             try
             {

@@ -14,10 +14,43 @@ namespace POS.Tests
     {
         public static string RepoDir { get; } = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
 
+        /// <summary>
+        /// A new folder of its own under the temp folder.
+        /// </summary>
+        public static string TempDir(string prefix)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "pos-tests", prefix + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// A TCP port on 127.0.0.1 that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Makes the image the only camera of the AForge stand-in, which plays it in a loop.
+        /// </summary>
+        public static void PlayAsCamera(string image)
+        {
+            var camera = Path.Combine(TempDir("cameras"), "0");
+            Directory.CreateDirectory(camera);
+            File.Copy(image, Path.Combine(camera, Path.GetFileName(image)));
+            Environment.SetEnvironmentVariable("AFORGE_CAMERAS", Path.GetDirectoryName(camera));
+        }
+
         public static string CopySeed(string stub)
         {
             var source = Path.Combine(RepoDir, "stubs", stub, "data");
-            var target = Path.Combine(Path.GetTempPath(), "pos-tests", stub + "-" + Guid.NewGuid().ToString("N"));
+            var target = TempDir(stub);
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
                 var to = Path.Combine(target, file.Substring(source.Length + 1));

@@ -88,10 +88,7 @@ namespace POS.Tests
         /// </summary>
         List<VideoDishInfo> Recognise(string tray)
         {
-            var cameras = Path.Combine(Path.GetTempPath(), "pos-tests", "cameras-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(cameras, "dish"));
-            File.Copy(Path.Combine(ai.DataDir, tray), Path.Combine(cameras, "dish", tray));
-            Environment.SetEnvironmentVariable("AFORGE_CAMERAS", cameras);
+            Stands.PlayAsCamera(Path.Combine(ai.DataDir, tray));
 
             VideoDish.Singleton.Init();
             camera = VideoDish.VideoCaptureDevice;

@@ -48,6 +48,11 @@ namespace POS.Core.Serial
         }
 
         /// <summary>
+        /// The bytes a frame's hex text names.
+        /// </summary>
+        private static byte[] Frame(string hex) => hex.Split(2).Select(h => Convert.ToByte(h, 16)).ToArray();
+
+        /// <summary>
         /// Polls every 200 ms. It sends the detect frame until the reader reports a card, then
         /// sends the read frame; a card read is reported once, until the reader reports no card.
         /// The loop ends when the port is closed.
@@ -64,11 +69,11 @@ namespace POS.Core.Serial
                     {
                         // Frames are sent as the bytes these hex strings name, and replies are
                         // compared as hex text.
-                        Send("5507D10000000000D8".Split(2).Select(h => Convert.ToByte(h, 16)).ToArray());
+                        Send(Frame("5507D10000000000D8"));
                     }
                     else
                     {
-                        Send("5503D000D3".Split(2).Select(h => Convert.ToByte(h, 16)).ToArray());
+                        Send(Frame("5503D000D3"));
                     }
 
                     await Task.Delay(200);
