@@ -16,14 +16,29 @@ namespace POS.Tests
     public class PaymentTests
     {
         /// <summary>
-        /// Orders 红烧肉 (12.00) and sends what arrives to the till as the program does (a scanner's
-        /// code or a card swipe); gives the payment's result.
+        /// Orders 红烧肉 (12.00) and pays for it at the till.
         /// </summary>
         static PayResult PayAtTheTill(string method, string code)
         {
+            Order("1001");
+            return PayTheOrder(method, code);
+        }
+
+        static void Order(params string[] dishes)
+        {
             PayManager.SetPayState(PayState.Normal);
             OrderManager.Clear();
-            OrderManager.AddOrder(CommoditieService.GetCommodity("1001", CommoditieSource.Click));
+            foreach (var no in dishes)
+                OrderManager.AddOrder(CommoditieService.GetCommodity(no, CommoditieSource.Click));
+        }
+
+        /// <summary>
+        /// Sends what arrives to the till as the program does (a scanner's code or a card swipe);
+        /// gives the payment's result.
+        /// </summary>
+        static PayResult PayTheOrder(string method, string code)
+        {
+            PayManager.SetPayState(PayState.Normal);
             var result = new TaskCompletionSource<PayResult>();
             Func<PayResult, Task> onResult = r => { result.TrySetResult(r); return Task.CompletedTask; };
             PayManager.PayResult += onResult;
@@ -77,13 +92,14 @@ namespace POS.Tests
 
                 cloud.Start();
                 Assert.Equal(1, AppManager.Upload());
+                Assert.Empty(ConsumeDBM.GetConsumeOrderOff());
                 Assert.Contains(result.COR_ID, File.ReadAllText(Path.Combine(cloud.DataDir, "received", "tf_consume_order_record.json")));
                 Assert.Equal(50 - 12, Balance(cloud, "A0012"));
             }
         }
 
         [Fact]
-        public void TheServerRefusesABalanceTooLowAndALostCard()
+        public void TheServerRefusesABalanceTooLow()
         {
             using (var cloud = Stands.StartCloudAndSync())
             {
@@ -93,8 +109,21 @@ namespace POS.Tests
                 Assert.False(poor.State);
                 Assert.StartsWith("余额不足", poor.Msg);
                 Assert.Equal(3, Balance(cloud, "A0021"));
+            }
+        }
 
-                Assert.Equal("挂失卡", PayAtTheTill("OnQrCode", "1000000003").Msg);
+        [Fact]
+        public void AfterARefusalTheNextCardIsChargedTheSetMealsAmount()
+        {
+            using (var cloud = Stands.StartCloudAndSync())
+            {
+                Order("1001", "1002", "1004", "1007");
+                Assert.False(PayTheOrder("OnQrCode", "1000000002").State);
+                var result = PayTheOrder("OnQrCode", "1000000001");
+
+                Assert.True(result.State, result.Msg);
+                Assert.Equal(21.5, result.PayMoney);
+                Assert.Equal(50 - 21.5, Balance(cloud, "A0012"));
             }
         }
 

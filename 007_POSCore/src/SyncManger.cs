@@ -39,7 +39,7 @@ namespace POS.Core
         /// <returns></returns>
         public static Task SyncStart()
         {
-            SyncIconChanged?.Invoke(2, "正在同步");
+            SyncIconChanged?.Invoke(1, "正在同步");
             return Task.Run(() =>
             {
                 try
@@ -54,6 +54,7 @@ namespace POS.Core
                         SyncPar?.Invoke(i + 1, tables.Count);
                         SyncTable(tables[i]);
                     }
+                    FileOut.Out();
                     GetFaceToDB();
                     DataManager.Init(); //更新本地缓存
                 }
@@ -63,7 +64,7 @@ namespace POS.Core
                 }
                 finally
                 {
-                    SyncIconChanged?.Invoke(1, "就绪");
+                    SyncIconChanged?.Invoke(2, "就绪");
                 }
             });
         }

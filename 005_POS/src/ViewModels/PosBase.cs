@@ -433,13 +433,15 @@ namespace POS.ViewModels
             if (args.Commodities.IsNullOrZero())
                 return;
 
-            // If the commodity prices do not add up to PayMoney, one balancing line is appended.
+            // If the commodity prices do not add up to PayMoney, one balancing line is appended
+            // to a copy of the list, so it belongs to this payment and not to the order.
             // For example, PayMoney 15 and a commodity sum of 14.5 add a "差价商品" line with
             // UnitPrice 0.5. A negative difference gives a negative line.
             double money = OrderManager.CommPriceAdd(args.Commodities, false);
             if (money != args.PayMoney)
             {
                 double diff = args.PayMoney - money;
+                args.Commodities = new List<Commoditie>(args.Commodities);
                 args.Commodities.Add(new Commoditie(CommoditieSource.KeyboardPriceAdd)
                 {
                     CDR_NO = "0",

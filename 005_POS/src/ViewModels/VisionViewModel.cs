@@ -146,8 +146,6 @@ namespace POS.ViewModels
                 {
                     if (!t.IsCanceled)
                     {
-                        // Leaves the success state first, which refresh otherwise keeps.
-                        PayManager.SetPayState(PayState.Pending);
                         ExecuteRefreshCommand();
                     }
                 }).Wait();

@@ -787,7 +787,7 @@ namespace POS.ViewModels.Windows
             }
             SuggestKcal = info.recommendIngestion;//营养摄入建议
             RealityKcal = info.activeIngestion;//营养摄入
-            if (info.activeIngestion < info.recommendIngestion + info.currentEnergyDeviationValue)
+            if (info.activeIngestion < info.recommendIngestion - info.currentEnergyDeviationValue)
             {
                 KcalTips = "摄入不足";
                 KcalBackground = "#A2A2A2";
