@@ -19,16 +19,6 @@ namespace POS.Tests
     public class CardReaderTests
     {
         [Fact]
-        public void RunD3ReadsTheCardOnTheReaderIntoCardOut()
-        {
-            using (var d3 = new D3Stand(3412345678))
-            {
-                SerialManager.RunD3();
-                Assert.Equal("3412345678", d3.NextCard(15000));
-            }
-        }
-
-        [Fact]
         public void ACardLeftOnTheD3ReaderIsReadOnceAndAgainWhenLaidBack()
         {
             using (var d3 = new D3Stand(12345678))

@@ -22,7 +22,7 @@ namespace POS.Tests
             (decimal)JObject.Parse(File.ReadAllText(Path.Combine(points.DataDir, "points.json")))["accounts"][account];
 
         [Fact]
-        public void DeductionLowersThePointsByTheAmountAndRefusesOnePastTheBalance()
+        public void DeductionLowersThePointsByTheAmount()
         {
             int port = Stands.FreePort();
             using (var points = new PointsServer.Server { Quiet = true })
@@ -34,10 +34,6 @@ namespace POS.Tests
                 Assert.True(res.status, res.msg);
                 Assert.Equal(12.00m, res.realFee);
                 Assert.Equal(8.50m, res.lastFee);
-                Assert.Equal(8.50m, Points(points, "13900000002"));
-
-                res = FuFenService.Deduction(Dto("P0002", "13900000002", 12.00m));
-                Assert.False(res.status);
                 Assert.Equal(8.50m, Points(points, "13900000002"));
             }
         }

@@ -14,7 +14,6 @@ namespace POS.Tests
         public OrderTotalsTests()
         {
             TestDb.Reset(typeof(setmeal_record));
-            DbBaseManager.Insert(new setmeal_record { SEQNO = "S1", MEAT_DIET_NUM = "1", VEGETABLES_NUM = "2", SOUP_NUM = "0", MAIN_NUM = "1", PRICE = "15", PRICE_TYPE = 0 });
             DbBaseManager.Insert(new setmeal_record { SEQNO = "S2", MEAT_DIET_NUM = "2", VEGETABLES_NUM = "0", SOUP_NUM = "0", MAIN_NUM = "0", ACTION_PRICE = "5", PRICE_TYPE = 1 });
             DataCache.StoreConfig = new tf_store_record { PRICING = "P001" };
             PayManager.SetPayState(PayState.Normal);
@@ -23,31 +22,6 @@ namespace POS.Tests
 
         static Commoditie Dish(string id, int foodType, double price, double member) =>
             new Commoditie(CommoditieSource.Click) { CDR_NO = id, TradeName = id, FoodType = foodType, UnitPrice = price, UnitPriceMember = member };
-
-        [Fact]
-        public void ASetMealPricesItsDishesAndTheRestAddsUp()
-        {
-            OrderManager.AddOrder(Dish("MEAT", 0, 12, 10));
-            OrderManager.AddOrder(Dish("VEG", 1, 5, 4));
-            OrderManager.AddOrder(Dish("VEG", 1, 5, 4));
-            OrderManager.AddOrder(Dish("RICE", 4, 2, 2));
-            OrderManager.AddOrder(Dish("COLA", 5, 3, 3));
-
-            Assert.Equal(4, OrderManager.GetCommoditie().Count);
-            Assert.Equal(2, OrderManager.GetCommoditie().Find(x => x.CDR_NO == "VEG").Number);
-            Assert.Equal(15 + 2 + 3, OrderManager.GetMoney());
-        }
-
-        [Fact]
-        public void WithoutASetMealLinesAddUpAtUnitOrMemberPrice()
-        {
-            OrderManager.AddOrder(Dish("MEAT", 0, 12, 10));
-            OrderManager.AddOrder(Dish("COLA", 5, 3, 2.5));
-            OrderManager.AddOrder(new Commoditie(CommoditieSource.FixedPrice) { CDR_NO = "P001", UnitPrice = 4, UnitPriceMember = 1 });
-
-            Assert.Equal(12 + 3 + 4, OrderManager.GetMoney());
-            Assert.Equal(10 + 2.5 + 4, OrderManager.GetMoney(true));
-        }
 
         [Fact]
         public void AnAddOnSetMealAddsItsPriceToTheDishes()

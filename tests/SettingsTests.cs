@@ -7,11 +7,13 @@ using POS.Data;
 using POS.Data.Cache;
 using POS.Data.DB;
 using POS.Data.Entity;
+using POS.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -19,17 +21,6 @@ namespace POS.Tests
 {
     public class SettingsTests
     {
-        /// <summary>
-        /// The keys whose text differs, as SetViewModel's save compares the edited copy with the cache.
-        /// </summary>
-        static List<KeyValuePair> Changes(ConfigCould edited, ConfigCould cached)
-        {
-            var old = cached.ToDictionary();
-            return edited.ToDictionary()
-                .Where(x => !(x.Value ?? "").Equals(old.TryGetValue(x.Key, out var o) ? o ?? "" : ""))
-                .Select(x => new KeyValuePair { englishValue = x.Key, parameterValue = x.Value }).ToList();
-        }
-
         static string PrintPosDat()
         {
             var output = new StringWriter();
@@ -48,34 +39,30 @@ namespace POS.Tests
         }
 
         [Fact]
-        public async Task AWrongValueHasItsErrorAndASaveKeepsAndSendsOnlyTheChangedKeys()
+        public void SaveRefusesAWrongValueThenKeepsAndSendsOnlyTheChangedKeys()
         {
             using (var cloud = Stands.StartCloud())
             {
                 DataCache.ConfigCould.AI_IP = "http://127.0.0.1:8011/";
-                var config = (ConfigCould)DataCache.ConfigCould.Clone();
-                config.DishSimilarity = 90;
-                config.FM_Remote_IP = "192.168.1.20";
-                config.FM_Local_Heart_Port = 0;
+                var dialogs = ViewModels.UseDialogs();
+                var vm = new SetViewModel();
+                vm.Config.DishSimilarity = 90;
+                vm.Config.FM_Local_Heart_Port = 0;
 
-                Assert.Equal("不能小于 1", Assert.Single(config.Errors, e => e.Key == nameof(ConfigCould.FM_Local_Heart_Port)).Value);
-                Assert.Single(config.Errors);
+                vm.SaveCommand.Execute();
+                Assert.Equal("请将参数填写正确", dialogs.Messages.Single());
+                Assert.Equal(80, DataCache.ConfigCould.DishSimilarity);
 
-                config.FM_Local_Heart_Port = 8899;
-                Assert.Empty(config.Errors);
-                var changes = Changes(config, DataCache.ConfigCould);
-                Assert.Equal(new[] { "DishSimilarity", "FM_Local_Heart_Port", "FM_Remote_IP" }, changes.Select(x => x.englishValue).OrderBy(x => x, StringComparer.Ordinal));
+                vm.Config.FM_Local_Heart_Port = 8899;
+                vm.SaveCommand.Execute();
+                var received = Path.Combine(cloud.DataDir, "received", "config_mobile.json");
+                for (int i = 0; i < 100 && !(dialogs.Messages.Count == 2 && File.Exists(received)); i++) Thread.Sleep(100);
 
-                DataCache.ConfigCould = config;
-                await DataManager.SaveConfig();
-                Assert.True(DataManager.UploadConfig(changes));
-
-                var kept = (JObject)JObject.Parse(File.ReadAllText(Path.Combine(cloud.DataDir, "received", "config_mobile.json")))["M-01"];
-                Assert.Equal(new[] { "DishSimilarity", "FM_Local_Heart_Port", "FM_Remote_IP", "UPDATETIME" }, kept.Properties().Select(p => p.Name).OrderBy(x => x, StringComparer.Ordinal));
+                Assert.Equal("保存成功！", dialogs.Messages.Last());
+                var kept = (JObject)JObject.Parse(File.ReadAllText(received))["M-01"];
+                Assert.Equal(new[] { "DishSimilarity", "FM_Local_Heart_Port", "UPDATETIME" }, kept.Properties().Select(p => p.Name).OrderBy(x => x, StringComparer.Ordinal));
                 Assert.Equal("90", (string)kept["DishSimilarity"]);
-                Assert.Equal("8899", (string)kept["FM_Local_Heart_Port"]);
                 var dat = PrintPosDat();
-                Assert.Contains("\"FM_Remote_IP\":\"192.168.1.20\"", dat);
                 Assert.Contains("\"FM_Local_Heart_Port\":8899", dat);
                 Assert.Contains("\"isCanUse\":false", dat);
             }

@@ -148,7 +148,8 @@ namespace POS.Business
             DateTime last = DateTime.MinValue;
             try
             {
-                string strWhere = $"SELECT {updatetimeColName} FROM \'{TableName}\' ORDER BY {updatetimeColName} DESC";
+                // The selected column is always UPDATETIME; only the ORDER BY uses the parameter.
+                string strWhere = $"SELECT UPDATETIME FROM \'{TableName}\' ORDER BY {updatetimeColName} DESC";
                 var obj = ExecuteScalar(strWhere)?.ToString();
 
                 if (obj == null)

@@ -102,12 +102,6 @@ namespace AIServer
 
         public void Dispose() => Stop();
 
-        /// <summary>Forgets the previous frame, so the next non-empty frame gives 301.</summary>
-        public void ResetJudge()
-        {
-            lock (judgeGate) { lastFrame = null; lastEmpty = true; }
-        }
-
         private static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);

@@ -468,7 +468,6 @@ namespace CloudServer
 
         /// <summary>The codec of the table list (client: POS.Common.MD5s.Decode).</summary>
         public static string Encode(string text) => Convert.ToBase64String(Utf8.GetBytes(text));
-        public static string Decode(string text) => Utf8.GetString(Convert.FromBase64String(text));
 
         /// <summary>
         /// Rows of a served table for the asker, changed after `updatetime`, ordered by UPDATETIME

@@ -9,7 +9,7 @@ namespace POS.Common
     /// </summary>
     public static class INI
     {
-        public static string FilePath { get; set; } = Path.Combine(FileAndFolderConstants.BaseDirectory, "pos.ini");
+        public static string FilePath { get; } = Path.Combine(FileAndFolderConstants.BaseDirectory, "pos.ini");
 
         /// <summary>
         /// The value of the first line "key=value", or null when the file or the key is missing.

@@ -8,8 +8,6 @@ namespace POS.Common
     /// </summary>
     public static class MD5s
     {
-        public static string Encode(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
-
         public static string Decode(string text) => Encoding.UTF8.GetString(Convert.FromBase64String(text));
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for ArcSoftFace.SDKUtil.ASFFunctions, written for this program: activation, engine
-// creation and feature comparison. Activation succeeds when the app id and the key are both
-// non-empty; engines can only be created after it.
+// creation and feature comparison. The SDK's online activation is a licence check: this stand-in
+// always refuses it, and engines can only be created once activated, which only test code sets.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -15,20 +15,16 @@ namespace ArcSoftFace.SDKUtil
         internal const int ErrorNotActivated = 3;
         internal const int ErrorInvalidEngine = 4;
         internal const int ErrorFeatureMismatch = 5;
+        internal const int ErrorActivationFail = 0x16001;
 
         private static readonly Dictionary<IntPtr, FaceEngine> Engines = new Dictionary<IntPtr, FaceEngine>();
         private static int lastHandle;
         private static volatile bool activated;
 
-        /// <summary>0 when both values are non-empty, else ErrorInvalidParam.</summary>
+        /// <summary>Always refused: the activation server is not rebuilt here.</summary>
         public static int ASFActivation(string appId, string sdkKey)
         {
-            if (string.IsNullOrWhiteSpace(appId) || string.IsNullOrWhiteSpace(sdkKey))
-            {
-                return ErrorInvalidParam;
-            }
-            activated = true;
-            return MOK;
+            return ErrorActivationFail;
         }
 
         /// <summary>Creates an engine and puts its handle in pEngine; the handle is left as it was

@@ -87,8 +87,8 @@ namespace POS.Core.Face.FaceMachine
             Logger.Info($"人脸机-监听启动: RemoteIP={RemoteIP}, RemoteHeartPort={RemoteHeartPort}, RemoteDataPort={RemoteDataPort}");
             Logger.Info($"人脸机-监听启动: LocalHeartPort={heartPort}, LocalDataPort={dataPort}");
 
-            // Listens once per instance; a second call would bind the same ports again.
-            if (TokenSource != null) return;
+            // Listener creates a new token source each time without cancelling the old one, so
+            // call it only once per instance.
             TokenSource = new CancellationTokenSource();
             Task heart = HeartListener(LocalHeartPort);
             Task data = DataListener(LocalDataPort);
@@ -278,9 +278,9 @@ namespace POS.Core.Face.FaceMachine
                             continue;
                         reqData = reqData.Replace(EndStr, "");
                         FM_Res_Pay res_ = default;
-                        // Only a pay/face request reaches PayCallback; other text is ignored without
-                        // an error.
-                        if (reqData.TryFromJson(out res_) && res_?.method == "pay/face")
+                        // Only text that parses as FM_Res_Pay reaches PayCallback; other text is
+                        // ignored without an error.
+                        if (reqData.TryFromJson(out res_))
                         {
                             Logger.Info($"人脸机-收到支付结果: person_no={res_?.person_no}");
                             PayCallback?.Invoke(res_);
