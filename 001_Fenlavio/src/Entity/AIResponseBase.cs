@@ -1,3 +1,5 @@
+using POS.Data.Response;
+
 namespace Fenlavio.Entity
 {
     /// <summary>

@@ -1,3 +1,5 @@
+using POS.Data;
+
 namespace Fenlavio.Entity
 {
     /// <summary>

@@ -1,5 +1,6 @@
 using Fenlavio.Entity;
 using POS.Common.Extensions;
+using POS.Data;
 using NLog;
 using System;
 using System.Net.Http;

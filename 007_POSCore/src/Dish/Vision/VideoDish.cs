@@ -886,6 +886,14 @@ namespace POS.Core.Dish.Vision
         }
 
         /// <summary>
+        /// The box of a dish on the frame. Location values are fractions of the recognised crop,
+        /// which is the frame less 200 px each way drawn at its top left. For example, left 0.25 on
+        /// a 1024-wide frame gives x = 206.
+        /// </summary>
+        private static RectangleF OnCrop(VideoDishInfo item, Bitmap bitmap) => new RectangleF(
+            item.Location.left * (bitmap.Width - 200), item.Location.top * (bitmap.Height - 200), item.Location.width * (bitmap.Width - 200), item.Location.height * (bitmap.Height - 200));
+
+        /// <summary>
         /// 菜餐不分离绘制
         /// </summary>
         private void DishModeDraw(Bitmap bitmap, List<VideoDishInfo> dishinfos)
@@ -894,12 +902,8 @@ namespace POS.Core.Dish.Vision
             foreach (VideoDishInfo item in dishinfos)
             {
                 MatchInformation dish = item.Active;
-                // Location values are fractions of the recognised crop, which is the frame less
-                // 200 px each way drawn at its top left. For example, left 0.25 on a 1024-wide
-                // frame gives x = 206. DishLocation keeps the raw fractions for the area-based
-                // size lookup.
-                RectangleF rectangle = new RectangleF(
-                    item.Location.left * (bitmap.Width - 200), item.Location.top * (bitmap.Height - 200), item.Location.width * (bitmap.Width - 200), item.Location.height * (bitmap.Height - 200));
+                // DishLocation keeps the raw fractions for the area-based size lookup.
+                RectangleF rectangle = OnCrop(item, bitmap);
 
                 DrawInfo drawInfo = new DrawInfo
                 {
@@ -958,8 +962,7 @@ namespace POS.Core.Dish.Vision
             foreach (VideoDishInfo item in dishinfos)
             {
                 MatchInformation pan = item.Active;
-                RectangleF rectangle = new RectangleF(
-                    item.Location.left * (bitmap.Width - 200), item.Location.top * (bitmap.Height - 200), item.Location.width * (bitmap.Width - 200), item.Location.height * (bitmap.Height - 200));
+                RectangleF rectangle = OnCrop(item, bitmap);
                 DrawInfo drawInfo = new DrawInfo
                 {
                     Image = bitmap,
@@ -1019,8 +1022,7 @@ namespace POS.Core.Dish.Vision
             foreach (VideoDishInfo item in panlist)
             {
                 MatchInformation pan = item.Active;
-                RectangleF rectangle = new RectangleF(
-                    item.Location.left * (bitmap.Width - 200), item.Location.top * (bitmap.Height - 200), item.Location.width * (bitmap.Width - 200), item.Location.height * (bitmap.Height - 200));
+                RectangleF rectangle = OnCrop(item, bitmap);
 
                 DrawInfo drawInfo = new DrawInfo
                 {
