@@ -38,10 +38,11 @@ namespace POS.Tests
             Assert.Equal(AuthState.ToAuth, AuthManager.Checked("00AABBCCDDEE", out msg));
         }
 
-        [Fact]
-        public void TheToolPrintsThePlainTextOfAPosDat()
+        /// <summary>
+        /// What the pos.dat tool (002) prints for the program's pos.dat.
+        /// </summary>
+        internal static string PrintPosDat()
         {
-            SaveRefusedConfig(false, new DateTime(2020, 1, 1));
             var output = new StringWriter();
             var console = Console.Out;
             Console.SetOut(output);
@@ -54,8 +55,16 @@ namespace POS.Tests
             {
                 Console.SetOut(console);
             }
-            Assert.Contains("\"machineNo\":\"M-01\"", output.ToString());
-            Assert.Contains("\"isCanUse\":false", output.ToString());
+            return output.ToString();
+        }
+
+        [Fact]
+        public void TheToolPrintsThePlainTextOfAPosDat()
+        {
+            SaveRefusedConfig(false, new DateTime(2020, 1, 1));
+            var output = PrintPosDat();
+            Assert.Contains("\"machineNo\":\"M-01\"", output);
+            Assert.Contains("\"isCanUse\":false", output);
         }
     }
 }

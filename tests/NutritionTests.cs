@@ -46,27 +46,13 @@ namespace POS.Tests
         {
             using (Stands.StartCloudAndSync())
             {
-                Assert.True(AppManager.CheckHeartbeat());
-                PayManager.SetPayState(PayState.Normal);
-                OrderManager.Clear();
-                OrderManager.AddOrder(CommoditieService.GetCommodity("1001", CommoditieSource.Click));
-                var paid = new TaskCompletionSource<PayResult>();
-                Func<PayResult, Task> onResult = r => { paid.TrySetResult(r); return Task.CompletedTask; };
-                PayManager.PayResult += onResult;
-                try
-                {
-                    // What the confirm button does after 张三's face matched.
-                    ViewModels.Call(new PosBase(null), "Pay", new FacePay("M001"), null);
-                    Assert.True(paid.Task.Wait(15000), "no PayResult");
-                }
-                finally
-                {
-                    PayManager.PayResult -= onResult;
-                }
-                Assert.True(paid.Task.Result.State, paid.Task.Result.Msg);
+                PaymentTests.Order("1001");
+                // What the confirm button does after 张三's face matched.
+                var paid = PaymentTests.PayTheOrder("Pay", new FacePay("M001"), null);
+                Assert.True(paid.State, paid.Msg);
 
                 // What the view model then loads for the payer.
-                var resp = NutritionManager.GetNutritionDetails(paid.Task.Result.MI_ID).Result;
+                var resp = NutritionManager.GetNutritionDetails(paid.MI_ID).Result;
 
                 Assert.Equal(341, resp.nutritionInfo.heat);
                 Assert.Equal(341, resp.data.activeIngestion);

@@ -24,7 +24,7 @@ namespace POS.Tests
             return PayTheOrder(method, code);
         }
 
-        static void Order(params string[] dishes)
+        internal static void Order(params string[] dishes)
         {
             PayManager.SetPayState(PayState.Normal);
             OrderManager.Clear();
@@ -33,10 +33,10 @@ namespace POS.Tests
         }
 
         /// <summary>
-        /// Sends what arrives to the till as the program does (a scanner's code or a card swipe);
-        /// gives the payment's result.
+        /// Sends what arrives to the till as the program does (a scanner's code, a card swipe or a
+        /// payment); gives the payment's result.
         /// </summary>
-        static PayResult PayTheOrder(string method, string code)
+        internal static PayResult PayTheOrder(string method, params object[] args)
         {
             PayManager.SetPayState(PayState.Normal);
             var result = new TaskCompletionSource<PayResult>();
@@ -44,7 +44,7 @@ namespace POS.Tests
             PayManager.PayResult += onResult;
             try
             {
-                ViewModels.Call(new PosBase(null), method, code);
+                ViewModels.Call(new PosBase(null), method, args);
                 Assert.True(result.Task.Wait(15000), "no PayResult");
                 return result.Task.Result;
             }
@@ -54,7 +54,7 @@ namespace POS.Tests
             }
         }
 
-        static double Balance(CloudServer.Server cloud, string accountId) =>
+        internal static double Balance(CloudServer.Server cloud, string accountId) =>
             (double)JArray.Parse(File.ReadAllText(Path.Combine(cloud.DataDir, "tf_member_account_record.json")))
                 .Single(a => (string)a["ACCOUNT_ID"] == accountId)["BALANCE"];
 
@@ -63,8 +63,6 @@ namespace POS.Tests
         {
             using (var cloud = Stands.StartCloudAndSync())
             {
-                Assert.True(AppManager.CheckHeartbeat());
-
                 var result = PayAtTheTill("OnQrCode", "1000000001");
 
                 Assert.True(result.State, result.Msg);
@@ -99,26 +97,15 @@ namespace POS.Tests
         }
 
         [Fact]
-        public void TheServerRefusesABalanceTooLow()
-        {
-            using (var cloud = Stands.StartCloudAndSync())
-            {
-                Assert.True(AppManager.CheckHeartbeat());
-
-                var poor = PayAtTheTill("OnQrCode", "1000000002");
-                Assert.False(poor.State);
-                Assert.StartsWith("余额不足", poor.Msg);
-                Assert.Equal(3, Balance(cloud, "A0021"));
-            }
-        }
-
-        [Fact]
-        public void AfterARefusalTheNextCardIsChargedTheSetMealsAmount()
+        public void ABalanceTooLowIsRefusedAndTheNextCardIsChargedTheSetMealsAmount()
         {
             using (var cloud = Stands.StartCloudAndSync())
             {
                 Order("1001", "1002", "1004", "1007");
-                Assert.False(PayTheOrder("OnQrCode", "1000000002").State);
+                var poor = PayTheOrder("OnQrCode", "1000000002");
+                Assert.False(poor.State);
+                Assert.StartsWith("余额不足", poor.Msg);
+                Assert.Equal(3, Balance(cloud, "A0021"));
                 var result = PayTheOrder("OnQrCode", "1000000001");
 
                 Assert.True(result.State, result.Msg);

@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -21,23 +20,6 @@ namespace POS.Tests
 {
     public class SettingsTests
     {
-        static string PrintPosDat()
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                Assembly.Load("part").GetType("Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic)
-                    .Invoke(null, new object[] { new[] { AppCache.DatPath } });
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
-
         [Fact]
         public void SaveRefusesAWrongValueThenKeepsAndSendsOnlyTheChangedKeys()
         {
@@ -62,7 +44,7 @@ namespace POS.Tests
                 var kept = (JObject)JObject.Parse(File.ReadAllText(received))["M-01"];
                 Assert.Equal(new[] { "DishSimilarity", "FM_Local_Heart_Port", "UPDATETIME" }, kept.Properties().Select(p => p.Name).OrderBy(x => x, StringComparer.Ordinal));
                 Assert.Equal("90", (string)kept["DishSimilarity"]);
-                var dat = PrintPosDat();
+                var dat = ActivationTests.PrintPosDat();
                 Assert.Contains("\"FM_Local_Heart_Port\":8899", dat);
                 Assert.Contains("\"isCanUse\":false", dat);
             }

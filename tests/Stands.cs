@@ -81,7 +81,7 @@ namespace POS.Tests
 
         /// <summary>
         /// The cloud stand-in and a local store synced from it, as the program has them on its home
-        /// page: the start-up sync (DataDown) and the first run of SyncManger.
+        /// page: the start-up sync (DataDown), the first run of SyncManger and a heartbeat answered.
         /// </summary>
         public static CloudServer.Server StartCloudAndSync()
         {
@@ -90,6 +90,7 @@ namespace POS.Tests
             POS.Core.Sync.DataDown.SyncAll();
             SyncManger.SyncStart().Wait();
             DataManager.LoadDbData().Wait();
+            Xunit.Assert.True(AppManager.CheckHeartbeat());
             return cloud;
         }
     }

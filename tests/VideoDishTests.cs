@@ -137,17 +137,17 @@ namespace POS.Tests
             Assert.Equal("1003", (string)kept.Single()["ci_id"]);
         }
 
-        [Fact]
-        public void TheDishBoxesAreDrawnOnTheDishesOfTheShownImage()
-        {
-            var dish = Recognise("tray_dishes.png")[0];
-            Thread.Sleep(500);
-            var frame = Interlocked.Exchange(ref lastFrame, null);
+        /// <summary>
+        /// The colour of the shown frame at the left edge of a box, half-way down: the recognised
+        /// image is the frame less 200 px each way, drawn at the top left.
+        /// </summary>
+        static int Box(Bitmap frame, VideoDishInfo dish) => frame.GetPixel((int)Math.Round(dish.Location.left * (frame.Width - 200)),
+            (int)Math.Round((dish.Location.top + dish.Location.height / 2) * (frame.Height - 200))).ToArgb();
 
-            // The recognised image is the frame less 200 px each way, drawn at the top left.
-            int x = (int)Math.Round(dish.Location.left * (frame.Width - 200));
-            int y = (int)Math.Round((dish.Location.top + dish.Location.height / 2) * (frame.Height - 200));
-            Assert.Equal(Color.FromArgb(0, 63, 165).ToArgb(), frame.GetPixel(x, y).ToArgb());
+        Bitmap ShownFrame()
+        {
+            Thread.Sleep(500);
+            return Interlocked.Exchange(ref lastFrame, null);
         }
 
         [Fact]
@@ -156,12 +156,8 @@ namespace POS.Tests
             DataCache.ConfigCould.Recognition_Mode = RecognitionMode.PanMode;
             DataCache.MealtimeList = new List<tf_mealtimes>();
             var pan = Recognise("tray_mixed.png").First(x => x.ActiveType == VisionDishType.Pan);
-            Thread.Sleep(500);
-            var frame = Interlocked.Exchange(ref lastFrame, null);
 
-            int x = (int)Math.Round(pan.Location.left * (frame.Width - 200));
-            int y = (int)Math.Round((pan.Location.top + pan.Location.height / 2) * (frame.Height - 200));
-            Assert.Equal(Color.FromArgb(247, 49, 49).ToArgb(), frame.GetPixel(x, y).ToArgb());
+            Assert.Equal(Color.FromArgb(247, 49, 49).ToArgb(), Box(ShownFrame(), pan));
         }
 
         [Fact]
@@ -204,12 +200,9 @@ namespace POS.Tests
             FaceChecked(true, "M002");
             try
             {
-                Thread.Sleep(500);
-                var frame = Interlocked.Exchange(ref lastFrame, null);
-                Color Box(VideoDishInfo dish) => frame.GetPixel((int)Math.Round(dish.Location.left * (frame.Width - 200)),
-                    (int)Math.Round((dish.Location.top + dish.Location.height / 2) * (frame.Height - 200)));
-                Assert.Equal(Color.FromArgb(247, 49, 49).ToArgb(), Box(dishes[0]).ToArgb());
-                Assert.Equal(Color.FromArgb(0, 63, 165).ToArgb(), Box(dishes[1]).ToArgb());
+                var frame = ShownFrame();
+                Assert.Equal(Color.FromArgb(247, 49, 49).ToArgb(), Box(frame, dishes[0]));
+                Assert.Equal(Color.FromArgb(0, 63, 165).ToArgb(), Box(frame, dishes[1]));
             }
             finally
             {
