@@ -526,23 +526,22 @@ namespace CloudServer
             if (member == null)
             {
                 var f = Fail("2001", J.Empty(miId) ? "会员编号为空" : "会员不存在");
-                f["data"] = Ingestion(null, tray);
+                f["data"] = Ingestion(null, new List<Tuple<string, string, decimal>>(), tray);
                 f["nutritionInfo"] = NutritionOf(Enumerable.Empty<KeyValuePair<string, decimal>>());
                 return f;
             }
             var eaten = EatenToday(miId);
-            var o = Ok(Ingestion(miId, tray));
+            var o = Ok(Ingestion(miId, eaten, tray));
             o["nutritionInfo"] = NutritionOf(eaten.Select(e => new KeyValuePair<string, decimal>(e.Item2, e.Item3)).Concat(tray));
             return o;
         }
 
-        private JObject Ingestion(string miId, List<KeyValuePair<string, decimal>> tray)
+        private JObject Ingestion(string miId, List<Tuple<string, string, decimal>> eaten, List<KeyValuePair<string, decimal>> tray)
         {
             var diet = miId == null ? null : store.Table("member_diet")?.FirstOrDefault(x => J.S(x, "MI_ID") == miId);
             var daily = J.Number(J.S(diet, "RECOMMEND_KCAL"), 2000);
             var rate = J.Number(J.S(diet, "DEVIATION_RATE"), 0.1m);
             decimal Heat(IEnumerable<KeyValuePair<string, decimal>> dishes) => (decimal)(double)NutritionOf(dishes)["heat"];
-            var eaten = miId == null ? new List<Tuple<string, string, decimal>>() : EatenToday(miId);
             var trayHeat = Heat(tray);
             var periods = MealPeriods();
             var current = periods.FirstOrDefault(p => Covers(p, DateTime.Now));

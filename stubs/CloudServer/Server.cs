@@ -302,11 +302,7 @@ namespace CloudServer
                     return Reply.Json(Fail("404", "接口不存在：" + r.Path), 404);
             }
             JObject answer;
-            lock (gate)
-            {
-                try { answer = h(r); }
-                catch (Refusal f) { answer = Fail(f.Code, f.Message); }
-            }
+            lock (gate) answer = h(r);
             return Reply.Json(answer);
         }
 

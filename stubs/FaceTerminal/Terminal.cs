@@ -22,7 +22,6 @@ namespace FaceTerminal
         public string Text { get; }
         /// <summary>False when the text came without the "####" terminator.</summary>
         public bool Terminated { get; }
-        public DateTime Time { get; } = DateTime.Now;
 
         public Message(string kind, string text, bool terminated) { Kind = kind; Text = text; Terminated = terminated; }
 
@@ -35,18 +34,15 @@ namespace FaceTerminal
         public const string End = "####";
 
         /// <summary>Heartbeat period on our heart connection to the POS.</summary>
-        public int HeartbeatMs { get; set; } = 3000;
-        public string HeartbeatJson { get; set; } = "{\"beartbeta\": 1}";
+        private const int HeartbeatMs = 3000;
+        private const string HeartbeatJson = "{\"beartbeta\": 1}";
 
-        /// <summary>Raised for every received message (on a socket thread).</summary>
-        public event Action<Message> Received;
         /// <summary>One printable line per message received or sent and per connection change.</summary>
         public event Action<string> Log;
 
         /// <summary>Ports we listen on (useful when Start was given 0).</summary>
         public int HeartPort { get; private set; }
         public int DataPort { get; private set; }
-        public bool HeartConnected => heartOut != null;
         public bool DataConnected => dataOut != null;
 
         private readonly List<Message> messages = new List<Message>();
@@ -86,9 +82,6 @@ namespace FaceTerminal
             }
             return false;
         }
-
-        /// <summary>All messages received so far.</summary>
-        public IList<Message> Messages { get { lock (messages) return messages.ToList(); } }
 
         public void Clear() { lock (messages) messages.Clear(); }
 
@@ -233,7 +226,6 @@ namespace FaceTerminal
             var m = new Message(kind, text, terminated);
             lock (messages) { messages.Add(m); Monitor.PulseAll(messages); }
             Say(m.ToString());
-            try { Received?.Invoke(m); } catch { }
         }
 
         private void Drop(TcpClient c)

@@ -2,15 +2,11 @@
 namespace Prism.Ioc
 {
     /// <summary>
-    /// Registrations made in PrismApplication.RegisterTypes. Register gives a new object on every
-    /// resolve, RegisterSingleton one shared object, created on first use.
+    /// Registrations made in PrismApplication.RegisterTypes. RegisterSingleton gives one shared
+    /// object, created on first use.
     /// </summary>
     public interface IContainerRegistry
     {
-        IContainerRegistry Register<T>();
-
-        IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
-
         IContainerRegistry RegisterSingleton<T>();
 
         IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
@@ -24,19 +20,9 @@ namespace Prism.Ioc
         IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null);
 
         /// <summary>
-        /// As above, with the view model found by the ViewModelLocator naming convention.
-        /// </summary>
-        IContainerRegistry RegisterForNavigation<TView>(string name = null);
-
-        /// <summary>
         /// Makes TView the content of IDialogService.ShowDialog(name, ...), with TViewModel (an
         /// IDialogAware) as its DataContext. The name defaults to the view's class name.
         /// </summary>
         IContainerRegistry RegisterDialog<TView, TViewModel>(string name = null);
-
-        /// <summary>
-        /// As above, with the view model found by the ViewModelLocator naming convention.
-        /// </summary>
-        IContainerRegistry RegisterDialog<TView>(string name = null);
     }
 }

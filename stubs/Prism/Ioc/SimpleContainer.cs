@@ -29,10 +29,6 @@ namespace Prism.Ioc
             RegisterInstance<IContainerRegistry>(this);
         }
 
-        public IContainerRegistry Register<T>() => Add(typeof(T), null, typeof(T), false);
-
-        public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom => Add(typeof(TFrom), null, typeof(TTo), false);
-
         public IContainerRegistry RegisterSingleton<T>() => Add(typeof(T), null, typeof(T), true);
 
         public IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom => Add(typeof(TFrom), null, typeof(TTo), true);
@@ -50,20 +46,11 @@ namespace Prism.Ioc
         public IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null)
         {
             ViewModelLocator.Register(typeof(TView), typeof(TViewModel));
-            return RegisterForNavigation<TView>(name);
+            return Add(typeof(object), name ?? typeof(TView).Name, typeof(TView), false);
         }
 
-        public IContainerRegistry RegisterForNavigation<TView>(string name = null) =>
-            Add(typeof(object), name ?? typeof(TView).Name, typeof(TView), false);
-
-        public IContainerRegistry RegisterDialog<TView, TViewModel>(string name = null)
-        {
-            ViewModelLocator.Register(typeof(TView), typeof(TViewModel));
-            return RegisterDialog<TView>(name);
-        }
-
-        public IContainerRegistry RegisterDialog<TView>(string name = null) =>
-            Add(typeof(object), name ?? typeof(TView).Name, typeof(TView), false);
+        public IContainerRegistry RegisterDialog<TView, TViewModel>(string name = null) =>
+            RegisterForNavigation<TView, TViewModel>(name);
 
         public T Resolve<T>() => (T)Resolve(typeof(T));
 
