@@ -2,7 +2,11 @@ using Fenvitia.FuFen;
 using Fenvitia.Machine;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace POS.Tests
@@ -56,12 +60,67 @@ namespace POS.Tests
                 Assert.Equal("T9", FenvitiaConfig.fenvitiaConfig.RecentTepsIds[0]);
                 Assert.Contains("\"T9\"", File.ReadAllText(file));
                 Assert.False(File.Exists(Path.Combine(elsewhere, "fenvitia.json")));
+
+                // A file that fails to load is not saved over with what is in memory.
+                var broken = shipped.Substring(0, shipped.Length / 2);
+                File.WriteAllText(file, broken);
+                FenvitiaConfig.Load();
+                FenvitiaConfig.AddRecentTeps("T8");
+                Assert.Equal(broken, File.ReadAllText(file));
             }
             finally
             {
                 Environment.CurrentDirectory = cwd;
                 File.WriteAllText(file, shipped);
                 FenvitiaConfig.Load();
+            }
+        }
+
+        [Fact]
+        public void FaceMachineHandlesEachWholeMessageAndEndsADroppedHeartbeatLink()
+        {
+            var paid = new BlockingCollection<string>();
+            var icons = new BlockingCollection<int>();
+            Action<object, PayFaceRes> onPay = (s, r) => paid.Add(r.person_no);
+            Action<int, string> onIcon = (i, s) => icons.Add(i);
+            FaceMachine.Instance.PayFace += onPay;
+            FaceMachine.Instance.Init();
+            try
+            {
+                using (var data = new TcpClient("127.0.0.1", 8890))
+                {
+                    void Send(string text)
+                    {
+                        var bytes = Encoding.UTF8.GetBytes(text);
+                        data.GetStream().Write(bytes, 0, bytes.Length);
+                        Thread.Sleep(200);
+                    }
+                    Send("{\"method\":\"pay/face\",\"person_no\":\"P1\"}####{\"method\":\"pay/face\",\"person_no\":\"P2\"}####");
+                    Send("{\"method\":\"pay/fa");
+                    Send("ce\",\"person_no\":\"P3\"}####");
+                    foreach (var person in new[] { "P1", "P2", "P3" })
+                    {
+                        Assert.True(paid.TryTake(out var got, 5000), person);
+                        Assert.Equal(person, got);
+                    }
+
+                    FaceMachine.Instance.FaceIconChanged += onIcon;
+                    using (var heart = new TcpClient("127.0.0.1", 8898))
+                    {
+                        var bytes = Encoding.UTF8.GetBytes("{\"method\":\"heart\"}####");
+                        heart.GetStream().Write(bytes, 0, bytes.Length);
+                        Assert.True(icons.TryTake(out var up, 5000));
+                        Assert.Equal(1, up);
+                        heart.LingerState = new LingerOption(true, 0);
+                    }
+                    Assert.True(icons.TryTake(out var down, 5000));
+                    Assert.Equal(0, down);
+                }
+            }
+            finally
+            {
+                FaceMachine.Instance.PayFace -= onPay;
+                FaceMachine.Instance.FaceIconChanged -= onIcon;
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -150,7 +151,7 @@ namespace Fenvitia.Machine
                     {
                         if (client.Connected)
                         {
-                            client.GetStream().WriteAsync(sendbyte, 0, sendbyte.Length);
+                            client.GetStream().Write(sendbyte, 0, sendbyte.Length);
                             WriteHelper.Info("人脸机（发送数据）", sendstr);
                         }
                     }
@@ -203,13 +204,16 @@ namespace Fenvitia.Machine
                     while (true)
                     {
                         TcpClient client = DataListener.AcceptTcpClient();
-                        if (DicTcpClient.ContainsKey(client))
+                        lock (lockobj)
                         {
-                            DicTcpClient[client] = DateTime.Now;
-                        }
-                        else
-                        {
-                            DicTcpClient.Add(client, DateTime.Now);
+                            if (DicTcpClient.ContainsKey(client))
+                            {
+                                DicTcpClient[client] = DateTime.Now;
+                            }
+                            else
+                            {
+                                DicTcpClient.Add(client, DateTime.Now);
+                            }
                         }
                         Accept(client);
                     }
@@ -228,13 +232,16 @@ namespace Fenvitia.Machine
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
-                    if (DicTcpClient.ContainsKey(client))
+                    lock (lockobj)
                     {
-                        DicTcpClient[client] = DateTime.Now;
-                    }
-                    else
-                    {
-                        DicTcpClient.Add(client, DateTime.Now);
+                        if (DicTcpClient.ContainsKey(client))
+                        {
+                            DicTcpClient[client] = DateTime.Now;
+                        }
+                        else
+                        {
+                            DicTcpClient.Add(client, DateTime.Now);
+                        }
                     }
                     Accept(client);
                 }
@@ -244,23 +251,35 @@ namespace Fenvitia.Machine
         {
             return Task.Run(() =>
             {
+                // Text is kept across reads until its terminator arrives; each whole message is handled on its own.
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                string received = "";
                 while (true)
                 {
                     try
                     {
                         NetworkStream netstream = client.GetStream();
                         byte[] resultBuffer = new byte[4096];
-                        int iRead = netstream.Read(resultBuffer, 0, resultBuffer.Length);
-                        resultBuffer = resultBuffer.Take(iRead).ToArray();
-                        string resultStr = Encoding.UTF8.GetString(resultBuffer);
-                        if (resultStr.IndexOf(EndStr) < 0)
+                        if (received.IndexOf(EndStr) < 0)
                         {
-                            return;
+                            int iRead = netstream.Read(resultBuffer, 0, resultBuffer.Length);
+                            if (iRead == 0)
+                            {
+                                throw new IOException("人脸机已断开连接");
+                            }
+                            char[] chars = new char[decoder.GetCharCount(resultBuffer, 0, iRead)];
+                            received += new string(chars, 0, decoder.GetChars(resultBuffer, 0, iRead, chars, 0));
+                            continue;
                         }
-                        resultStr = resultStr.Replace(EndStr, "");
+                        string resultStr = received.Substring(0, received.IndexOf(EndStr));
+                        received = received.Substring(resultStr.Length + EndStr.Length);
                         WriteHelper.Info("人脸机（收到数据）", resultStr);
                         FaceIconChanged?.Invoke(1, "正常");
-                        Instance.SendToMachine("{\"code\":\"0000\",\"message\":\"\"}");
+                        byte[] ack = Encoding.UTF8.GetBytes("{\"code\":\"0000\",\"message\":\"\"}" + EndStr);
+                        lock (lockobj)
+                        {
+                            netstream.Write(ack, 0, ack.Length);
+                        }
 
                         FaceResult?.Invoke(resultStr);
                         ReqBase BaseReq = resultStr.FromJson<ReqBase>();
@@ -280,9 +299,14 @@ namespace Fenvitia.Machine
                     catch (Exception ex)
                     {
                         NLog.LogManager.GetCurrentClassLogger().Error(ex);
-                        if (DicTcpClient.ContainsKey(client) && !client.Connected)
+                        // A failed or closed connection ends the loop, heartbeat or data; a message that fails to parse does not.
+                        if (ex is IOException || !client.Connected)
                         {
-                            DicTcpClient.Remove(client);
+                            lock (lockobj)
+                            {
+                                DicTcpClient.Remove(client);
+                            }
+                            client.Close();
                             FaceIconChanged?.Invoke(0, "异常");
                             return;
                         }

@@ -47,19 +47,25 @@ namespace Fenvitia.Machine
             Save();
         }
         public static FenvitiaConfig fenvitiaConfig { get; set; } = new FenvitiaConfig();
+        /// <summary>
+        /// The file failed to load, so Save leaves it as it is rather than write the defaults over it.
+        /// </summary>
+        static bool LoadFailed;
         public static void Load()
         {
             try
             {
+                LoadFailed = false;
                 if (!File.Exists(ConfigFileName))
                 {
                     Save();
                 }
                 string fenvitia = File.ReadAllText(ConfigFileName);
-                fenvitiaConfig = fenvitia.FromJson<FenvitiaConfig>();
+                fenvitiaConfig = fenvitia.FromJson<FenvitiaConfig>() ?? throw new InvalidDataException(ConfigFileName);
             }
             catch (Exception ex)
             {
+                LoadFailed = true;
                 NLog.LogManager.GetCurrentClassLogger().Error(ex);
             }
         }
@@ -67,6 +73,10 @@ namespace Fenvitia.Machine
         {
             try
             {
+                if (LoadFailed)
+                {
+                    return;
+                }
                 File.WriteAllText(ConfigFileName, fenvitiaConfig.ToJson());
             }
             catch (Exception ex)
