@@ -22,12 +22,14 @@ namespace Fenvitia.FuFen
         /// <returns></returns>
         public static DeductionRes Deduction(DeductionDto dto)
         {
-            HttpClient http = CreateHttpClient();
-            var json = dto.ToJson();
-            var msg = HttpPost(http, "/account/deductionApi/deduction", json);
-            string result = msg?.Content.ReadAsStringAsync().Result;
-            var res = result.FromJson<DeductionRes>();
-            return res;
+            using (HttpClient http = CreateHttpClient())
+            {
+                var json = dto.ToJson();
+                var msg = HttpPost(http, "/account/deductionApi/deduction", json);
+                string result = msg?.Content.ReadAsStringAsync().Result;
+                var res = result.FromJson<DeductionRes>();
+                return res;
+            }
         }
         /// <summary>
         /// 积分查询接口
@@ -64,8 +66,9 @@ namespace Fenvitia.FuFen
                 var msg = http.PostAsync(uriPath, content).Result;
                 return msg;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                NLog.LogManager.GetCurrentClassLogger().Error(ex);
                 return null;
             }
         }
