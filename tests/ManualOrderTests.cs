@@ -109,6 +109,11 @@ namespace POS.Tests
 
                     SaysItChanged(() => pos.FixedPriceCommand.Execute("0"));
                     Assert.Empty(OrderManager.GetCommoditie());
+
+                    // A page that was left no longer follows the order.
+                    pos.Dispose();
+                    SaysItChanged(() => pos.PriceCommand.Execute("5"));
+                    Assert.Empty(pos.OrderList);
                 }
                 finally
                 {

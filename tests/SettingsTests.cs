@@ -51,14 +51,22 @@ namespace POS.Tests
         }
 
         [Fact]
-        public async Task AFailedSaveReachesTheCaller()
+        public async Task AFailedSaveReachesTheCallerAndThePageSaysSoAndKeepsTheCache()
         {
-            DataCache.ConfigCould = new ConfigCould { machineNo = "M-01" };
+            DataCache.ConfigCould = new ConfigCould { machineNo = "M-01", serverIp = "http://127.0.0.1:18080", AI_IP = "http://127.0.0.1:8011" };
             File.Delete(AppCache.DatPath);
             Directory.CreateDirectory(AppCache.DatPath);
             try
             {
                 await Assert.ThrowsAnyAsync<Exception>(() => DataManager.SaveConfig());
+
+                var dialogs = ViewModels.UseDialogs();
+                var vm = new SetViewModel();
+                vm.Config.DishSimilarity = 90;
+                vm.SaveCommand.Execute();
+                for (int i = 0; i < 50 && dialogs.Messages.Count == 0; i++) await Task.Delay(100);
+                Assert.Equal("保存失败", dialogs.Messages.Single());
+                Assert.Equal(80, DataCache.ConfigCould.DishSimilarity);
             }
             finally
             {

@@ -119,6 +119,18 @@ namespace POS.Tests
         }
 
         [Fact]
+        public void InMixedModeTheDishesOutsideAPanArePricedAsInDishMode()
+        {
+            DataCache.ConfigCould.Recognition_Mode = RecognitionMode.MixMode;
+            var dishes = Recognise("tray_dishes.png");
+            VideoDish.Singleton.DishInfoChanged -= DishInfoChanged;
+
+            ViewModels.Call(ViewModels.Unattached("POS.ViewModels.VisionViewModel"), "VideoDishChanged", VideoDish.Singleton, dishes);
+
+            Assert.Equal(new[] { 12.0, 10.0 }, OrderManager.GetCommoditie().Select(x => x.UnitPrice));
+        }
+
+        [Fact]
         public void ACorrectionChangesTheDishAndItsImageGoesUp()
         {
             var dish = Recognise("tray_dishes.png")[0];

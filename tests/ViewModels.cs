@@ -15,6 +15,13 @@ namespace POS.Tests
         public static object Create(string typeName, params object[] args) =>
             Activator.CreateInstance(typeof(POS.ViewModels.NameLocator).Assembly.GetType(typeName, true), args);
 
+        /// <summary>
+        /// Makes a view model without running its constructor, so it attaches to no event: for the
+        /// pages whose tips speak, which Mono cannot. The test then calls what an event calls.
+        /// </summary>
+        public static object Unattached(string typeName) =>
+            System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(POS.ViewModels.NameLocator).Assembly.GetType(typeName, true));
+
         public static object Get(object vm, string property) => vm.GetType().GetProperty(property).GetValue(vm);
 
         public static void Set(object vm, string property, object value) => vm.GetType().GetProperty(property).SetValue(vm, value);

@@ -220,11 +220,14 @@ namespace POS
             containerRegistry.RegisterSingleton<VisionAnnexeWindow>();
         }
 
+        private static Mutex? mutex;
+
         protected override Window? CreateShell()
         {
             // initiallyOwned is true, and ret reports whether this call created the named mutex;
             // false means another process already holds that name.
-            Mutex? mutex = new(true, "zennedex-pos-ai", out bool ret);
+            // The field keeps the mutex, and so the name, held for as long as the app runs.
+            mutex = new(true, "zennedex-pos-ai", out bool ret);
             if (ret == false)
             {
                 MessageBox.Show("程序已启动！");

@@ -189,10 +189,11 @@ namespace POS.ViewModels
 
 		/// <summary>
 		/// Subscribes to the static OrderManager and PayManager events, so every PosBase instance
-		/// keeps receiving order and payment updates once it is created.
+		/// receives order and payment updates from its creation until Dispose.
 		/// </summary>
 		public PosBase(IEventAggregator eventAggregator)
         {
+            _eventAggregator = eventAggregator;
             RefreshCommand = new DelegateCommand(ExecuteRefreshCommand);
             PriceCommand = new DelegateCommand<string>(ExecutePriceCommand);
             FixedPriceCommand = new DelegateCommand<string>(ExecuteFixedPriceCommand);
@@ -208,7 +209,16 @@ namespace POS.ViewModels
         /// 重写方法中不能调用mvvm初始化方法
         /// </summary>
         internal virtual void Initiate()
-        { }
+        {
+            // Dispose detached these when the page was left; this runs as it opens again, and the
+            // -= first keeps a page from being subscribed twice.
+            OrderManager.OnOrderChanged -= OrderManager_OnOrderChanged;
+            OrderManager.OnOrderChanged += OrderManager_OnOrderChanged;
+            PayManager.PayStateChanged -= PayManager_PayStateChanged;
+            PayManager.PayStateChanged += PayManager_PayStateChanged;
+            PayManager.PayResult -= PayManager_PayResult;
+            PayManager.PayResult += PayManager_PayResult;
+        }
         /// <summary>
         /// 执行价格Command
         /// </summary>
@@ -263,7 +273,13 @@ namespace POS.ViewModels
 			}
 		}
 
-        public virtual void Dispose() { }
+        public virtual void Dispose()
+        {
+            // The events are static, so a page left behind would otherwise go on handling them.
+            OrderManager.OnOrderChanged -= OrderManager_OnOrderChanged;
+            PayManager.PayStateChanged -= PayManager_PayStateChanged;
+            PayManager.PayResult -= PayManager_PayResult;
+        }
 
         /// <summary>
         /// Clears the order, asks the video dish module to recognise the tray again, and returns

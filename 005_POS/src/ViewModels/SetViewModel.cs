@@ -140,6 +140,7 @@ namespace POS.ViewModels
             // is recorded under its key.
             Dictionary<string, object> newConfig = Config.ToDictionary();
             Dictionary<string, object> oldConfig = DataCache.ConfigCould.ToDictionary();
+            var cached = DataCache.ConfigCould;
             var changeList = new List<KeyValuePair>();
             foreach (var item in newConfig)
             {
@@ -180,6 +181,8 @@ namespace POS.ViewModels
             }
             catch (Exception)
             {
+                // The cache goes back to the saved config; the page keeps the edits to retry.
+                DataCache.ConfigCould = cached;
                 MsgBox.ShowDialog("保存失败", "提示");
             }
 

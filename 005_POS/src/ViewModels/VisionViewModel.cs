@@ -139,16 +139,16 @@ namespace POS.ViewModels
                 _CloseUserTokenSource?.Cancel();
                 _CloseUserTokenSource?.Dispose();
                 // A fresh token source is created for each success, and the refresh runs after
-                // 2000 ms unless it is cancelled first. Wait blocks until the delay ends or is
-                // cancelled, because the continuation runs either way and only checks IsCanceled.
+                // 2000 ms unless it is cancelled first. The delay is awaited, not waited on, so no
+                // thread is held; the continuation runs either way and only checks IsCanceled.
                 _CloseUserTokenSource = new CancellationTokenSource();
-                Task.Delay(2000, _CloseUserTokenSource.Token).ContinueWith(t =>
+                await Task.Delay(2000, _CloseUserTokenSource.Token).ContinueWith(t =>
                 {
                     if (!t.IsCanceled)
                     {
                         ExecuteRefreshCommand();
                     }
-                }).Wait();
+                });
             }
         }
         #endregion
@@ -240,13 +240,15 @@ namespace POS.ViewModels
             }
             if (commodities.IsNullOrZero())
             {
+                if (times > 0) OrderManager.OnOrderChangedInvokeAsync(OpTar.Delete);
                 return;
             }
             //有未识别成功的菜品，待验证后再把所有菜品加入购物车
             if (!VideoDish.Singleton.GetUnrecognized().IsNullOrZero())
             {
                 // The vision items removed above stay removed, so the order holds none of them
-                // until every dish on the tray is recognised.
+                // until every dish on the tray is recognised; the removal is still announced.
+                if (times > 0) OrderManager.OnOrderChangedInvokeAsync(OpTar.Delete);
                 return;
             }
             OrderManager.AddOrder(commodities);
@@ -300,7 +302,7 @@ namespace POS.ViewModels
             //第三路菜品
             List<VideoDishInfo> pans = dishinfos.FindAll(x => x.ActiveType == VisionDishType.档口);
             //第二路菜品
-            List<VideoDishInfo> dishs = dishinfos.FindAll(x => x.ActiveType == VisionDishType.菜品);
+            List<VideoDishInfo> dishs = dishinfos.FindAll(x => x.ActiveType == VisionDishType.菜品 && !pans.Any(p => p.Childes.Contains(x)));
             List<Commoditie> list = new List<Commoditie>();
             foreach (var pan in pans)
             {
@@ -323,6 +325,8 @@ namespace POS.ViewModels
                 SetDishNorm(pan, ref by_pan);
                 list.Add(by_pan);
             }
+            // Dishes outside every counter are priced as in dish mode.
+            list.AddRange(DishMode(dishs));
             return list;
         }
 
@@ -359,7 +363,8 @@ namespace POS.ViewModels
         public void OnNavigatedFrom(NavigationContext navigationContext)
         {
             // Leaving the page releases the face and dish cameras, hides the annex window and
-            // disposes this view model, which also disposes the face machine.
+            // disposes this view model, which also disposes the face machine and detaches it from
+            // the order and payment events until Initiate.
             FaceVideo.Singleton.Dispose();
             VideoDish.Singleton.Dispose();
             ContainerLocator.Container.Resolve<VisionAnnexeWindow>().Hide();

@@ -291,9 +291,9 @@ namespace POS.ViewModels.Windows
 
 
         /// <summary>
-        /// The person a face payment is made for. It is null after a failed face check, an empty
-        /// Member when the given ID is blank, and otherwise filled from FaceManager or from a
-        /// FenvitiaMember.
+        /// The person a face payment is made for. It is null after a failed face check or a match
+        /// with no local record, an empty Member when the given ID is blank, and otherwise filled
+        /// from FaceManager or from a FenvitiaMember.
         /// </summary>
         private Member _Member;
 
@@ -562,7 +562,7 @@ namespace POS.ViewModels.Windows
         /// <returns></returns>
         private Task GetDishDetails()
         {
-            return Task.Run(() =>
+            return Task.Run(async () =>
             {
                 try
                 {
@@ -586,11 +586,11 @@ namespace POS.ViewModels.Windows
 
                     // NutritionManager is called synchronously on this pool thread. The result is
                     // shown with an empty miid, so the heat is labelled as this meal's. An
-                    // exception while building the request or calling the service is logged, and
-                    // the display is left as it was.
+                    // exception while building the request, calling the service or showing the
+                    // figures is logged.
                     var posDetailsResp = NutritionManager.GetDishDetails(body);
 
-                    ShowDishDetails(posDetailsResp, "");
+                    await ShowDishDetails(posDetailsResp, "");
                 }
                 catch (Exception ex)
                 {
@@ -705,8 +705,13 @@ namespace POS.ViewModels.Windows
             }
 
             var mem = FaceManager.GetMember(MI_ID);
-            // When FaceManager has no record, the previous Member is kept unchanged.
-            if (mem == null) return;
+            // When FaceManager has no record, the previous Member is dropped, so Confirm refuses
+            // to pay rather than charge an earlier diner.
+            if (mem == null)
+            {
+                Member = null;
+                return;
+            }
             var member = Member.Parse(mem);
             // The member's face image path and the balance from AccountManager are filled in before
             // the member is shown, as Member raises no change of its own.
@@ -726,7 +731,7 @@ namespace POS.ViewModels.Windows
                     return;
                 }
                 // BALANCE is parsed inside the initializer, so a non-numeric balance throws before
-                // Member is assigned. The error is logged, and Member keeps its previous value.
+                // Member is assigned. The error is logged, and the previous Member is dropped.
                 Member = new Member
                 {
                     MI_ID = member.MI_ID,
@@ -738,6 +743,7 @@ namespace POS.ViewModels.Windows
             catch (Exception ex)
             {
                 LogManager.GetCurrentClassLogger().Error(ex.Message);
+                Member = null;
             }
         }
         /// <summary>
