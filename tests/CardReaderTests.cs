@@ -19,7 +19,7 @@ namespace POS.Tests
     public class CardReaderTests
     {
         [Fact]
-        public void ACardLeftOnTheD3ReaderIsReadOnceAndAgainWhenLaidBack()
+        public void ACardLeftOnTheD3ReaderIsReadOnceAndAgainWhenLaidBackOrTheReaderIsPluggedBackIn()
         {
             using (var d3 = new D3Stand(12345678))
             {
@@ -31,6 +31,9 @@ namespace POS.Tests
                 Thread.Sleep(800);
                 d3.Reader.Card = 12345678;
                 Assert.Equal("0012345678", d3.NextCard(3000));
+
+                d3.Replug();
+                Assert.Equal("0012345678", d3.NextCard(15000));
             }
         }
 
@@ -79,22 +82,18 @@ namespace POS.Tests
         {
             static readonly FieldInfo D3S = typeof(SerialManager).GetField("D3S", BindingFlags.NonPublic | BindingFlags.Static);
             readonly string readerEnd, posEnd;
-            readonly Process socat;
+            Process socat;
             readonly IDisposable pump;
             readonly BlockingCollection<string> cards = new BlockingCollection<string>();
 
-            public Reader Reader { get; }
+            public Reader Reader { get; private set; }
 
             public D3Stand(uint card)
             {
                 var name = Path.Combine(Stands.TempDir("d3"), "tty");
                 readerEnd = name + "-reader";
                 posEnd = name + "-pos";
-                socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={readerEnd} pty,raw,echo=0,link={posEnd}") { UseShellExecute = false });
-                for (int i = 0; i < 100 && !(File.Exists(readerEnd) && File.Exists(posEnd)); i++)
-                    Thread.Sleep(50);
-                Reader = new Reader(readerEnd, card) { Quiet = true };
-                Reader.Start();
+                Plug(card);
                 DataCache.ConfigCould = new ConfigCould { D3Serial = posEnd };
                 // Mono's SerialPort never raises DataReceived: raise it for the D3 reader's port as Windows does.
                 pump = DataReceivedPump.Start(() =>
@@ -109,10 +108,32 @@ namespace POS.Tests
             /// <summary>The next card CardOut raised, or null when none came within the time.</summary>
             public string NextCard(int milliseconds) => cards.TryTake(out string card, milliseconds) ? card : null;
 
+            /// <summary>Pulls the reader's cable (its end of the pty pair goes) and plugs it in again.</summary>
+            public void Replug()
+            {
+                Unplug();
+                Thread.Sleep(500);
+                Plug(Reader.Card);
+            }
+
+            void Plug(uint? card)
+            {
+                socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={readerEnd} pty,raw,echo=0,link={posEnd}") { UseShellExecute = false });
+                for (int i = 0; i < 100 && !(File.Exists(readerEnd) && File.Exists(posEnd)); i++)
+                    Thread.Sleep(50);
+                Reader = new Reader(readerEnd, card) { Quiet = true };
+                Reader.Start();
+            }
+
             public void Dispose()
             {
                 SerialManager.CardOut -= cards.Add;
                 pump.Dispose();
+                Unplug();
+            }
+
+            void Unplug()
+            {
                 socat.Kill();
                 socat.WaitForExit();
                 Reader.Dispose();

@@ -88,7 +88,8 @@ namespace POS.Tests
                 OrderManager.Clear();
                 var pos = new PosBase(null);
                 var changed = new ManualResetEventSlim();
-                System.Action<List<Commoditie>, OpTar> onChanged = (list, tar) => changed.Set();
+                List<Commoditie> told = null;
+                System.Action<List<Commoditie>, OpTar> onChanged = (list, tar) => { told = list; changed.Set(); };
                 OrderManager.OnOrderChanged += onChanged;
                 try
                 {
@@ -103,9 +104,12 @@ namespace POS.Tests
                     SaysItChanged(() => pos.PriceCommand.Execute("5"));
                     SaysItChanged(() => pos.FixedPriceCommand.Execute("8"));
                     Assert.Equal(new[] { 8.0, 5.0 }, OrderManager.GetCommoditie().Select(c => c.UnitPrice));
+                    var shown = told;
 
                     pos.RefreshCommand.Execute();
                     Assert.Equal(8.0, OrderManager.GetCommoditie().Single().UnitPrice);
+                    // The handler's list is the order as it was told, not the list that changes on.
+                    Assert.Equal(new[] { 8.0, 5.0 }, shown.Select(c => c.UnitPrice));
 
                     SaysItChanged(() => pos.FixedPriceCommand.Execute("0"));
                     Assert.Empty(OrderManager.GetCommoditie());

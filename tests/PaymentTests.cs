@@ -82,6 +82,13 @@ namespace POS.Tests
                 cloud.Stop();
                 Assert.False(AppManager.CheckHeartbeat());
 
+                // A sale whose lines cannot be saved fails and leaves no card or order to upload.
+                DbBaseManager.Execute("DROP TABLE tf_consume_details_record");
+                Assert.False(PayAtTheTill("SerialManager_CardOut", "1000000001").State);
+                Assert.Empty(ConsumeDBM.GetConsumeCard());
+                Assert.Empty(ConsumeDBM.GetConsumeOrderOff());
+                DBManager.CreateTable(typeof(POS.Data.DB.tf_consume_details_record));
+
                 var result = PayAtTheTill("SerialManager_CardOut", "1000000001");
 
                 Assert.True(result.State, result.Msg);

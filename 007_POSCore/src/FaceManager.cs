@@ -37,6 +37,8 @@ namespace POS.Core
         public static Member GetMemberComplete(string miid)
         {
             var member = GetMember(miid);
+            // A member id with no record gives null, as GetMember does.
+            if (member == null) return null;
             return new Member { MI_ID = member.MI_ID, MI_Name = member.MI_NAME, MI_TYPE = member.MI_TYPE };
         }
         #endregion 会员管理

@@ -21,8 +21,8 @@ namespace POS.Core.Order
     {
         #region SingleModel
         /// <summary>
-        /// Guards only the add and insert paths; Clear and both Remove overloads change the list
-        /// without taking this lock.
+        /// Guards the add, insert, Clear and both Remove paths, and the copy handed to
+        /// OnOrderChanged handlers.
         /// </summary>
         private static readonly object OrderLock = new object();
         private static List<Commoditie> CommoditieList { get; set; }=new List<Commoditie>();
@@ -142,8 +142,8 @@ namespace POS.Core.Order
         /// <param name="commoditie"></param>
         public static void Clear(OpTar opTar = OpTar.Clear)
         {
-            // Runs regardless of payment state and without the order lock.
-            CommoditieList.Clear();
+            // Runs regardless of payment state.
+            lock (OrderLock) CommoditieList.Clear();
             OnOrderChangedInvokeAsync(opTar);
         }
 
@@ -155,7 +155,8 @@ namespace POS.Core.Order
         {
             // Returns how many rows went, letting callers raise a change only when something was
             // really removed.
-            var result = CommoditieList.RemoveAll(x => x.Type == source);
+            int result;
+            lock (OrderLock) result = CommoditieList.RemoveAll(x => x.Type == source);
             if (OnChanged)
             {
                 OnOrderChangedInvokeAsync(OpTar.Remove);
@@ -171,16 +172,19 @@ namespace POS.Core.Order
         {
             // Matches on ID alone, so with several timed-pricing rows of one ID the first one is
             // the row decremented.
-            Commoditie item = CommoditieList.Find(x => x.ID == commoditie.ID);
-            if (item == null) return;
-            // Takes off one unit at a time; the row is removed only when its last unit goes.
-            if (item.Number > 1)
+            lock (OrderLock)
             {
-                item.Number -= 1;
-            }
-            else
-            {
-                CommoditieList.Remove(item);
+                Commoditie item = CommoditieList.Find(x => x.ID == commoditie.ID);
+                if (item == null) return;
+                // Takes off one unit at a time; the row is removed only when its last unit goes.
+                if (item.Number > 1)
+                {
+                    item.Number -= 1;
+                }
+                else
+                {
+                    CommoditieList.Remove(item);
+                }
             }
             OnOrderChangedInvokeAsync(OpTar.Remove);
         }
@@ -323,8 +327,8 @@ namespace POS.Core.Order
             foreach (var item in args)
             {
                 var erp = ErpCommodityDBM.GetCommodity(item.Active.dish_id);
-                // A dish missing from the ERP table prices at 0, but its FoodType read then throws
-                // on the null.
+                // A dish missing from the ERP table prices at 0 and takes FoodType 3, Commoditie's
+                // default, which no set meal counts.
                 var order = new Commoditie(CommoditieSource.DishAI)
                 {
                     CDR_NO = item.Active.dish_id,
@@ -333,7 +337,7 @@ namespace POS.Core.Order
                     UnitPrice = erp?.SALE_PRICE ?? 0,
                     UnitPriceMember = erp?.MEMBER_PRICE ?? 0,
                     State = false,
-                    FoodType = erp.Food_Type
+                    FoodType = erp?.Food_Type ?? 3
                 };
                 // A size norm found from the detected box area (width times height) replaces the
                 // sale price; the member price is left as it was.
@@ -355,11 +359,13 @@ namespace POS.Core.Order
         /// </summary>
         public static void OnOrderChangedInvokeAsync(OpTar opTar)
         {
-            // Handlers run on a thread-pool thread and receive the live list, so UI handlers must
-            // marshal to their own thread.
+            // Handlers run on a thread-pool thread and receive a copy of the list taken under the
+            // lock, so UI handlers must marshal to their own thread.
             Task.Factory.StartNew(() =>
             {
-                OnOrderChanged?.Invoke(CommoditieList, opTar);
+                List<Commoditie> list;
+                lock (OrderLock) list = CommoditieList.ToList();
+                OnOrderChanged?.Invoke(list, opTar);
             });
         }
 

@@ -286,14 +286,27 @@ namespace POS.Core.Pay
 
         internal static bool SaveToLocalDB(ConsumeOnline CO)
         {
-            // The three inserts are separate calls. If a later one fails, the earlier rows stay
-            // written even though false is returned.
+            // The three inserts are separate calls. If one fails, the card and order rows already
+            // written are deleted again, so a failed save leaves no sale to count or upload.
             var cr = ConsumeDBM.AddConsumeCard(CO.tf_consume_card_record);
-            var or = ConsumeDBM.AddConsumeOrder(CO.tf_consume_order_record);
-            var ds = ConsumeDBM.AddConsumeDetails(CO.tf_consume_details_record);
-            // An empty detail list is likely to give ds of 0, which makes the whole save count as
-            // failed.
-            return cr > 0 && or > 0 && ds > 0;
+            var or = 0;
+            var ds = 0;
+            try
+            {
+                or = ConsumeDBM.AddConsumeOrder(CO.tf_consume_order_record);
+                ds = ConsumeDBM.AddConsumeDetails(CO.tf_consume_details_record);
+                // An empty detail list is likely to give ds of 0, which makes the whole save count
+                // as failed.
+                return cr > 0 && or > 0 && ds > 0;
+            }
+            finally
+            {
+                if (cr == 0 || or == 0 || ds == 0)
+                {
+                    ConsumeDBM.Delete(new tf_consume_card_record { CCR_ID = CO.tf_consume_card_record.CCR_ID });
+                    ConsumeDBM.Delete(new tf_consume_order_record { COR_ID = CO.tf_consume_order_record.COR_ID });
+                }
+            }
         }
 
         /// <summary>

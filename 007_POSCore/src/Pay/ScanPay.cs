@@ -56,7 +56,7 @@ namespace POS.Core.Pay
                     clientCode = DataCache.ConfigCould.clientCode,
                     machineNo = DataCache.ConfigCould.machineNo,
                     authCode = Code,
-                    money = args.PayMoney.ToString(),
+                    money = args.PayMoney.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture),
                     corId = payment.tf_consume_order_record.COR_ID,
                     commodityDetils = new List<ScanCommodityDetil>()
                 };

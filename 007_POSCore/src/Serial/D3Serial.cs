@@ -1,4 +1,5 @@
 using POS.Common.Extensions;
+using POS.Common.Write;
 using System;
 using System.IO.Ports;
 using System.Linq;
@@ -16,9 +17,15 @@ namespace POS.Core.Serial
 
         /// <summary>
         /// This buffer is static, so every D3Serial instance shares it. It is filled on the serial
-        /// event thread and drained by the polling loop without a lock.
+        /// event thread and drained by the polling loop, both under its lock.
         /// </summary>
         static System.Collections.Generic.List<byte> SerialBuffer { get; set; } = new System.Collections.Generic.List<byte>();
+
+        /// <summary>
+        /// Held while the polling loop sends and while Close closes the port, so a send never
+        /// opens the port again after Close.
+        /// </summary>
+        private readonly object PortLock = new object();
 
         public D3Serial(string ComName) : base(ComName)
         {
@@ -31,20 +38,27 @@ namespace POS.Core.Serial
             base.Open();
             ReadCard();
         }
+        public override void Close()
+        {
+            lock (PortLock) base.Close();
+        }
         public override void SP_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             byte[] data = Read();
             if (data.Length > 0)
             {
-                SerialBuffer.AddRange(data);
+                lock (SerialBuffer) SerialBuffer.AddRange(data);
             }
         }
 
         private byte[] ReadBuffer()
         {
-            var data = SerialBuffer.ToArray();
-            SerialBuffer.Clear();
-            return data;
+            lock (SerialBuffer)
+            {
+                var data = SerialBuffer.ToArray();
+                SerialBuffer.Clear();
+                return data;
+            }
         }
 
         /// <summary>
@@ -55,7 +69,8 @@ namespace POS.Core.Serial
         /// <summary>
         /// Polls every 200 ms. It sends the detect frame until the reader reports a card, then
         /// sends the read frame; a card read is reported once, until the reader reports no card.
-        /// The loop ends when the port is closed.
+        /// The loop ends when the port is closed. A failed send or reply is logged and closes the
+        /// port, which SerialManager.RunD3 opens again, starting a new loop.
         /// </summary>
         private void ReadCard()
         {
@@ -65,15 +80,19 @@ namespace POS.Core.Serial
                 FindFlag ff = FindFlag.NotFound;
                 while (IsOpen)
                 {
-                    if (ff == FindFlag.FoundIt)
+                    lock (PortLock)
                     {
-                        // Frames are sent as the bytes these hex strings name, and replies are
-                        // compared as hex text.
-                        Send(Frame("5507D10000000000D8"));
-                    }
-                    else
-                    {
-                        Send(Frame("5503D000D3"));
+                        if (!IsOpen) break;
+                        if (ff == FindFlag.FoundIt)
+                        {
+                            // Frames are sent as the bytes these hex strings name, and replies are
+                            // compared as hex text.
+                            Send(Frame("5507D10000000000D8"));
+                        }
+                        else
+                        {
+                            Send(Frame("5503D000D3"));
+                        }
                     }
 
                     await Task.Delay(200);
@@ -112,7 +131,11 @@ namespace POS.Core.Serial
                     #endregion
                 }
 
-            });
+            }).ContinueWith(t =>
+            {
+                WriteHelper.Error("D3串口", t.Exception);
+                Close();
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 }
