@@ -112,7 +112,6 @@ namespace POS.Tests
             public void Replug()
             {
                 Unplug();
-                Thread.Sleep(500);
                 Plug(Reader.Card);
             }
 
