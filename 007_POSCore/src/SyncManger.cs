@@ -226,8 +226,9 @@ namespace POS.Core
                 {
                     WriteHelper.Info("HTTP", ex.Message);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    LogManager.GetCurrentClassLogger().Error(ex);
                 }
             }
         }

@@ -38,6 +38,7 @@ namespace POS.Core.Pay
                 case PayType.WeXin: return "微信";
                 case PayType.AliPay: return "支付宝";
                 case PayType.BankCard: return "银行卡";
+                case PayType.HeBao: return "合包";
                 case PayType.FaceMachine: return "人脸机";
 
                 default: return "未知";

@@ -49,10 +49,10 @@ namespace POS.Core.Pay
             }
             LogManager.GetCurrentClassLogger().Info("支付结果：" + result.ToJson());
             // Each listener runs on its own task, and the WhenAll is not awaited, so this returns
-            // without waiting for them.
+            // without waiting for them; a listener's failure is logged.
             if (PayResult == null) return;
             var taskes = PayResult.GetInvocationList().Cast<Func<PayResult, Task>>().Select(h => Task.Run(() => h(result)));
-            Task.WhenAll(taskes);
+            Task.WhenAll(taskes).ContinueWith(t => LogManager.GetCurrentClassLogger().Error(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public static void SetPayState(PayState payState)
