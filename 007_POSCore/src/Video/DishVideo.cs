@@ -252,7 +252,7 @@ namespace POS.Core.Video
         {
             // A copy is returned so the caller can dispose it without affecting the stored
             // snapshot.
-            return Dish_Information_Frame?.Clone() as Bitmap;
+            lock (locker) return Dish_Information_Frame?.Clone() as Bitmap;
         }
         /// <summary>
         /// 异步提示信息，避免线程阻塞
@@ -294,8 +294,13 @@ namespace POS.Core.Video
         private void GetDishInfo(Bitmap bitmap)
         {
             // The snapshot is a copy, because the frame bitmap belongs to the capture device and
-            // is drawn over afterwards.
-            Dish_Information_Frame = bitmap.Clone() as Bitmap;
+            // is drawn over afterwards. The old one is disposed under the lock GetPayFrame takes.
+            lock (locker)
+            {
+                var oldFrame = Dish_Information_Frame;
+                Dish_Information_Frame = bitmap.Clone() as Bitmap;
+                oldFrame?.Dispose();
+            }
             List<DishInfoModel> list = null;
             try
             {
@@ -303,7 +308,7 @@ namespace POS.Core.Video
                 TipsShowInvoke("正在识别菜品...", false);
                 // Corrections are tied to box positions from the previous recognition, so they are
                 // discarded before a new result arrives.
-                DicCorrect.Clear();
+                lock (locker) DicCorrect.Clear();
                 Stopwatch sw1 = new Stopwatch();
                 sw1.Start();
                 var res = AIService.GetDishInfo(new RecognitionDto()
@@ -352,7 +357,7 @@ namespace POS.Core.Video
         /// <param name="dishInfoModels"></param>
         private void SetDishInfoList(List<DishInfoModel> dishInfoModels)
         {
-            DishCorrect(ref dishInfoModels);
+            lock (locker) DishCorrect(ref dishInfoModels);
             dishInfoModels = DishComparer(DishInfoList, dishInfoModels);
             DishOne(ref dishInfoModels);
             if (dishInfoModels.IsNullOrZero()) { }
@@ -489,9 +494,9 @@ namespace POS.Core.Video
         public void DishCorrect(DishInfoModel oldDish, MatchInformation newMatch)
         {
             //菜品位置纠错
-            DishCorrectForLocation(oldDish, newMatch);
+            lock (locker) DishCorrectForLocation(oldDish, newMatch);
             WriteHelper.Info("菜品纠错", $"已修改纠错列表");
-            SetDishInfoList(DishInfoList);
+            SetDishInfoList(DishInfoList?.ToList());
         }
         /// <summary>
         /// 菜品位置纠错.
@@ -505,14 +510,15 @@ namespace POS.Core.Video
             var matchGuid = GetMatchGuid(oldDish);
             if (DicCorrect.ContainsKey(matchGuid))
             {
-                // Picking the current active dish again removes the correction. Picking a
-                // different one replaces it. Picking the same corrected dish again changes nothing
-                // and returns early.
-                if (newMatch.dish_id == oldDish.Active?.dish_id)
+                // Picking the same corrected dish again changes nothing and returns early.
+                // Picking the dish the box shows, when that is not its correction, removes the
+                // correction. Picking a different one replaces it.
+                if (DicCorrect[matchGuid].dish_id == newMatch.dish_id)
+                    return;
+                else if (newMatch.dish_id == oldDish.Active?.dish_id)
                     DicCorrect.Remove(matchGuid);
-                else if (DicCorrect[matchGuid].dish_id != newMatch.dish_id)
+                else
                     DicCorrect[matchGuid] = newMatch;
-                else return;
             }
             else
             {
@@ -549,6 +555,9 @@ namespace POS.Core.Video
         #region 绘制菜品信息
         //增加菜品价格更新 当菜品变化时 根据菜品id和范围面积价格 得到的菜品当前价格
 
+        // One brush per colour serves every frame, so drawing allocates no GDI handles.
+        private static readonly Brush InfoBrush = new SolidBrush(VideoDraw.ColorInfo), WarnBrush = new SolidBrush(VideoDraw.ColorWarn);
+
         //获取给定范围面积的菜品价格
         private void DrawDishInfo(Bitmap bitmap, List<DishInfoModel> dishList, List<DishInfoModel> panList = null)
         {
@@ -571,21 +580,21 @@ namespace POS.Core.Video
                         Similarity = match?.similarity ?? 0F,
                         Name = match?.dish_name,
                         NameAutoSize = true,
-                        Brush = new SolidBrush(VideoDraw.ColorInfo),
+                        Brush = InfoBrush,
                         ShowPrice = true,
                         DishLocation = new RectangleF(item.Location.left, item.Location.top, item.Location.width, item.Location.height),
                     };
                     if (match == null)
                     {
                         info.Name = "未识别菜品";
-                        info.Brush = new SolidBrush(VideoDraw.ColorWarn);
+                        info.Brush = WarnBrush;
                         info.NameAutoSize = false;
                         info.ShowPrice = false;
                     }
                     else if (ForbidFoodList?.Contains(match?.dish_id) == true)
                     {
                         info.Name = "不建议食用该食物";
-                        info.Brush = new SolidBrush(VideoDraw.ColorWarn);
+                        info.Brush = WarnBrush;
                         info.NameAutoSize = false;
                         info.ShowPrice = false;
                     }

@@ -526,7 +526,7 @@ namespace POS.Core.Dish.Vision
 
                 // Corrections are keyed by box position, which only has meaning for one
                 // recognition result, so they are cleared before every new recognition.
-                DicCorrect.Clear();
+                lock (locker) DicCorrect.Clear();
                 Stopwatch stopwatch = new Stopwatch();
                 stopwatch.Start();
 
@@ -584,7 +584,7 @@ namespace POS.Core.Dish.Vision
             // 2、插座餐具模式：对AI返回的餐具进行关联
             if (DataCache.ConfigCould.Recognition_Mode == 2) ExeSetChild(ref NewDishInfoList);
             // 1、对修正数据进行修正
-            ExeCorrect(ref NewDishInfoList);
+            lock (locker) ExeCorrect(ref NewDishInfoList);
             // 0.2、去除重复项
             if (DishInfoList?.Count > NewDishInfoList?.Count)
             {
@@ -812,23 +812,25 @@ namespace POS.Core.Dish.Vision
         /// <param name="newMatch"></param>
         public void DishCorrect(VideoDishInfo oldDish, MatchInformation newMatch)
         {
-            DishCorrectForLocation(oldDish, newMatch);
+            lock (locker) DishCorrectForLocation(oldDish, newMatch);
             WriteHelper.Info("菜品纠错", "已修改纠错列表");
             SetDishInfoList(DishInfoList);
         }
         /// <summary>
-        /// Choosing the AI's own match removes a correction. Choosing the same correction again
-        /// changes nothing. A new choice for a box is stored only when it differs from the AI's
-        /// match.
+        /// Choosing the same correction again changes nothing. Choosing the dish the box shows,
+        /// when that is not its correction, removes the correction; any other choice replaces it.
+        /// A new choice for a box is stored only when it differs from the AI's match.
         /// </summary>
         private void DishCorrectForLocation(VideoDishInfo oldDish, MatchInformation newMatch)
         {
             string GUID = GetMatchGuid(oldDish);
             if (DicCorrect.ContainsKey(GUID))
             {
-                if (newMatch.dish_id == oldDish.Active?.dish_id)
+                if (DicCorrect[GUID].dish_id == newMatch.dish_id)
+                    return;
+                else if (newMatch.dish_id == oldDish.Active?.dish_id)
                     DicCorrect.Remove(GUID);
-                else if (DicCorrect[GUID].dish_id != newMatch.dish_id)
+                else
                     DicCorrect[GUID] = newMatch;
             }
             else
@@ -858,6 +860,9 @@ namespace POS.Core.Dish.Vision
             // in dish mode and with CI_ID in plate modes.
             ForbidFoodList = data?.IngestionInfo?.forbidFood.Select(x => x.NUTRITION_ID).ToList();
         }
+
+        // One brush per colour serves every frame, so drawing allocates no GDI handles.
+        static readonly Brush InfoBrush = new SolidBrush(VideoDraw.ColorInfo), WarnBrush = new SolidBrush(VideoDraw.ColorWarn), ErrorBrush = new SolidBrush(VideoDraw.ColorError);
 
         private void DrawDishInfo(Bitmap bitmap, List<VideoDishInfo> MatchList)
         {
@@ -911,7 +916,7 @@ namespace POS.Core.Dish.Vision
                     Rect = rectangle,
                     Similarity = dish?.similarity ?? 0,
                     DishLocation = new RectangleF(item.Location.left, item.Location.top, item.Location.width, item.Location.height),
-                    Brush = new SolidBrush(VideoDraw.ColorInfo),
+                    Brush = InfoBrush,
                     NameAutoSize = true,
                     ShowPrice = true,
                     ShowMj = true
@@ -939,7 +944,7 @@ namespace POS.Core.Dish.Vision
                             //菜品修正属性设置 
                             drawInfo.Price = dishModel?.SALE_PRICE;
                             drawInfo.Name = dishModel?.CI_NAME;
-                            drawInfo.Brush = new SolidBrush(VideoDraw.ColorInfo);
+                            drawInfo.Brush = InfoBrush;
                             drawInfo.NameAutoSize = true;
                             drawInfo.ShowPrice = true;
                         }
@@ -969,7 +974,7 @@ namespace POS.Core.Dish.Vision
                     Rect = rectangle,
                     Similarity = pan?.similarity ?? 0,
                     DishLocation = new RectangleF(item.Location.left, item.Location.top, item.Location.width, item.Location.height),
-                    Brush = new SolidBrush(VideoDraw.ColorInfo),
+                    Brush = InfoBrush,
                     NameAutoSize = true,
                     ShowPrice = true,
                     ShowMj = true
@@ -998,7 +1003,7 @@ namespace POS.Core.Dish.Vision
                             //菜品修正属性设置 
                             drawInfo.Price = info?.SALE_PRICE;
                             drawInfo.Name = info?.CI_NAME;
-                            drawInfo.Brush = new SolidBrush(VideoDraw.ColorInfo);
+                            drawInfo.Brush = InfoBrush;
                             drawInfo.NameAutoSize = true;
                             drawInfo.ShowPrice = true;
                         }
@@ -1030,7 +1035,7 @@ namespace POS.Core.Dish.Vision
                     Rect = rectangle,
                     Similarity = pan?.similarity ?? 0,
                     DishLocation = new RectangleF(item.Location.left, item.Location.top, item.Location.width, item.Location.height),
-                    Brush = new SolidBrush(VideoDraw.ColorInfo),
+                    Brush = InfoBrush,
                     NameAutoSize = true,
                     ShowPrice = true,
                     ShowMj = true
@@ -1067,12 +1072,12 @@ namespace POS.Core.Dish.Vision
                         if (childModel == null)
                         {
                             drawInfo.Name = panModel?.CI_NAME;
-                            drawInfo.Brush = new SolidBrush(VideoDraw.ColorWarn);
+                            drawInfo.Brush = WarnBrush;
                         }
                         else
                         {
                             drawInfo.Name = childModel?.CI_NAME;
-                            drawInfo.Brush = new SolidBrush(VideoDraw.ColorInfo);
+                            drawInfo.Brush = InfoBrush;
                         }
                     }
                 }
@@ -1084,14 +1089,14 @@ namespace POS.Core.Dish.Vision
         private void SetDrawWarn(ref DrawInfo drawInfo, string name)
         {
             drawInfo.Name = name;
-            drawInfo.Brush = new SolidBrush(VideoDraw.ColorWarn);
+            drawInfo.Brush = WarnBrush;
             drawInfo.NameAutoSize = false;
             drawInfo.ShowPrice = false;
         }
         private void SetErrorWarn(ref DrawInfo drawInfo, string name)
         {
             drawInfo.Name = name;
-            drawInfo.Brush = new SolidBrush(VideoDraw.ColorError);
+            drawInfo.Brush = ErrorBrush;
             drawInfo.NameAutoSize = false;
             drawInfo.ShowPrice = false;
         }
@@ -1116,7 +1121,7 @@ namespace POS.Core.Dish.Vision
                 {
                     drawInfo.ShowPrice = false;
                     drawInfo.Name = "";
-                    drawInfo.Brush = new SolidBrush(Color.Green);
+                    drawInfo.Brush = Brushes.Green;
                 }
             }
             catch (Exception)
