@@ -432,21 +432,31 @@ namespace POS.Core.Video
             // The image-mode engine serves GetFace for enrolment photos.
             retCode = ASFFunctions.ASFInitEngine(detectMode, ASF_OrientPriority.ASF_OP_0_ONLY, 16, detectFaceMaxNum, combinedMask, ref pImageEngine);
             Console.WriteLine("InitEngine Result:" + retCode);
+            if (retCode != 0) res = retCode;
             detectMode = DetectMode.ASF_DETECT_MODE_VIDEO;
             detectFaceMaxNum = 5;
             combinedMask = FaceEngineMask.ASF_FACE_DETECT | FaceEngineMask.ASF_FACERECOGNITION;
             // The video-mode engine detects faces on live frames.
             retCode = ASFFunctions.ASFInitEngine(detectMode, ASF_OrientPriority.ASF_OP_0_HIGHER_EXT, 16, detectFaceMaxNum, combinedMask, ref pVideoEngine);
+            if (retCode != 0) res = retCode;
             detectMode = DetectMode.ASF_DETECT_MODE_IMAGE;
             detectFaceMaxNum = 1;
             combinedMask = FaceEngineMask.ASF_FACE_DETECT | FaceEngineMask.ASF_FACERECOGNITION | FaceEngineMask.ASF_LIVENESS;
             // This single-face image engine does liveness, feature extraction and comparison for
             // live matching.
             retCode = ASFFunctions.ASFInitEngine(detectMode, ASF_OrientPriority.ASF_OP_0_ONLY, 16, detectFaceMaxNum, combinedMask, ref pVideoRGBImageEngine);
+            if (retCode != 0) res = retCode;
             combinedMask = FaceEngineMask.ASF_FACE_DETECT | FaceEngineMask.ASF_FACERECOGNITION | FaceEngineMask.ASF_IR_LIVENESS;
             retCode = ASFFunctions.ASFInitEngine(detectMode, ASF_OrientPriority.ASF_OP_0_ONLY, 16, detectFaceMaxNum, combinedMask, ref pVideoIRImageEngine);
+            if (retCode != 0) res = retCode;
 
             Console.WriteLine("InitVideoEngine Result:" + retCode);
+            // A failed engine is reported and the flag stays unset, so the next Init tries again.
+            if (res != 0)
+            {
+                FaceIconChanged?.Invoke(0, "初始化引擎失败:" + res);
+                return;
+            }
             EnginesIsLoaded = true;
             FaceIconChanged?.Invoke(1, "成功");
         }
@@ -519,7 +529,7 @@ namespace POS.Core.Video
                 // Images larger than 1536 on either side are scaled down before detection.
                 if (image1.Width > 1536 || image1.Height > 1536)
                 {
-                    image1 = ImageUtil.ScaleImage(image1, 1536, 1536);
+                    using (Image original = image1) image1 = ImageUtil.ScaleImage(original, 1536, 1536);
                 }
             }
             if( image1 == null)
@@ -529,7 +539,7 @@ namespace POS.Core.Video
             //判-调整图片大小 可兼容部分带有EXIF的图片，代替旋转图片解决办法
             if (image1.Width % 4 != 0)
             {
-                image1 = ImageUtil.ScaleImage(image1, image1.Width - image1.Width % 4, image1.Height);
+                using (Image original = image1) image1 = ImageUtil.ScaleImage(original, original.Width - original.Width % 4, original.Height);
             }
             ImageInfo imageInfo = ImageUtil.ReadBMP(image1);
             if (imageInfo == null)
@@ -541,6 +551,7 @@ namespace POS.Core.Video
             ArcSoftFace.Utils.MemoryUtil.Free(imageInfo.imgData);
             if (multiFaceInfo.faceNum < 1)
             {
+                image1.Dispose();
                 return null;
             }
             int MaxArea = 0;
@@ -560,7 +571,10 @@ namespace POS.Core.Video
             DateTime dateTime = DateTime.Now;
             // Extraction takes the largest face found above.
             IntPtr FaceFeaturePtr = ArcSoftFace.Utils.FaceUtil.ExtractFeature(pImageEngine, image1, ref singleFaceInfo);
-            return FaceToByte(FaceFeaturePtr);
+            image1.Dispose();
+            byte[] feature = FaceToByte(FaceFeaturePtr);
+            MemoryUtil.Free(FaceFeaturePtr);
+            return feature;
         }
         /// <summary>
         /// byte[]转换IntPtr
@@ -645,25 +659,26 @@ namespace POS.Core.Video
                     }
                 }
 
-                graphics.DrawRectangle(new Pen(drawInfo.Brush, DrawThickness), drawInfo.Rect.X, drawInfo.Rect.Y, drawInfo.Rect.Width, drawInfo.Rect.Height);
+                using (Pen pen = new Pen(drawInfo.Brush, DrawThickness)) graphics.DrawRectangle(pen, drawInfo.Rect.X, drawInfo.Rect.Y, drawInfo.Rect.Width, drawInfo.Rect.Height);
                 float Name_Height = SizeF.Height + DrawThickness * 2;
                 // The name bar is widened by the pen thickness so it covers the rectangle's border
                 // on both sides.
                 graphics.FillRectangle(drawInfo.Brush, new RectangleF(drawInfo.Rect.X- DrawThickness/2, drawInfo.Rect.Y, drawInfo.Rect.Width + DrawThickness, Name_Height));
-                graphics.DrawString(text, DrawFont, new SolidBrush(Color.White), drawInfo.Rect.X + (drawInfo.Rect.Width - SizeF.Width) / 2, drawInfo.Rect.Y + DrawThickness + DrawThickness / 2);
+                graphics.DrawString(text, DrawFont, Brushes.White, drawInfo.Rect.X + (drawInfo.Rect.Width - SizeF.Width) / 2, drawInfo.Rect.Y + DrawThickness + DrawThickness / 2);
 
                 var Similarity = drawInfo.Similarity.ToString("P1");
                 SizeF = graphics.MeasureString(Similarity, DrawFont);
-                graphics.FillRectangle(new SolidBrush(Color.Green), new RectangleF(drawInfo.Rect.X, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height, SizeF.Width, SizeF.Height));
-                graphics.DrawString(Similarity, DrawFont, new SolidBrush(Color.White), drawInfo.Rect.X, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height);
+                graphics.FillRectangle(Brushes.Green, new RectangleF(drawInfo.Rect.X, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height, SizeF.Width, SizeF.Height));
+                graphics.DrawString(Similarity, DrawFont, Brushes.White, drawInfo.Rect.X, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height);
 
                 Font font = new Font("微软雅黑", 8);
                 // The bottom-right label shows the dish location area in pixels, width times
                 // height.
                 string s = (drawInfo.DishLocation.Width * drawInfo.DishLocation.Height).ToString();
                 SizeF = graphics.MeasureString(s, font);
-                graphics.FillRectangle(new SolidBrush(Color.Gray), new RectangleF(drawInfo.Rect.X + drawInfo.Rect.Width - SizeF.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height, SizeF.Width, SizeF.Height));
-                graphics.DrawString(s, font, new SolidBrush(Color.White), drawInfo.Rect.X + drawInfo.Rect.Width - SizeF.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height);
+                graphics.FillRectangle(Brushes.Gray, new RectangleF(drawInfo.Rect.X + drawInfo.Rect.Width - SizeF.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height, SizeF.Width, SizeF.Height));
+                graphics.DrawString(s, font, Brushes.White, drawInfo.Rect.X + drawInfo.Rect.Width - SizeF.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height);
+                font.Dispose();
             }
         }
         /// <summary>
@@ -695,7 +710,7 @@ namespace POS.Core.Video
                 float rectWidth = rect.right * offsetX - rectLeft;
                 float rectTop = rect.top * offsetY;
                 float rectHeight = rect.bottom * offsetY - rectTop;
-                graphics.DrawRectangle(new Pen(new SolidBrush(ColorInfo), DrawThickness), rectLeft, rectTop, rectWidth, rectHeight);
+                using (Pen pen = new Pen(ColorInfo, DrawThickness)) graphics.DrawRectangle(pen, rectLeft, rectTop, rectWidth, rectHeight);
             }
         }
     }
