@@ -3,6 +3,7 @@ using POS.Data;
 using POS.Data.Entity;
 using POS.Web.Contract;
 using POS.Common.Extensions;
+using System.Net;
 
 namespace POS.Web.Contract
 {
@@ -25,8 +26,8 @@ namespace POS.Web.Contract
 
         public static bool GetStateOld(string uriPath, IRequestDto dto)
         {
-            // The legacy servers expect the JSON as a single form field named data.
-            return GetStateBase(BaseUri, uriPath, "data=" + dto.ToJson(), null);
+            // The legacy servers expect the JSON as a single URL-encoded form field named data.
+            return GetStateBase(BaseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), null);
         }
 
         public static T GetResult<T>(string uriPath, IRequestDto dto) => GetDataOld<T>(BaseUri, uriPath, dto);

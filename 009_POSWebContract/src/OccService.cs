@@ -9,6 +9,7 @@ using POS.Data.Request;
 using POS.Data.Response;
 using System;
 using System.Collections.Generic;
+using System.Net;
 using static POS.Data.Cache.DataCache;
 
 namespace POS.Web.Contract
@@ -138,7 +139,7 @@ namespace POS.Web.Contract
             };
             // Goes through PayData, so a rejected payment comes back as a response object instead
             // of an exception.
-            return PayData<PayAccount>(BaseUri, "/k-occ/consume/online", "data=" + consume.ToJson(), headder);
+            return PayData<PayAccount>(BaseUri, "/k-occ/consume/online", "data=" + WebUtility.UrlEncode(consume.ToJson()), headder);
         }
         /// <summary>
         /// 线下消费
@@ -158,7 +159,7 @@ namespace POS.Web.Contract
         /// <returns></returns>
         public static bool QrCodePay(ScanDto dto)
         {
-            return GetState("/k-occ/pay/reverse/scan?data=" + dto.ToJson());
+            return GetState("/k-occ/pay/reverse/scan?data=" + Uri.EscapeDataString(dto.ToJson()));
         }
 
         /// <summary>
@@ -231,12 +232,12 @@ namespace POS.Web.Contract
             }
             // The body stays the form field data=… even when IsJson marks the content type as
             // JSON.
-            return GetStateBase(BaseUri, uriPath, "data=" + dto.ToJson(), headder);
+            return GetStateBase(BaseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), headder);
         }
 
         public static bool GetStateOld(string uriPath, object dto, Dictionary<string, string> Header)
         {
-            return GetStateBase(BaseUri, uriPath, "data=" + dto.ToJson(), Header);
+            return GetStateBase(BaseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), Header);
         }
 
         /// <summary>
@@ -257,7 +258,7 @@ namespace POS.Web.Contract
                 {
                     { "token","123"}
                 };
-                return GetEntity<T>(BaseUri, uriPath, "data=" + data, headder);
+                return GetEntity<T>(BaseUri, uriPath, "data=" + WebUtility.UrlEncode(data), headder);
             }
             catch (Exception e)
             {

@@ -30,9 +30,9 @@ namespace POS.Web.Contract
         /// <returns></returns>
         public static T GetDataOld<T>(string baseUri, string uriPath, object dto, Dictionary<string, string> Header = null)
         {
-            // Wraps the JSON as the form field data, matching the default form-urlencoded content
-            // type set in GetText.
-            return GetDataBase<T>(baseUri, uriPath, "data=" + dto.ToJson(), Header);
+            // Wraps the URL-encoded JSON as the form field data, matching the default
+            // form-urlencoded content type set in GetText.
+            return GetDataBase<T>(baseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), Header);
         }
 
         /// <summary>

@@ -329,8 +329,8 @@ namespace CloudServer
         };
 
         /// <summary>
-        /// The JSON of a body: "data=" + raw JSON (not form-encoded), or raw JSON. A percent-encoded
-        /// body is still understood; a JSON string holding JSON is opened once more.
+        /// The JSON of a body: "data=" + form-encoded JSON ('+' for a space), or raw JSON, with or
+        /// without "data="; a JSON string holding JSON is opened once more.
         /// </summary>
         private static JToken ParseData(string text)
         {
@@ -342,7 +342,7 @@ namespace CloudServer
             catch (JsonException)
             {
                 if (!t.StartsWith("%")) throw new Refusal("4000", "请求数据不是JSON");
-                try { tok = JToken.Parse(Uri.UnescapeDataString(t)); }
+                try { tok = JToken.Parse(Uri.UnescapeDataString(t.Replace('+', ' '))); }
                 catch (JsonException) { throw new Refusal("4000", "请求数据不是JSON"); }
             }
             if (tok.Type == JTokenType.String)
