@@ -1,5 +1,6 @@
 using POS.Business;
 using POS.Core;
+using POS.Data.Cache;
 using POS.Data.DB;
 using POS.Data.Request;
 using System;
@@ -14,6 +15,10 @@ namespace POS.Tests
         [Fact]
         public void TheHeartbeatFollowsTheServerAndNetChangedSaysSo()
         {
+            // No config loaded yet: no server address, so no heartbeat.
+            DataCache.ConfigCould = null;
+            Assert.False(AppManager.CheckHeartbeat());
+
             using (var cloud = Stands.StartCloud())
             {
                 var changes = new List<bool>();

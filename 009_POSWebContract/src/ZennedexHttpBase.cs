@@ -109,7 +109,7 @@ namespace POS.Web.Contract
         {
             var text = GetText<T>(baseUri, uriPath, data, Header);
             // Logs the full URL and response text at Trace level, payment and photo data included.
-            NLog.LogManager.GetCurrentClassLogger().Trace("请求：" + new Uri(new Uri(baseUri), uriPath).AbsoluteUri + "，返回：" + text);
+            NLog.LogManager.GetCurrentClassLogger().Trace("请求：" + baseUri + uriPath + "，返回：" + text);
             // Both null, from any caught error in GetText, and an empty body map to default(T),
             // which is null for reference types.
             if (string.IsNullOrEmpty(text)) return default(T);
