@@ -20,14 +20,6 @@ namespace POS.Data
         /// </summary>
         public string MACHINE_NO { get; set; }
         /// <summary>
-        /// These redeclare TFBase members and hide them, so the base parsers read the base fields
-        /// and not these.
-        /// </summary>
-        public string CLIENT_CODE { get; set; }
-        public string STORE_CODE { get; set; }
-        public string CREATETIME { get; set; }
-        public string UPDATETIME { get; set; }
-        /// <summary>
         /// 服务器IP
         /// </summary>
         public string SERVER_IP { get; set; }
