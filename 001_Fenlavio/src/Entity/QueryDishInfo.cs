@@ -51,6 +51,6 @@ namespace Fenlavio.Entity
         /// <summary>
         /// 图片实体
         /// </summary>
-        public DishImage image_information_array { get; set; }
+        public List<DishImage> image_information_array { get; set; }
     }
 }
