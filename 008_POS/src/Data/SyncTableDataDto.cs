@@ -64,28 +64,29 @@ namespace POS.Data
                 else
                 {
                     sb.Append(propertyInfo.Name + "=");
-                    // Generic properties expand each element recursively with no '&' separator;
-                    // those parts run straight on from "name=".
-                    if (propertyInfo.PropertyType.IsGenericType)
+                    // Elements follow "name=", each with a '&'; strings and values are written as
+                    // themselves, other elements expanded recursively. A nullable value is written
+                    // like any simple value.
+                    if (propertyInfo.PropertyType.IsGenericType && Nullable.GetUnderlyingType(propertyInfo.PropertyType) == null)
                     {
-                        var gList = propertyInfo.GetValue(t, null) as IEnumerable<object>;
-                        // A generic type that is not a sequence of reference types, such as a
-                        // nullable value, gets its name written but no value.
+                        var gList = propertyInfo.GetValue(t, null) as System.Collections.IEnumerable;
                         if (gList == null)
                         {
                             continue;
                         }
                         foreach (var item in gList)
                         {
-                            sb.Append(GetProperties(item));
+                            sb.Append(item is string || item is ValueType ? item : GetProperties(item));
+                            sb.Append("&");
                         }
                     }
                     else if (propertyInfo.PropertyType.IsArray)
                     {
-                        var arraies = propertyInfo.GetValue(t, null) as IEnumerable<object>;
+                        var arraies = propertyInfo.GetValue(t, null) as System.Collections.IEnumerable;
                         foreach (var item in arraies)
                         {
-                            sb.Append(GetProperties(item));
+                            sb.Append(item is string || item is ValueType ? item : GetProperties(item));
+                            sb.Append("&");
                         }
                     }
                     else
@@ -95,7 +96,7 @@ namespace POS.Data
                     }
                 }
             }
-            // Removes the trailing '&' left by the last simple value.
+            // Removes the trailing '&' left by the last value.
             var result = sb.ToString().Trim(new char[] { '&' });
             return result;
 

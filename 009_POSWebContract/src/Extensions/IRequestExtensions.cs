@@ -38,29 +38,29 @@ namespace POS.Web.Contract.Extensions
                 if (value == null) continue;
                 if (string.IsNullOrWhiteSpace(value.ToString())) continue;
                 result.Append(p.Name + "=");
-                // Nested items are appended straight after "name=" with no separator between
-                // items, and a generic property that is not a reference-type sequence leaves a
-                // dangling "name=".
-                if (p.PropertyType.IsGenericType)
+                // Items are appended after "name=", each followed by "&"; strings and values are
+                // written as themselves, other items as their own pairs. A nullable value is
+                // written like any simple value.
+                if (p.PropertyType.IsGenericType && Nullable.GetUnderlyingType(p.PropertyType) == null)
                 {
-                    // An array of value types such as int[] does not cast to IEnumerable<object>,
-                    // so it is skipped after its name has been written.
-                    var lst = p.GetValue(t, null) as IEnumerable<object>;
+                    var lst = p.GetValue(t, null) as System.Collections.IEnumerable;
                     if (lst == null)
                         continue;
                     foreach (var a in lst)
                     {
-                        result.Append(GetProperties(a));
+                        result.Append(a is string || a is ValueType ? a : GetProperties(a));
+                        result.Append("&");
                     }
                 }
                 else if (p.PropertyType.IsArray)
                 {
-                    var lst = p.GetValue(t, null) as IEnumerable<object>;
+                    var lst = p.GetValue(t, null) as System.Collections.IEnumerable;
                     if (lst == null)
                         continue;
                     foreach (var a in lst)
                     {
-                        result.Append(GetProperties(a));
+                        result.Append(a is string || a is ValueType ? a : GetProperties(a));
+                        result.Append("&");
                     }
                 }
                 else
@@ -69,8 +69,7 @@ namespace POS.Web.Contract.Extensions
                     result.Append("&");
                 }
             }
-            // Trims only the trailing separator; nested output can still contain "&" between
-            // parts.
+            // Trims only the trailing separator.
             var str = result.ToString().Trim('&');
             return str;
         }
