@@ -30,9 +30,9 @@ namespace POS.Web.Contract
         /// <returns></returns>
         public static T GetDataOld<T>(string baseUri, string uriPath, object dto, Dictionary<string, string> Header = null)
         {
-            // Wraps the JSON as the form field data, matching the default form-urlencoded content
-            // type set in GetText.
-            return GetDataBase<T>(baseUri, uriPath, "data=" + dto.ToJson(), Header);
+            // Wraps the URL-encoded JSON as the form field data, matching the default
+            // form-urlencoded content type set in GetText.
+            return GetDataBase<T>(baseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), Header);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace POS.Web.Contract
         {
             var text = GetText<T>(baseUri, uriPath, data, Header);
             // Logs the full URL and response text at Trace level, payment and photo data included.
-            NLog.LogManager.GetCurrentClassLogger().Trace("请求：" + new Uri(new Uri(baseUri), uriPath).AbsoluteUri + "，返回：" + text);
+            NLog.LogManager.GetCurrentClassLogger().Trace("请求：" + baseUri + uriPath + "，返回：" + text);
             // Both null, from any caught error in GetText, and an empty body map to default(T),
             // which is null for reference types.
             if (string.IsNullOrEmpty(text)) return default(T);
