@@ -159,6 +159,8 @@ namespace POS.Core.Face.FaceMachine
             {
                 try
                 {
+                    // Text after the last EndStr is kept until the rest of its message arrives.
+                    string pending = "";
                     while (!TokenSource.IsCancellationRequested && client.Connected)
                     {
                         byte[] recBytes = new byte[client.ReceiveBufferSize];
@@ -168,20 +170,19 @@ namespace POS.Core.Face.FaceMachine
                         if (bytesRead <= 0) break;
                         string reqData = Encoding.UTF8.GetString(recBytes.Take(bytesRead).ToArray());
                         Logger.Info("人脸机-心跳 ↓ " + reqData);
-                        // A read without EndStr is logged and dropped, not kept, so a message
-                        // split across two reads is lost.
-                        if (reqData.IndexOf(EndStr) < 0)
-                            continue;
-                        reqData = reqData.Replace(EndStr, "");
+                        pending += reqData;
                         // Any JSON that parses counts as a heartbeat; the reply tells the terminal
                         // the heartbeat arrived.
-                        var heart = reqData.FromJson<FM_Res_Heart>();
-                        if (heart != null)
+                        while (TakeMessage(ref pending, out reqData))
                         {
-                            string json  = "{\"code\":\"0000\",\"message\":\"success\"}" + EndStr;
-                            byte[] send = System.Text.Encoding.UTF8.GetBytes(json);
-                            netstream.Write(send, 0, send.Length);
-                            FaceIconChanged?.Invoke(1, "正常");
+                            var heart = reqData.FromJson<FM_Res_Heart>();
+                            if (heart != null)
+                            {
+                                string json  = "{\"code\":\"0000\",\"message\":\"success\"}" + EndStr;
+                                byte[] send = System.Text.Encoding.UTF8.GetBytes(json);
+                                netstream.Write(send, 0, send.Length);
+                                FaceIconChanged?.Invoke(1, "正常");
+                            }
                         }
                     }
                 }
@@ -191,10 +192,9 @@ namespace POS.Core.Face.FaceMachine
                 }
                 finally
                 {
-                    client.Close();
-                    // The endpoint is read after Close; if that throws, the icon event below does
-                    // not run.
+                    // The endpoint is read before Close, which would make reading it throw.
                     NLog.LogManager.GetCurrentClassLogger().Debug($"人脸机 -> 心跳：{client.Client.RemoteEndPoint} 已断开！");
+                    client.Close();
                     FaceIconChanged?.Invoke(0, "");
                 }
             }, tokenSource.Token);
@@ -263,6 +263,7 @@ namespace POS.Core.Face.FaceMachine
             {
                 try
                 {
+                    string pending = "";
                     while (!tokenSource.IsCancellationRequested && client.Connected)
                     {
                         byte[] recBytes = new byte[client.ReceiveBufferSize];
@@ -274,16 +275,17 @@ namespace POS.Core.Face.FaceMachine
                         // first.
                         if (String.IsNullOrWhiteSpace(reqData))
                             break;   // 客户端断开连接时，bytesRead<=0
-                        if (reqData.IndexOf(EndStr) < 0)
-                            continue;
-                        reqData = reqData.Replace(EndStr, "");
-                        FM_Res_Pay res_ = default;
+                        pending += reqData;
                         // Only text that parses as FM_Res_Pay reaches PayCallback; other text is
                         // ignored without an error.
-                        if (reqData.TryFromJson(out res_))
+                        while (TakeMessage(ref pending, out reqData))
                         {
-                            Logger.Info($"人脸机-收到支付结果: person_no={res_?.person_no}");
-                            PayCallback?.Invoke(res_);
+                            FM_Res_Pay res_ = default;
+                            if (reqData.TryFromJson(out res_))
+                            {
+                                Logger.Info($"人脸机-收到支付结果: person_no={res_?.person_no}");
+                                PayCallback?.Invoke(res_);
+                            }
                         }
                     }
                 }
@@ -449,6 +451,18 @@ namespace POS.Core.Face.FaceMachine
             DataTcpListener?.Stop();
             HeartTcpListener?.Stop();
             TokenSource?.Dispose();
+        }
+
+        /// <summary>
+        /// Takes the first whole message, without its EndStr, off the front of pending; false
+        /// while no EndStr has arrived.
+        /// </summary>
+        private bool TakeMessage(ref string pending, out string message)
+        {
+            int end = pending.IndexOf(EndStr);
+            message = end < 0 ? null : pending.Substring(0, end);
+            if (end >= 0) pending = pending.Substring(end + EndStr.Length);
+            return end >= 0;
         }
 
         private static void SafeClose(TcpClient client)
