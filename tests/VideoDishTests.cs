@@ -169,6 +169,25 @@ namespace POS.Tests
             VideoDish.Singleton.SetDishInfoList(dishes);
 
             Assert.True(changed.WaitOne(0));
+            // Only the single dish is priced, free or not.
+            Assert.Equal(new[] { true, false }, VideoDish.Singleton.DishInfoList.Select(x => x.IsValuation));
+        }
+
+        [Fact]
+        public void AFailureWhileApplyingATrayLeavesTheNextTrayToBeRecognised()
+        {
+            Action<object, List<VideoDishInfo>> fail = (sender, list) => { if (!list.IsNullOrZero()) throw new InvalidOperationException(); };
+            VideoDish.Singleton.DishInfoChanged += fail;
+            try
+            {
+                Recognise("tray_dishes.png");
+                for (int i = 0; i < 50 && VideoDish.Singleton.IsVisioning; i++) Thread.Sleep(100);
+                Assert.False(VideoDish.Singleton.IsVisioning);
+            }
+            finally
+            {
+                VideoDish.Singleton.DishInfoChanged -= fail;
+            }
         }
 
         /// <summary>

@@ -412,11 +412,12 @@ namespace POS.Core.Dish.Vision
                                 finally
                                 {
                                     frameToRecognize?.Dispose();
+                                    // IsVisioning is cleared only after GetDishInfo returns or
+                                    // throws. If this flag were cleared early, a new recognition
+                                    // could start while results are still being applied.
+                                    IsVisioning = false;
                                 }
-                                // IsVisioning is cleared only after GetDishInfo returns or throws.
-                                // If this flag were cleared early, a new recognition could start
-                                // while results are still being applied.
-                                long ai_time = stopwatch.ElapsedMilliseconds; IsVisioning = false;
+                                long ai_time = stopwatch.ElapsedMilliseconds;
                                 stopwatch.Reset();
                                 aiinfo = $"状态耗时：{getpanstate_time}ms，识别耗时：{ai_time}ms";
                             });
@@ -754,14 +755,12 @@ namespace POS.Core.Dish.Vision
                     Commoditie d5 = Dish5List.Find(x => x.CDR_NO == guid);
                     // A strict greater-than means that among items with equal price, the first
                     // found in Dish5List wins. Dish5List is sorted by price in descending order.
-                    // An item with price 0 or less never becomes d5temp.
-                    if (d5?.UnitPrice > (d5temp?.UnitPrice ?? 0))
+                    // The first match is taken whatever its price, so a free one is priced too.
+                    if (d5temp == null || d5?.UnitPrice > d5temp.UnitPrice)
                     {
                         d5temp = d5;
                     }
                 }
-                // If every matching item costs 0 or less, d5temp stays null and none of them is
-                // priced.
                 VideoDishInfo dish = list.Find(x => x.Active?.dish_id == d5temp?.CDR_NO);
                 if (dish != null) dish.IsValuation = true;
             }
