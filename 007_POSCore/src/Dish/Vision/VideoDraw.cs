@@ -59,7 +59,7 @@ namespace POS.Core.Dish.Vision
         {
             using (Graphics g = Graphics.FromImage(drawInfo.Image))
             {
-                g.DrawRectangle(new Pen(drawInfo.Brush, DrawThickness), drawInfo.Rect.X, drawInfo.Rect.Y, drawInfo.Rect.Width, drawInfo.Rect.Height);
+                using (Pen pen = new Pen(drawInfo.Brush, DrawThickness)) g.DrawRectangle(pen, drawInfo.Rect.X, drawInfo.Rect.Y, drawInfo.Rect.Width, drawInfo.Rect.Height);
                 SizeF size = g.MeasureString(drawInfo.Name, DrawFont);
                 // Widens the label band by the pen thickness so it covers the rectangle's border
                 // on both sides.
@@ -71,12 +71,12 @@ namespace POS.Core.Dish.Vision
                     priceWidth = g.MeasureString(price, DrawFont).Width;
                     // The price is right-aligned inside the box. Its width is subtracted from the
                     // space left for the name.
-                    g.DrawString(price, DrawFont, new SolidBrush(Color.White), drawInfo.Rect.X + (drawInfo.Rect.Width - priceWidth), drawInfo.Rect.Y + DrawThickness / 2);
+                    using (SolidBrush white = new SolidBrush(Color.White)) g.DrawString(price, DrawFont, white, drawInfo.Rect.X + (drawInfo.Rect.Width - priceWidth), drawInfo.Rect.Y + DrawThickness / 2);
                 }
                 string nameStr = drawInfo.Name;
                 string showName = nameStr ?? "";
                 float fontSize = FontSize;
-                Font font = new Font("微软雅黑", fontSize);
+                using Font font = new Font("微软雅黑", fontSize);
                 var showNameSize = g.MeasureString(showName, font);
 
                 //自动调整字体适应范围大小
@@ -94,21 +94,21 @@ namespace POS.Core.Dish.Vision
                     }
                 }
 
-                g.DrawString(showName, font, new SolidBrush(Color.White), drawInfo.Rect.X, drawInfo.Rect.Y + (size.Height - font.Height) / 2);
+                using (SolidBrush white = new SolidBrush(Color.White)) g.DrawString(showName, font, white, drawInfo.Rect.X, drawInfo.Rect.Y + (size.Height - font.Height) / 2);
                 // P1 expects a 0–1 fraction. For example, 0.853 shows as 85.3%.
                 string similarity = drawInfo.Similarity.ToString("P1");
                 var sizeSimilarity = g.MeasureString(similarity, DrawFont);
-                g.FillRectangle(new SolidBrush(Color.Green), new RectangleF(drawInfo.Rect.X, drawInfo.Rect.Y + drawInfo.Rect.Height - sizeSimilarity.Height, sizeSimilarity.Width, sizeSimilarity.Height));
-                g.DrawString(similarity, DrawFont, new SolidBrush(Color.White), drawInfo.Rect.X, drawInfo.Rect.Y + drawInfo.Rect.Height - sizeSimilarity.Height);
+                using (SolidBrush green = new SolidBrush(Color.Green)) g.FillRectangle(green, new RectangleF(drawInfo.Rect.X, drawInfo.Rect.Y + drawInfo.Rect.Height - sizeSimilarity.Height, sizeSimilarity.Width, sizeSimilarity.Height));
+                using (SolidBrush white = new SolidBrush(Color.White)) g.DrawString(similarity, DrawFont, white, drawInfo.Rect.X, drawInfo.Rect.Y + drawInfo.Rect.Height - sizeSimilarity.Height);
                 if (drawInfo.ShowMj)
                 {
-                    Font mjFont = new Font("微软雅黑", 8);
+                    using Font mjFont = new Font("微软雅黑", 8);
                     // Area is the detected dish width times height, drawn in the bottom-right
                     // corner.
                     string mjStr = (drawInfo.DishLocation.Width * drawInfo.DishLocation.Height).ToString();
                     size = g.MeasureString(mjStr, mjFont);
-                    g.FillRectangle(new SolidBrush(Color.Gray), new RectangleF(drawInfo.Rect.X + drawInfo.Rect.Width - size.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - size.Height, size.Width, size.Height));
-                    g.DrawString(mjStr, mjFont, new SolidBrush(Color.White), drawInfo.Rect.X + drawInfo.Rect.Width - size.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - size.Height);
+                    using (SolidBrush gray = new SolidBrush(Color.Gray)) g.FillRectangle(gray, new RectangleF(drawInfo.Rect.X + drawInfo.Rect.Width - size.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - size.Height, size.Width, size.Height));
+                    using (SolidBrush white = new SolidBrush(Color.White)) g.DrawString(mjStr, mjFont, white, drawInfo.Rect.X + drawInfo.Rect.Width - size.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - size.Height);
                 }
             }
         }
@@ -117,7 +117,7 @@ namespace POS.Core.Dish.Vision
         {
             using (Graphics g = Graphics.FromImage(Image))
             {
-                g.DrawString(drawInfo, new Font("微软雅黑", 8), new SolidBrush(Color.Black), 0, 0);
+                using (Font font = new Font("微软雅黑", 8)) using (SolidBrush black = new SolidBrush(Color.Black)) g.DrawString(drawInfo, font, black, 0, 0);
             }
         }
 
