@@ -151,7 +151,7 @@ namespace POS.Core.Video
                 // (150,100,1080,520) covers the top-left of the frame, and the rest of the
                 // original stays visible around it. The original frame is then used both for
                 // recognition and for the video.
-                Bitmap cut1085 = eventArgs.Frame.Tailor(new RectangleF(150, 100, eventArgs.Frame.Width - 200, eventArgs.Frame.Height - 200));
+                using (Bitmap cut1085 = eventArgs.Frame.Tailor(new RectangleF(150, 100, eventArgs.Frame.Width - 200, eventArgs.Frame.Height - 200)))
                 using (Graphics g = Graphics.FromImage(eventArgs.Frame)) g.DrawImageUnscaledAndClipped(cut1085, new Rectangle(0, 0, eventArgs.Frame.Width, eventArgs.Frame.Height));//让画面看起来是缩小了，而识别是正常的
                 //如果显示图像
                 if (IsShowLastFrame)
@@ -355,12 +355,12 @@ namespace POS.Core.Video
             DishCorrect(ref dishInfoModels);
             dishInfoModels = DishComparer(DishInfoList, dishInfoModels);
             DishOne(ref dishInfoModels);
+            DishInfoList = dishInfoModels;
             if (dishInfoModels.IsNullOrZero()) { }
             else if (!GetDishOfNo().IsNullOrZero())
                 TipsShowInvoke("存在未识别菜品");
             else
                 TipsShowInvoke("菜品识别成功");
-            DishInfoList = dishInfoModels;
             // Subscribers are notified on a pool thread. The lock keeps two notifications from
             // running at the same time but does not keep them in order.
             Task.Factory.StartNew(() =>

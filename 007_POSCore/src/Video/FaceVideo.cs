@@ -632,10 +632,10 @@ namespace POS.Core.Video
                 if (drawInfo.ShowPrice) { text += $" ￥{drawInfo.Price:F2}"; }
                 var SizeF = graphics.MeasureString(text, DrawFont);
                 // Names of three characters or fewer are never shortened; longer ones lose one
-                // character at a time until the text fits the box width.
+                // character at a time until the text fits the box width or the name is empty.
                 if (drawInfo.NameAutoSize&&drawInfo.Name?.Length > 3)
                 {
-                    while (SizeF.Width > drawInfo.Rect.Width)
+                    while (SizeF.Width > drawInfo.Rect.Width && drawInfo.Name.Length > 0)
                     {
                         drawInfo.Name = drawInfo.Name.Substring(0, drawInfo.Name.Length - 1);
                         // Once shortening starts the price is always appended, even when ShowPrice
