@@ -71,6 +71,13 @@ namespace POS.Tests
             {
                 // tf_face is a local table that the program's first sync (DataDown) makes.
                 TestDb.Reset(typeof(tf_face));
+                // The server names the set meals' table in capitals and sends a row a page, so each
+                // page after the first finds the table the first made.
+                cloud.Stop();
+                var list = Path.Combine(cloud.DataDir, "sync_table_record.json");
+                File.WriteAllText(list, File.ReadAllText(list).Replace("\"setmeal_record\"", "\"SETMEAL_RECORD\""));
+                cloud.PageSize = 1;
+                cloud.Start();
                 DataCache.MemberList = null;
                 DataCache.StoreConfig = null;
 
@@ -79,6 +86,7 @@ namespace POS.Tests
                 for (int i = 0; i < 50 && DataCache.StoreConfig == null; i++) System.Threading.Thread.Sleep(100);
 
                 Assert.Equal("20.00", DbBaseManager.ExecuteScalar("SELECT PRICE FROM setmeal_record WHERE MEAT_DIET_NUM = '2'"));
+                Assert.Equal(2L, DbBaseManager.ExecuteScalar("SELECT COUNT(*) FROM setmeal_record"));
                 Assert.Equal(4, DataCache.MemberList.Count);
                 Assert.Equal("9999", DataCache.StoreConfig.PRICING);
             }

@@ -64,9 +64,8 @@ namespace POS.Business
         /// <returns></returns>
         public static bool Exits(string TableName)
         {
-            // The name is lowercased before matching, so tables created with uppercase names are
-            // not found.
-            string sql = $"select COUNT(*) from sqlite_master where type='table' AND name = '{SqlEscape(TableName.ToLower())}';";
+            // Names match without regard to case, as SQLite itself resolves table names.
+            string sql = $"select COUNT(*) from sqlite_master where type='table' AND name = '{SqlEscape(TableName)}' COLLATE NOCASE;";
             object obj = DbBaseManager.ExecuteScalar(sql);
             return (Int32.Parse(obj.ToString()) == 1);
         }
