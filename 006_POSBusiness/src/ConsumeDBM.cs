@@ -6,6 +6,7 @@
  * EscapeSql first. The card and detail inserts and UpdateAcc call themselves again whenever
  * DbExceptionExecute accepts the error message, and return 0 otherwise.
  */
+using Dapper.Contrib.Extensions;
 using NLog;
 using POS.Common;
 using POS.Common.Extensions;
@@ -187,6 +188,7 @@ namespace POS.Business
             }
             catch (Exception e)
             {
+                LogManager.GetCurrentClassLogger().Error(e.Message);
                 if (DbExceptionExecute(e.Message))
                     return AddConsumeDetails(details);
                 else
@@ -206,10 +208,18 @@ namespace POS.Business
         {
             try
             {
-                // Rows for these accounts are deleted before the same list is inserted, so the
-                // call replaces them. A retry repeats both steps.
-                Delete<List<tf_member_account_record>>(Accounts);
-                return Insert(Accounts);
+                // Rows for these accounts are deleted before the same list is inserted, in one
+                // transaction, so the call replaces them and a failed insert keeps the old rows. A
+                // retry repeats both steps.
+                lock (db_lock)
+                using (var conn = DBContext.SqlDapper.GetDbConnection())
+                {
+                    var trans = conn.BeginTransaction();
+                    conn.Delete(Accounts);
+                    var result = conn.Insert(Accounts);
+                    trans.Commit();
+                    return result;
+                }
             }
             catch (Exception e)
             {

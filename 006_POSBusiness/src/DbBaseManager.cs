@@ -20,12 +20,12 @@ namespace POS.Business
         /// <summary>
         /// One shared context serves all derived managers in the process.
         /// </summary>
-        private static IDBContext DBContext = new SQLiteDBContent();
+        protected static IDBContext DBContext = new SQLiteDBContent();
 
         /// <summary>
         /// Writes are serialized through this lock. Query and GetAll do not take it.
         /// </summary>
-        private static readonly object db_lock = new object();
+        protected static readonly object db_lock = new object();
         public static List<T> GetAll<T>() where T : class
         {
             try
@@ -47,19 +47,21 @@ namespace POS.Business
 
         public static List<T> Query<T>(string sql) where T : class
         {
-            try
+            while (true)
             {
-                return DBContext.Query<T>(sql);
-            }
-            catch (SQLiteException sqlex)
-            {
-                if (SQLiteExceptionExecute<T>(sqlex))
+                try
                 {
-                    // Retries call Query again, so a query that fails again in a retryable way
-                    // recurses again.
-                    return Query<T>(sql);
+                    return DBContext.Query<T>(sql);
                 }
-                throw sqlex;
+                catch (SQLiteException sqlex)
+                {
+                    if (SQLiteExceptionExecute<T>(sqlex))
+                    {
+                        // A query that fails again in a retryable way is tried again by this loop.
+                        continue;
+                    }
+                    throw sqlex;
+                }
             }
 
         }
@@ -121,19 +123,22 @@ namespace POS.Business
                 return 0;
             lock (db_lock)
             {
-                try
+                while (true)
                 {
-                    return DBContext.Execute(sql);
-                }
-                catch (SQLiteException sqlex)
-                {
-                    // A locked database counts as retryable, so the statement is run again at once
-                    // with no delay or limit on attempts.
-                    if (SQLiteExceptionExecute(sqlex))
+                    try
                     {
-                        return Execute(sql);
+                        return DBContext.Execute(sql);
                     }
-                    throw sqlex;
+                    catch (SQLiteException sqlex)
+                    {
+                        // A locked database counts as retryable, so the statement is run again by this
+                        // loop, each try first waiting out SQLite's busy timeout.
+                        if (SQLiteExceptionExecute(sqlex))
+                        {
+                            continue;
+                        }
+                        throw sqlex;
+                    }
                 }
             }
 
@@ -143,17 +148,20 @@ namespace POS.Business
         {
             lock (db_lock)
             {
-                try
+                while (true)
                 {
-                    return DBContext.ExecuteScalar(sql);
-                }
-                catch (SQLiteException sqlex)
-                {
-                    if (SQLiteExceptionExecute(sqlex))
+                    try
                     {
-                        return ExecuteScalar(sql);
+                        return DBContext.ExecuteScalar(sql);
                     }
-                    throw sqlex;
+                    catch (SQLiteException sqlex)
+                    {
+                        if (SQLiteExceptionExecute(sqlex))
+                        {
+                            continue;
+                        }
+                        throw sqlex;
+                    }
                 }
             }
         }

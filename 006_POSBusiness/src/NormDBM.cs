@@ -15,8 +15,8 @@ namespace POS.Business
         {
             // The range includes the minimum and excludes the maximum. For example, with min 0 and
             // max 100, an area of 100 falls into the next band. The number is formatted with the
-            // current culture.
-            string strWhere = $"select * from tf_erp_commodity_norm where ci_id = '{SqlEscape(CI_ID)}' and STATUS='0' and {DishArea} >= n_area_min and {DishArea} < n_area_max;";
+            // invariant culture.
+            string strWhere = System.FormattableString.Invariant($"select * from tf_erp_commodity_norm where ci_id = '{SqlEscape(CI_ID)}' and STATUS='0' and {DishArea} >= n_area_min and {DishArea} < n_area_max;");
 
             var ret = Query<tf_erp_commodity_norm>(strWhere);
             return ret.FirstOrDefault();
