@@ -3,7 +3,6 @@ using POS.Data;
 using POS.Data.Entity;
 using POS.Web.Contract;
 using POS.Common.Extensions;
-using System.Net;
 
 namespace POS.Web.Contract
 {
@@ -27,7 +26,7 @@ namespace POS.Web.Contract
         public static bool GetStateOld(string uriPath, IRequestDto dto)
         {
             // The legacy servers expect the JSON as a single URL-encoded form field named data.
-            return GetStateBase(BaseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), null);
+            return GetStateBase(BaseUri, uriPath, FormData(dto.ToJson()), null);
         }
 
         public static T GetResult<T>(string uriPath, IRequestDto dto) => GetDataOld<T>(BaseUri, uriPath, dto);

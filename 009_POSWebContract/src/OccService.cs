@@ -9,7 +9,6 @@ using POS.Data.Request;
 using POS.Data.Response;
 using System;
 using System.Collections.Generic;
-using System.Net;
 using static POS.Data.Cache.DataCache;
 
 namespace POS.Web.Contract
@@ -139,7 +138,7 @@ namespace POS.Web.Contract
             };
             // Goes through PayData, so a rejected payment comes back as a response object instead
             // of an exception.
-            return PayData<PayAccount>(BaseUri, "/k-occ/consume/online", "data=" + WebUtility.UrlEncode(consume.ToJson()), headder);
+            return PayData<PayAccount>(BaseUri, "/k-occ/consume/online", FormData(consume.ToJson()), headder);
         }
         /// <summary>
         /// 线下消费
@@ -232,12 +231,12 @@ namespace POS.Web.Contract
             }
             // The body stays the form field data=… even when IsJson marks the content type as
             // JSON.
-            return GetStateBase(BaseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), headder);
+            return GetStateBase(BaseUri, uriPath, FormData(dto.ToJson()), headder);
         }
 
         public static bool GetStateOld(string uriPath, object dto, Dictionary<string, string> Header)
         {
-            return GetStateBase(BaseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), Header);
+            return GetStateBase(BaseUri, uriPath, FormData(dto.ToJson()), Header);
         }
 
         /// <summary>
@@ -258,7 +257,7 @@ namespace POS.Web.Contract
                 {
                     { "token","123"}
                 };
-                return GetEntity<T>(BaseUri, uriPath, "data=" + WebUtility.UrlEncode(data), headder);
+                return GetEntity<T>(BaseUri, uriPath, FormData(data), headder);
             }
             catch (Exception e)
             {

@@ -32,8 +32,13 @@ namespace POS.Web.Contract
         {
             // Wraps the URL-encoded JSON as the form field data, matching the default
             // form-urlencoded content type set in GetText.
-            return GetDataBase<T>(baseUri, uriPath, "data=" + WebUtility.UrlEncode(dto.ToJson()), Header);
+            return GetDataBase<T>(baseUri, uriPath, FormData(dto.ToJson()), Header);
         }
+
+        /// <summary>
+        /// The JSON as the one URL-encoded form field, data, that the legacy servers read.
+        /// </summary>
+        public static string FormData(string json) => "data=" + WebUtility.UrlEncode(json);
 
         /// <summary>
         /// 请求实体
