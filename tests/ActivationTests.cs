@@ -39,7 +39,7 @@ namespace POS.Tests
         }
 
         /// <summary>
-        /// What the pos.dat tool (002) prints for the program's pos.dat.
+        /// What the pos.dat tool (part) prints for the program's pos.dat.
         /// </summary>
         internal static string PrintPosDat()
         {

@@ -1,6 +1,6 @@
 // Stand-in for the DataReceived event of System.IO.Ports.SerialPort under Mono, written for this program's
 // tests and tries. Mono's SerialPort never raises DataReceived (Windows raises it on a thread of its own
-// when bytes wait), so code that reads in its DataReceived handler, as 007 D3Serial does, hears nothing.
+// when bytes wait), so code that reads in its DataReceived handler, as POS.Core D3Serial does, hears nothing.
 // Start raises it as Windows would: every 20 ms, while the port that port() gives is open and has bytes
 // waiting. On Windows it does nothing.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the D3 card reader that 007 D3Serial polls, written for this program's tests and tries.
+// Stand-in for the D3 card reader that POS.Core D3Serial polls, written for this program's tests and tries.
 // Usage: mono D3Reader.exe <pty end> [card number]   (no card number: no card on the reader)
 // Make the pair first, e.g. socat pty,raw,echo=0,link=/tmp/ttyD3 pty,raw,echo=0,link=/tmp/ttyPOS
 // and run this on /tmp/ttyD3, the program's D3Serial on /tmp/ttyPOS.

@@ -1,4 +1,4 @@
-// Stand-in for the D3 card reader that 007 D3Serial polls, written for this program's tests and tries.
+// Stand-in for the D3 card reader that POS.Core D3Serial polls, written for this program's tests and tries.
 // It opens one end of a pseudo-terminal pair (e.g. from socat) as a file, prints the frames it gets and
 // answers D3Serial's two commands. A command is 55 len cmd data sum (len counts cmd, data and sum;
 // sum = low byte of len + cmd + data); an answer is AA status len data sum (sum = low byte of len + data):

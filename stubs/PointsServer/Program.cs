@@ -1,4 +1,4 @@
-// Stand-in for the points service (004 FuFen deduction), written for this program's tests and tries.
+// Stand-in for the points service (Fenvitia FuFen deduction), written for this program's tests and tries.
 // Usage: mono PointsServer.exe <port> [dataDir]   (default dataDir: the data folder beside the exe)
 using System;
 using System.Threading;

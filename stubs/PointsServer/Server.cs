@@ -1,6 +1,6 @@
-// Stand-in for the points service (004 FuFen deduction), written for this program's tests and tries.
+// Stand-in for the points service (Fenvitia FuFen deduction), written for this program's tests and tries.
 // POST /account/deductionApi/deduction with the body "data=" + marker + base64(RSA PKCS#1 v1.5 blocks
-// of the DeductionDto JSON), as 004 FuFenService sends it; the answer is DeductionRes JSON.
+// of the DeductionDto JSON), as Fenvitia FuFenService sends it; the answer is DeductionRes JSON.
 // data/private_key.xml  the RSA private key (RSACryptoServiceProvider XML)
 // data/public_key.txt   the public key, base64 DER SubjectPublicKeyInfo (fenvitia.json RSA_Public_Key)
 // data/points.json      accounts (userAccount -> points in yuan) and the deductions done (payOrderNo -> record)
@@ -88,7 +88,7 @@ namespace PointsServer
             Marker = GetCode(PublicKey);
         }
 
-        /// <summary>As 004 FuFenService.GetCode: the characters at len-1, len-3, …, len-15.</summary>
+        /// <summary>As Fenvitia FuFenService.GetCode: the characters at len-1, len-3, …, len-15.</summary>
         public static string GetCode(string publicKey)
         {
             var sb = new StringBuilder();
