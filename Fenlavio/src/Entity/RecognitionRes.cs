@@ -73,20 +73,20 @@ namespace Fenlavio.Entity
         public float height { get; set; }
 
         /// <summary>
-        /// True when this box lies wholly inside loca2, edges included. For example, left 10, width
-        /// 5 lies inside left 10, width 5, but not inside left 11, width 5. Throws when loca2 is
+        /// True when this box lies wholly inside outer, edges included. For example, left 10, width
+        /// 5 lies inside left 10, width 5, but not inside left 11, width 5. Throws when outer is
         /// null.
         /// </summary>
-        public bool In(Location loca2)
+        public bool In(Location outer)
         {
             // The size checks only return early, because the edge checks below reject the same
             // boxes.
-            if (width > loca2.width) return false;
-            if (height > loca2.height) return false;
-            if (left < loca2.left) return false;
-            if (top < loca2.top) return false;
-            if (left + width > loca2.left + loca2.width) return false;
-            if (top + height > loca2.top + loca2.height) return false;
+            if (width > outer.width) return false;
+            if (height > outer.height) return false;
+            if (left < outer.left) return false;
+            if (top < outer.top) return false;
+            if (left + width > outer.left + outer.width) return false;
+            if (top + height > outer.top + outer.height) return false;
             return true;
         }
     }

@@ -91,8 +91,7 @@ namespace Fenlavio.Services
                 HttpContent httpContent = new ByteArrayContent(Encoding.UTF8.GetBytes(data));
                 HttpResponseMessage response = await client.PostAsync(uri, httpContent);
                 response.EnsureSuccessStatusCode();
-                string json = await response.Content.ReadAsStringAsync();
-                return json;
+                return await response.Content.ReadAsStringAsync();
             }
             catch (HttpRequestException ex)
             {

@@ -41,8 +41,7 @@ namespace Fenlavio.Services
         public JudgeForegroundRes GetDishState2(RecognitionDto dto)
         {
             // Posts to the path without the /base64 suffix, and its typed result holds no fields.
-            var res = GetResult<JudgeForegroundRes>("/recognition/stream/judge_foreground", dto);
-            return res;
+            return GetResult<JudgeForegroundRes>("/recognition/stream/judge_foreground", dto);
         }
     }
 }
