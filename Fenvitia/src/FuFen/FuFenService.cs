@@ -27,8 +27,7 @@ namespace Fenvitia.FuFen
                 var json = dto.ToJson();
                 var msg = HttpPost(http, "/account/deductionApi/deduction", json);
                 string result = msg?.Content.ReadAsStringAsync().Result;
-                var res = result.FromJson<DeductionRes>();
-                return res;
+                return result.FromJson<DeductionRes>();
             }
         }
         /// <summary>
@@ -43,11 +42,10 @@ namespace Fenvitia.FuFen
 
         private static HttpClient CreateHttpClient()
         {
-            HttpClient http = new HttpClient
+            return new HttpClient
             {
                 BaseAddress = new Uri(BaseUri)
             };
-            return http;
         }
 
         /// <summary>
@@ -63,8 +61,7 @@ namespace Fenvitia.FuFen
             {
                 string post = "data=" + GetCode(FenvitiaConfig.fenvitiaConfig.RSA_Public_Key) + RSA.Encrypt(FenvitiaConfig.fenvitiaConfig.RSA_Public_Key, json);
                 HttpContent content = new StringContent(post, Encoding.UTF8, "application/form-data");
-                var msg = http.PostAsync(uriPath, content).Result;
-                return msg;
+                return http.PostAsync(uriPath, content).Result;
             }
             catch (Exception ex)
             {
@@ -80,14 +77,14 @@ namespace Fenvitia.FuFen
         /// <returns></returns>
         static string GetCode(string publickey)
         {
-            string str = "";
+            string code = "";
             for(int i = 0; i < 8; i++)
             {
                 int index = publickey.Length - 1 - 2 * i;
-                str += publickey.Substring(index, 1);
+                code += publickey.Substring(index, 1);
             }
 
-            return str;
+            return code;
         }
     }
 }
