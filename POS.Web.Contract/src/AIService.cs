@@ -71,10 +71,7 @@ namespace POS.Web.Contract
         /// <returns></returns>
         public static JudgeForeground GetDishState2(RecognitionDto dto)
         {
-
-            var result = GetResult<JudgeForeground>("/recognition/stream/judge_foreground", dto);
-
-            return result;
+            return GetResult<JudgeForeground>("/recognition/stream/judge_foreground", dto);
         }
 
         #endregion
@@ -110,7 +107,7 @@ namespace POS.Web.Contract
         /// <summary>
         /// The type parameters are not used in the body.
         /// </summary>
-        public static string GetJson<IResponse, T>(string uriHost, string uriPath, string data)
+        public static string GetJson<TResponse, T>(string uriHost, string uriPath, string data)
         {
             try
             {
@@ -119,8 +116,7 @@ namespace POS.Web.Contract
                 // The one-second limit keeps a stalled recognition request from holding up the
                 // checkout flow; a slower answer surfaces as a WebException.
                 request.Timeout = 1000;
-                var data1 = HTTP.GetResponse(request);
-                return data1;
+                return HTTP.GetResponse(request);
             }
             catch (WebException ex)
             {

@@ -80,8 +80,7 @@ namespace POS.Web.Contract
         {
             // Returned as is with no success check, so the caller must inspect the payment result
             // and handle null.
-            var result = GetEntity<PayResponse<T>>(baseUri, uriPath, data, Header);
-            return result;
+            return GetEntity<PayResponse<T>>(baseUri, uriPath, data, Header);
         }
         /// <summary>
         /// 请求状态
@@ -127,7 +126,7 @@ namespace POS.Web.Contract
         /// <param name="uriPath"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        public static string GetText<IResponseBase>(string uriHost, string uriPath, string data, Dictionary<string, string> Header = null)
+        public static string GetText<T>(string uriHost, string uriPath, string data, Dictionary<string, string> Header = null)
         {
             try
             {

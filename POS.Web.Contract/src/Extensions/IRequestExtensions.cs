@@ -46,9 +46,9 @@ namespace POS.Web.Contract.Extensions
                     var lst = p.GetValue(t, null) as System.Collections.IEnumerable;
                     if (lst == null)
                         continue;
-                    foreach (var a in lst)
+                    foreach (var item in lst)
                     {
-                        result.Append(a is string || a is ValueType ? a : GetProperties(a));
+                        result.Append(item is string || item is ValueType ? item : GetProperties(item));
                         result.Append("&");
                     }
                 }
@@ -57,9 +57,9 @@ namespace POS.Web.Contract.Extensions
                     var lst = p.GetValue(t, null) as System.Collections.IEnumerable;
                     if (lst == null)
                         continue;
-                    foreach (var a in lst)
+                    foreach (var item in lst)
                     {
-                        result.Append(a is string || a is ValueType ? a : GetProperties(a));
+                        result.Append(item is string || item is ValueType ? item : GetProperties(item));
                         result.Append("&");
                     }
                 }
@@ -70,8 +70,7 @@ namespace POS.Web.Contract.Extensions
                 }
             }
             // Trims only the trailing separator.
-            var str = result.ToString().Trim('&');
-            return str;
+            return result.ToString().Trim('&');
         }
     }
 }
