@@ -52,12 +52,12 @@ namespace POS.Data
 
             foreach (PropertyInfo propertyInfo in propertyInfos)
             {
-                var obj = propertyInfo.GetValue(t, null);
+                var value = propertyInfo.GetValue(t, null);
                 // Null and whitespace values are skipped entirely, so they leave no key in the
                 // output.
-                if (obj == null)
+                if (value == null)
                     continue;
-                if (string.IsNullOrWhiteSpace(obj.ToString()))
+                if (string.IsNullOrWhiteSpace(value.ToString()))
                 {
                     continue;
                 }
@@ -97,8 +97,7 @@ namespace POS.Data
                 }
             }
             // Removes the trailing '&' left by the last value.
-            var result = sb.ToString().Trim(new char[] { '&' });
-            return result;
+            return sb.ToString().Trim(new char[] { '&' });
 
         }
 
