@@ -118,7 +118,7 @@ namespace POS.Data.Request
         {
             // ISM_STATUS and CCR_MONEY are called with ToString, so a null card or a null value
             // throws here; MI_ID and MT_ID are copied as they stand.
-            ConsumeCard consume = new ConsumeCard()
+            return new ConsumeCard()
             {
                 CCR_ID = card.CCR_ID,
                 STORE_CODE = card.STORE_CODE,
@@ -138,7 +138,6 @@ namespace POS.Data.Request
                 PAY_REMARK = card.PAY_REMARK,
                 SPT_MACHINE_NO = card.SPT_MACHINE_NO
             };
-            return consume;
         }
 
     }

@@ -81,7 +81,7 @@ namespace POS.Data.Request
         /// </summary>
         public static ConsumeDetail Parse(tf_consume_details_record item)
         {
-            ConsumeDetail consume = new ConsumeDetail()
+            return new ConsumeDetail()
             {
                 CREATETIME = item.CREATETIME.ToDefaultString(),
                 ISM_STATUS = item.ISM_STATUS,
@@ -95,7 +95,6 @@ namespace POS.Data.Request
                 COR_ID = item.COR_ID,
                 STORE_CODE = item.STORE_CODE
             };
-            return consume;
         }
     }
 }

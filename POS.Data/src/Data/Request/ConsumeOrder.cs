@@ -91,7 +91,7 @@ namespace POS.Data.Request
         public static ConsumeOrder Parse(tf_consume_order_record order)
         {
             // Only the core order fields are copied; CHIP_ID, IS_MEMBER, MI_ID and U_ID stay null.
-            ConsumeOrder result = new ConsumeOrder()
+            return new ConsumeOrder()
             {
 
                 STORE_CODE = order.STORE_CODE,
@@ -106,8 +106,6 @@ namespace POS.Data.Request
                 UPDATETIME = order.UPDATETIME.ToDefaultString(),
                 MACHINE_NO = order.MACHINE_NO
             };
-
-            return result;
         }
     }
 }
