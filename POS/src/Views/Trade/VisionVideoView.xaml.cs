@@ -94,7 +94,7 @@ namespace POS.Views.Trade
                         {
                             client_code = DataCache.ConfigCould.clientCode,
                             store_code = DataCache.ConfigCould.storeCode,
-                            ci_id = (string)callback.Parameters.GetValue<string>("ciid")
+                            ci_id = callback.Parameters.GetValue<string>("ciid")
                         };
                         uploadimg img = new uploadimg()
                         {
