@@ -52,26 +52,26 @@ namespace POS.Views.Trade
         {
             if (e.Key == Key.Return)
             {
-                TextBox t = sender as TextBox;
-                if (t != null)
+                TextBox textBox = sender as TextBox;
+                if (textBox != null)
                 {
                     // The whole box text is published, even when empty, and the box is cleared for
                     // the next entry.
-                    _eventAggregator.GetEvent<QRCodeEvent>().Publish(t.Text);
-                    t.Text = "";
+                    _eventAggregator.GetEvent<QRCodeEvent>().Publish(textBox.Text);
+                    textBox.Text = "";
                 }
             }
         }
 
         private void BtnNum_Click(object sender, RoutedEventArgs e)
         {
-            Button s = sender as Button;
-            if (s != null)
+            Button button = sender as Button;
+            if (button != null)
             {
                 // A button's Uid holds the number handed to SendKey; Uid 0 (the C button) clears
                 // the box instead of sending anything.
-                if (!Int32.TryParse(s.Uid, out int badgeKey)) return;
-                if (badgeKey == 0)
+                if (!Int32.TryParse(button.Uid, out int virtualKey)) return;
+                if (virtualKey == 0)
                 {
                     txtPrice.Text = string.Empty;
                 }
@@ -81,15 +81,15 @@ namespace POS.Views.Trade
                     // "1" sends once, while a text of "12" would send twice; non-numeric text such
                     // as "." sends once.
                     int len = 1;
-                    if (Int32.TryParse(s.Content.ToString(), out _))
+                    if (Int32.TryParse(button.Content.ToString(), out _))
                     {
-                        len = s.Content.ToString().Length;
+                        len = button.Content.ToString().Length;
                     }
                     // Focus moves to the price box first so the simulated keystrokes go there.
                     txtPrice.Focus();
                     for (int i = 0; i < len; i++)
                     {
-                        win32.SendKey(badgeKey);
+                        win32.SendKey(virtualKey);
                     }
                 }
             }

@@ -115,7 +115,7 @@ namespace POS.Views.Trade
             });
         }
 
-        private VideoDishInfo ClickInDish(System.Drawing.Point eLoca)
+        private VideoDishInfo ClickInDish(System.Drawing.Point location)
         {
             var crop = VideoDish.Singleton.Dish_Information_Frame;
             if (VideoDish.Singleton.DishInfoList == null || crop == null)
@@ -125,8 +125,8 @@ namespace POS.Views.Trade
             // The player shows the whole frame, with the recognised crop (the frame less 200 px
             // each way) at its top left, and the dish rectangles are fractions of that crop: the
             // click (220, 140) in a 640×480 player over a 640×480 frame gives 0.5, 0.5.
-            double pLeft = eLoca.X / (double)vspDish.Width * (crop.Width + 200) / crop.Width;
-            double pTop = eLoca.Y / (double)vspDish.Height * (crop.Height + 200) / crop.Height;
+            double pLeft = location.X / (double)vspDish.Width * (crop.Width + 200) / crop.Width;
+            double pTop = location.Y / (double)vspDish.Height * (crop.Height + 200) / crop.Height;
             foreach (VideoDishInfo item in VideoDish.Singleton.DishInfoList)
             {
                 // Edges count as inside, and where rectangles overlap, the first dish in the list

@@ -68,9 +68,9 @@ namespace POS.Views.Windows
             var vm = this.GetDataContext<VisionAnnexeViewModel>();
             // IsVisibleChanged carries the new visibility as a boxed bool, and true means the
             // window has just been shown.
-            var right = (bool)e.NewValue;
-            vm.VisibleChanged(right);
-            if (right)
+            var isVisible = (bool)e.NewValue;
+            vm.VisibleChanged(isVisible);
+            if (isVisible)
             {
                 Core.Dish.Vision.VideoDish.Singleton.Init();
                 vspDish.VideoSource = Core.Dish.Vision.VideoDish.VideoCaptureDevice ;
