@@ -61,9 +61,9 @@ namespace POS
                     pipeServer.WaitForConnection();
                     var sr = new StreamReader(pipeServer);
                     // Reads exactly one line, matching the single WriteLine on the client side.
-                    var text = sr.ReadLine();
+                    var line = sr.ReadLine();
                     AppRun appRun;
-                    if (text.TryFromJson(out appRun))
+                    if (line.TryFromJson(out appRun))
                     {
 
                     }
@@ -224,11 +224,11 @@ namespace POS
 
         protected override Window? CreateShell()
         {
-            // initiallyOwned is true, and ret reports whether this call created the named mutex;
+            // initiallyOwned is true, and createdNew reports whether this call created the named mutex;
             // false means another process already holds that name.
             // The field keeps the mutex, and so the name, held for as long as the app runs.
-            mutex = new(true, "zennedex-pos-ai", out bool ret);
-            if (ret == false)
+            mutex = new(true, "zennedex-pos-ai", out bool createdNew);
+            if (createdNew == false)
             {
                 MessageBox.Show("程序已启动！");
                 // Exit ends the process at once; the return only satisfies the signature.
