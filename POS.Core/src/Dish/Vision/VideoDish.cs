@@ -583,7 +583,7 @@ namespace POS.Core.Dish.Vision
         public void SetDishInfoList(List<VideoDishInfo> NewDishInfoList)
         {
             // 2、插座餐具模式：对AI返回的餐具进行关联
-            if (DataCache.ConfigCould.Recognition_Mode == 2) ExeSetChild(ref NewDishInfoList);
+            if (DataCache.ConfigCould.Recognition_Mode == RecognitionMode.MixMode) ExeSetChild(ref NewDishInfoList);
             // 1、对修正数据进行修正
             lock (locker) ExeCorrect(ref NewDishInfoList);
             // 0.2、去除重复项
@@ -786,16 +786,16 @@ namespace POS.Core.Dish.Vision
             List<VideoDishInfo> fottyList = new List<VideoDishInfo>();
             switch (DataCache.ConfigCould.Recognition_Mode)
             {
-                case 0:
+                case RecognitionMode.DishMode:
                     // Which type counts as unrecognized depends on the mode: dish boxes in mode 0,
                     // plate boxes in modes 1 and 2. Unknown modes return an empty list. Items that
                     // are not priced are never reported.
                     fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Dish);
                     break;
-                case 1:
+                case RecognitionMode.PanMode:
                     fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
                     break;
-                case 2:
+                case RecognitionMode.MixMode:
                     fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
                     break;
                 default:
@@ -870,13 +870,13 @@ namespace POS.Core.Dish.Vision
             {
                 switch (DataCache.ConfigCould.Recognition_Mode)
                 {
-                    case 0:
+                    case RecognitionMode.DishMode:
                         DishModeDraw(bitmap, MatchList);
                         break;
-                    case 1:
+                    case RecognitionMode.PanMode:
                         PanModeDraw(bitmap, MatchList);
                         break;
-                    case 2:
+                    case RecognitionMode.MixMode:
                         MixModeDraw(bitmap, MatchList);
                         break;
                     default:
