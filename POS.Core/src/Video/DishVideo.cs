@@ -107,7 +107,7 @@ namespace POS.Core.Video
                     VideoCaptureDevice.VideoResolution = pixFormat;
                     // Handlers are attached only when the device is created, so calling Init again
                     // never adds a second subscription.
-                    VideoCaptureDevice.NewFrame += new AForge.Video.NewFrameEventHandler(VideoCaptureDevice_NewFrame);
+                    VideoCaptureDevice.NewFrame += VideoCaptureDevice_NewFrame;
                     VideoCaptureDevice.PlayingFinished += VideoCaptureDevice_PlayingFinished;
                 }
             }

@@ -86,7 +86,7 @@ namespace POS.Core.Video
                 CanFaceCheck = true;
                 // FaceIE paces repeat matches of the same member; it is rebuilt on every Init that
                 // gets this far, so a restart clears that pacing.
-                FaceIE = new IntervalExecute((double)DataCache.ConfigCould.FaceInterval);
+                FaceIE = new IntervalExecute(DataCache.ConfigCould.FaceInterval);
             }
             catch (Exception e) 
             {
@@ -97,7 +97,7 @@ namespace POS.Core.Video
 
         private void OrderManager_OnOrderChanged(List<Commoditie> obj, OpTar tar)
         {
-            HasOrder = obj?.Count > 0 ? true : false;
+            HasOrder = obj?.Count > 0;
         }
 
         private void VideoCaptureDevice_PlayingFinished(object sender, AForge.Video.ReasonToFinishPlaying reason)
@@ -196,7 +196,7 @@ namespace POS.Core.Video
                         if (result == 0 && processInput.num > 0)
                         {
                             var value = MemoryUtil.PtrToStructure<int>(processInput.isLive);
-                            activeness = value == 1 ? true : false;
+                            activeness = value == 1;
                         }
                         if (imgInfo != null)
                         {
@@ -356,13 +356,12 @@ namespace POS.Core.Video
         public static bool CanFaceCheck { get; set; } = true;
         private void FaceCheckedInvokeAsyncError(string msg)
         {
-            var ef = new FaceCheckedArgs
+            FaceCheckedInvokeAsync(new FaceCheckedArgs
             {
                 State = false,
                 MI_ID = Last_MI_ID,
                 Msg = msg
-            };
-            FaceCheckedInvokeAsync(ef);
+            });
         }
         private void FaceCheckedInvokeAsync(FaceCheckedArgs args)
         {

@@ -72,7 +72,7 @@ namespace POS.Core.Dish.Vision
 
         private VideoDish()
         {
-            NutritionManager.IngestionInfoChanged += new Action<IngestionInfoArgs>(NutritionManager_IngestionInfoChanged);
+            NutritionManager.IngestionInfoChanged += NutritionManager_IngestionInfoChanged;
         }
         /// <summary>
         /// 单例
@@ -180,8 +180,8 @@ namespace POS.Core.Dish.Vision
                     // May be set to null when the camera reports no capabilities.
                     VideoCaptureDevice.VideoResolution = videoResolution;
 
-                    VideoCaptureDevice.NewFrame += new NewFrameEventHandler(VideoCaptureDevice_NewFrame2);
-                    VideoCaptureDevice.PlayingFinished += new PlayingFinishedEventHandler(VideoCaptureDevice_PlayingFinished);
+                    VideoCaptureDevice.NewFrame += VideoCaptureDevice_NewFrame2;
+                    VideoCaptureDevice.PlayingFinished += VideoCaptureDevice_PlayingFinished;
                 }
             }
             SetDishInfoList();

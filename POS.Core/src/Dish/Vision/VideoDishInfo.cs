@@ -86,7 +86,7 @@ namespace POS.Core.Dish.Vision
                     Active = match?.similarity * 100 >= DataCache.ConfigCould.PanSimilarity ? match : null;
                     break;
                 case VisionDishType.Dish:
-                    Active = match?.similarity * 100 >= DataCache.ConfigCould.DishSimilarity ? match : null; ;
+                    Active = match?.similarity * 100 >= DataCache.ConfigCould.DishSimilarity ? match : null;
                     break;
             }
             // Re-running automatic selection clears any earlier manual pick.

@@ -45,27 +45,24 @@ namespace POS.Core.Face.FaceMachine
         /// </summary>
         public static FM_Req GetResult(string code)
         {
-            FM_Req res = new FM_Req()
+            return new FM_Req()
             {
                 method = "pay/result",
                 code = code,
                 message = "",
                 data = new FM_Req_Data(),
             };
-            return res;
         }
 
         public static FM_Req GetResultSuccess(string msg, FM_Req_Data data)
         {
-            FM_Req res = new FM_Req()
+            return new FM_Req()
             {
                 method = "pay/result",
                 code = "0000",
                 message = msg,
                 data = data,
             };
-
-            return res;
         }
     }
 

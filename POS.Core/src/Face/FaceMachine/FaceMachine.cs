@@ -361,13 +361,12 @@ namespace POS.Core.Face.FaceMachine
         public Task OpenFace(int count, int amount)
         {
             // amount is in fen, as FM_Req_OpenFace documents.
-            var f = new FM_Req_OpenFace()
+            return DataSend(new FM_Req_OpenFace()
             {
                 method = "open/face",
                 count = count,
                 amount = amount
-            };
-            return DataSend(f);
+            });
         }
 
         /// <summary>
@@ -376,25 +375,22 @@ namespace POS.Core.Face.FaceMachine
         /// <returns></returns>
         public Task PaySuccess(FM_Req_Data data)
         {
-            var f = FM_Req.GetResultSuccess("支付成功", data);
-            return DataSend(f);
+            return DataSend(FM_Req.GetResultSuccess("支付成功", data));
         }
 
         public Task PayFail(string msg)
         {
             // Code 0001 is failure; data has type "1" and amount 0.
-            var f = new FM_Req("0001", msg, new FM_Req_Data()
+            return DataSend(new FM_Req("0001", msg, new FM_Req_Data()
             {
                 type = "1",
                 amount = 0
-            });
-            return DataSend(f);
+            }));
         }
 
         public Task PayCancel()
         {
-            var f = new FM_Req("0002");
-            return DataSend(f);
+            return DataSend(new FM_Req("0002"));
         }
 
         /// <summary>
