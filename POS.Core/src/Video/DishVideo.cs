@@ -92,19 +92,19 @@ namespace POS.Core.Video
                     }
                     // Preference order for the frame size: width 1024, then width 1280, then the
                     // first capability the device reports.
-                    var pixFormat = VideoCaptureDevice.VideoCapabilities.ToList().Find(x => x.FrameSize.Width == 1024);
-                    if (pixFormat == null)
+                    var resolution = VideoCaptureDevice.VideoCapabilities.ToList().Find(x => x.FrameSize.Width == 1024);
+                    if (resolution == null)
                     {
-                        pixFormat = VideoCaptureDevice.VideoCapabilities.ToList().Find(x => x.FrameSize.Width == 1280);
+                        resolution = VideoCaptureDevice.VideoCapabilities.ToList().Find(x => x.FrameSize.Width == 1280);
                     }
-                    if (pixFormat == null)
+                    if (resolution == null)
                     {
                         // Throws if the device reports no capabilities at all.
-                        pixFormat = VideoCaptureDevice.VideoCapabilities[0];
+                        resolution = VideoCaptureDevice.VideoCapabilities[0];
                     }
-                    WriteHelper.Info("当前选择分辨率", $"{pixFormat.MaximumFrameRate}，{pixFormat.FrameSize}");
-                    LogManager.GetCurrentClassLogger().Error($"菜品识别分辨率：{pixFormat.MaximumFrameRate}，{pixFormat.FrameSize}");
-                    VideoCaptureDevice.VideoResolution = pixFormat;
+                    WriteHelper.Info("当前选择分辨率", $"{resolution.MaximumFrameRate}，{resolution.FrameSize}");
+                    LogManager.GetCurrentClassLogger().Error($"菜品识别分辨率：{resolution.MaximumFrameRate}，{resolution.FrameSize}");
+                    VideoCaptureDevice.VideoResolution = resolution;
                     // Handlers are attached only when the device is created, so calling Init again
                     // never adds a second subscription.
                     VideoCaptureDevice.NewFrame += VideoCaptureDevice_NewFrame;
@@ -151,8 +151,8 @@ namespace POS.Core.Video
                 // (150,100,1080,520) covers the top-left of the frame, and the rest of the
                 // original stays visible around it. The original frame is then used both for
                 // recognition and for the video.
-                using (Bitmap cut1085 = eventArgs.Frame.Tailor(new RectangleF(150, 100, eventArgs.Frame.Width - 200, eventArgs.Frame.Height - 200)))
-                using (Graphics g = Graphics.FromImage(eventArgs.Frame)) g.DrawImageUnscaledAndClipped(cut1085, new Rectangle(0, 0, eventArgs.Frame.Width, eventArgs.Frame.Height));//让画面看起来是缩小了，而识别是正常的
+                using (Bitmap crop = eventArgs.Frame.Tailor(new RectangleF(150, 100, eventArgs.Frame.Width - 200, eventArgs.Frame.Height - 200)))
+                using (Graphics g = Graphics.FromImage(eventArgs.Frame)) g.DrawImageUnscaledAndClipped(crop, new Rectangle(0, 0, eventArgs.Frame.Width, eventArgs.Frame.Height));//让画面看起来是缩小了，而识别是正常的
                 //如果显示图像
                 if (IsShowLastFrame)
                 {
@@ -397,23 +397,22 @@ namespace POS.Core.Video
             // Only the old id list is filtered. New entries with a null id still pass through
             // through the news list.
             olds.RemoveAll(x => x == null || x == DataCache.StoreConfig.PRICING);
-            List<string> name1 = new List<string>();
+            List<string> orderedIds = new List<string>();
             foreach (var item in olds)
             {
-                name1.Add(item);
+                orderedIds.Add(item);
                 // Remove drops one occurrence only, so for duplicate dishes each old entry pairs
                 // with one new entry.
                 news.Remove(item);
             }
-            name1.AddRange(news);
-            List<DishInfoModel> com = new List<DishInfoModel>();
-            foreach (var item in name1)
+            orderedIds.AddRange(news);
+            List<DishInfoModel> merged = new List<DishInfoModel>();
+            foreach (var item in orderedIds)
             {
-                DishInfoModel cur;
-                cur = newList.Find(x => x.Active?.dish_id == item);
+                DishInfoModel cur = newList.Find(x => x.Active?.dish_id == item);
                 if (cur != null)
                 {
-                    com.Add(cur);
+                    merged.Add(cur);
                     newList.Remove(cur);
                     continue;
                 }
@@ -422,12 +421,12 @@ namespace POS.Core.Video
                 cur = oldList.FindLast(x => x.Active?.dish_id == item);
                 if (cur != null)
                 {
-                    com.Add(cur);
+                    merged.Add(cur);
                     oldList.Remove(cur);
                     continue;
                 }
             }
-            return com;
+            return merged;
         }
         /// <summary>
         /// 订单菜品
@@ -610,8 +609,8 @@ namespace POS.Core.Video
                         }
                         else
                         {
-                            var c = ErpCommodityDBM.GetCommodity(match?.dish_id);
-                            info.Price = c?.SALE_PRICE;
+                            var commodity = ErpCommodityDBM.GetCommodity(match?.dish_id);
+                            info.Price = commodity?.SALE_PRICE;
                         }
                     }
                     VideoDraw.Draw(info);

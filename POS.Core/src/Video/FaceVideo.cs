@@ -95,9 +95,9 @@ namespace POS.Core.Video
             }
         }
 
-        private void OrderManager_OnOrderChanged(List<Commoditie> obj, OpTar tar)
+        private void OrderManager_OnOrderChanged(List<Commoditie> order, OpTar tar)
         {
-            HasOrder = obj?.Count > 0;
+            HasOrder = order?.Count > 0;
         }
 
         private void VideoCaptureDevice_PlayingFinished(object sender, AForge.Video.ReasonToFinishPlaying reason)
@@ -298,7 +298,7 @@ namespace POS.Core.Video
                 return;
             }
             float MaxSimilarity = 0f;
-            tf_face item = null;
+            tf_face bestFace = null;
             foreach (var face in DataCache.FaceList)
             {
                 // The member with the highest score is the match.
@@ -309,7 +309,7 @@ namespace POS.Core.Video
                 if (similarity > MaxSimilarity)
                 {
                     MaxSimilarity = similarity;
-                    item = face;
+                    bestFace = face;
                 }
             }
             // The SDK score is 0 to 1 while the configured threshold is a percentage; 0.82
@@ -319,13 +319,13 @@ namespace POS.Core.Video
                 FeFaceFail.Reset();
                 // Matching the same member again inside the FaceIE interval is reported as a
                 // risk-control refusal instead of a second success.
-                if (Last_MI_ID == item.MI_ID && !FaceIE.IsCanExe)
+                if (Last_MI_ID == bestFace.MI_ID && !FaceIE.IsCanExe)
                 {
                     FaceCheckedInvokeAsyncError("人脸识别风控");
                 }
                 else
                 {
-                    Last_MI_ID = item.MI_ID;
+                    Last_MI_ID = bestFace.MI_ID;
                     // A success restarts the interval so the next repeat of this member is
                     // measured from now.
                     FaceIE.Clear();
@@ -673,10 +673,10 @@ namespace POS.Core.Video
                 Font font = new Font("微软雅黑", 8);
                 // The bottom-right label shows the dish location area in pixels, width times
                 // height.
-                string s = (drawInfo.DishLocation.Width * drawInfo.DishLocation.Height).ToString();
-                SizeF = graphics.MeasureString(s, font);
+                string area = (drawInfo.DishLocation.Width * drawInfo.DishLocation.Height).ToString();
+                SizeF = graphics.MeasureString(area, font);
                 graphics.FillRectangle(Brushes.Gray, new RectangleF(drawInfo.Rect.X + drawInfo.Rect.Width - SizeF.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height, SizeF.Width, SizeF.Height));
-                graphics.DrawString(s, font, Brushes.White, drawInfo.Rect.X + drawInfo.Rect.Width - SizeF.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height);
+                graphics.DrawString(area, font, Brushes.White, drawInfo.Rect.X + drawInfo.Rect.Width - SizeF.Width, drawInfo.Rect.Y + drawInfo.Rect.Height - SizeF.Height);
                 font.Dispose();
             }
         }

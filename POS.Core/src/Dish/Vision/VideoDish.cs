@@ -628,11 +628,11 @@ namespace POS.Core.Dish.Vision
             // new list is used unchanged.
             var oldids = oldList.Select(x => x.Active?.dish_id).ToList();
             var newids = newList.Select(x => x.Active?.dish_id).ToList();
-            var ids1 = oldids.Except(newids).ToList();
-            var ids2 = newids.Except(oldids).ToList();
+            var removedIds = oldids.Except(newids).ToList();
+            var addedIds = newids.Except(oldids).ToList();
 
 
-            if (ids1.Count == 0 && ids2.Count == 0) return newList;
+            if (removedIds.Count == 0 && addedIds.Count == 0) return newList;
 
             // Previous ids are kept first in their old order. Null ids and the PRICING id are
             // dropped from this ordering. Each kept id consumes one matching new id, and the
@@ -647,7 +647,7 @@ namespace POS.Core.Dish.Vision
             ids_all.AddRange(newids);
 
 
-            List<VideoDishInfo> fottyList = new List<VideoDishInfo>();
+            List<VideoDishInfo> merged = new List<VideoDishInfo>();
             foreach (var item in ids_all)
             {
                 // Entries from the new result are preferred. Only when none is left for an id is
@@ -657,7 +657,7 @@ namespace POS.Core.Dish.Vision
                 VideoDishInfo dish = newList.Find(x => x.Active?.dish_id == item);
                 if (dish != null)
                 {
-                    fottyList.Add(dish);
+                    merged.Add(dish);
                     // This removes items from the caller's new and old lists, so both inputs are
                     // changed by the call.
                     newList.Remove(dish);
@@ -666,13 +666,13 @@ namespace POS.Core.Dish.Vision
                 dish = oldList.FindLast(x => x.Active?.dish_id == item);
                 if (dish != null)
                 {
-                    fottyList.Add(dish);
+                    merged.Add(dish);
                     oldList.Remove(dish);
                     continue;
                 }
             }
-            newList = fottyList;
-            return fottyList;
+            newList = merged;
+            return merged;
         }
 
         /// <summary>
@@ -783,25 +783,25 @@ namespace POS.Core.Dish.Vision
         /// <returns></returns>
         public List<VideoDishInfo> GetUnrecognized()
         {
-            List<VideoDishInfo> fottyList = new List<VideoDishInfo>();
+            List<VideoDishInfo> unrecognized = new List<VideoDishInfo>();
             switch (DataCache.ConfigCould.Recognition_Mode)
             {
                 case RecognitionMode.DishMode:
                     // Which type counts as unrecognized depends on the mode: dish boxes in mode 0,
                     // plate boxes in modes 1 and 2. Unknown modes return an empty list. Items that
                     // are not priced are never reported.
-                    fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Dish);
+                    unrecognized = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Dish);
                     break;
                 case RecognitionMode.PanMode:
-                    fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
+                    unrecognized = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
                     break;
                 case RecognitionMode.MixMode:
-                    fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
+                    unrecognized = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
                     break;
                 default:
                     break;
             }
-            return fottyList;
+            return unrecognized;
         }
 
         /// <summary>

@@ -59,14 +59,14 @@ namespace POS.Core.Dish.Vision
         /// <returns></returns>
         public bool IsHighSimilarity(float threshold)
         {
-            List<MatchInformation> information = Match_Information_Array.ToList().OrderByDescending(x => x.similarity).ToList();
+            List<MatchInformation> matches = Match_Information_Array.ToList().OrderByDescending(x => x.similarity).ToList();
 
             // With zero or one candidate there is nothing to confuse the match with, so it is
             // never treated as ambiguous.
-            if (information.Count() <= 1) return false;
+            if (matches.Count() <= 1) return false;
             // Ambiguous when the top two similarities differ by no more than threshold. For
             // example, 0.82 and 0.79 with threshold 0.05 returns true.
-            if (Math.Abs(information[0].similarity - information[1].similarity) > threshold) return false;
+            if (Math.Abs(matches[0].similarity - matches[1].similarity) > threshold) return false;
             return true;
         }
 

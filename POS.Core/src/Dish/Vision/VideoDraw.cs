@@ -113,11 +113,11 @@ namespace POS.Core.Dish.Vision
             }
         }
 
-        internal static void Draw(Image Image, string drawInfo)
+        internal static void Draw(Image image, string text)
         {
-            using (Graphics g = Graphics.FromImage(Image))
+            using (Graphics g = Graphics.FromImage(image))
             {
-                using (Font font = new Font("微软雅黑", 8)) using (SolidBrush black = new SolidBrush(Color.Black)) g.DrawString(drawInfo, font, black, 0, 0);
+                using (Font font = new Font("微软雅黑", 8)) using (SolidBrush black = new SolidBrush(Color.Black)) g.DrawString(text, font, black, 0, 0);
             }
         }
 

@@ -280,11 +280,10 @@ namespace POS.Core.Face.FaceMachine
                         // ignored without an error.
                         while (TakeMessage(ref pending, out reqData))
                         {
-                            FM_Res_Pay res_ = default;
-                            if (reqData.TryFromJson(out res_))
+                            if (reqData.TryFromJson(out FM_Res_Pay pay))
                             {
-                                Logger.Info($"人脸机-收到支付结果: person_no={res_?.person_no}");
-                                PayCallback?.Invoke(res_);
+                                Logger.Info($"人脸机-收到支付结果: person_no={pay?.person_no}");
+                                PayCallback?.Invoke(pay);
                             }
                         }
                     }
@@ -401,9 +400,9 @@ namespace POS.Core.Face.FaceMachine
         {
             return Task.Run(() =>
             {
-                string jsonr = dto.ToJson() + EndStr;
+                string json = dto.ToJson() + EndStr;
 
-                byte[] request_content = Encoding.UTF8.GetBytes(jsonr);
+                byte[] request_content = Encoding.UTF8.GetBytes(json);
                 for (int i = 1; i <= 2; i++)
                 {
                     try  
@@ -417,7 +416,7 @@ namespace POS.Core.Face.FaceMachine
                         }
                         var netStream = DataTcpClient.GetStream();
                         netStream.Write(request_content, 0, request_content.Length);
-                        Logger.Info("人脸机-数据 ↑ " + jsonr);
+                        Logger.Info("人脸机-数据 ↑ " + json);
                         // Success ends the task at once; no reply is awaited on this socket.
                         return;
                     }
