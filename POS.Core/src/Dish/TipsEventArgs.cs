@@ -3,12 +3,12 @@ using System;
 namespace POS.Core.Dish
 {
     /// <summary>
-    /// Event payload that carries a TipsLeave level and a message text.
+    /// Event payload that carries a TipsLevel and a message text.
     /// </summary>
     public class TipsEventArgs : EventArgs
     {
         #region function
-        public TipsLeave Leave { get; set; }
+        public TipsLevel Level { get; set; }
         /// <summary>
         /// 返回数据
         /// </summary>

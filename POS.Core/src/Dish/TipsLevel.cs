@@ -5,9 +5,9 @@ using POS.Core.Dish.Vision;
 namespace POS.Core.Dish
 {
     /// <summary>
-    /// Tips离开信息
+    /// Tips级别信息
     /// </summary>
-    public enum TipsLeave
+    public enum TipsLevel
     {
         /// <summary>
         /// 信息
