@@ -258,12 +258,12 @@ namespace POS.Core.Video
         /// 异步提示信息，避免线程阻塞
         /// </summary>
         /// <param name="msg"></param>
-        /// <param name="flag"></param>
-        private void TipsShowInvoke(string msg, bool flag = false)
+        /// <param name="force"></param>
+        private void TipsShowInvoke(string msg, bool force = false)
         {
-            // Prompts are dropped while recognition is off, unless flag forces them. They are
+            // Prompts are dropped while recognition is off, unless force is set. They are
             // raised on a pool thread so the capture thread is not blocked by the UI.
-            if (!IsUse && !flag) return;
+            if (!IsUse && !force) return;
             Task.Factory.StartNew(() =>
             {
                 TipsShow?.Invoke(msg);

@@ -604,9 +604,9 @@ namespace POS.Core.Video
             MemoryUtil.Free(MemoryUtil.PtrToStructure<ASF_FaceFeature>(features).feature);
             MemoryUtil.Free(features);
         }
-        private byte[] FaceToByte(IntPtr obj)
+        private byte[] FaceToByte(IntPtr featurePtr)
         {
-            ASF_FaceFeature detectedFaces0Feature = (ASF_FaceFeature)Marshal.PtrToStructure(obj, typeof(ASF_FaceFeature));
+            ASF_FaceFeature detectedFaces0Feature = (ASF_FaceFeature)Marshal.PtrToStructure(featurePtr, typeof(ASF_FaceFeature));
             // The feature length comes from the struct the SDK filled, so the returned array is
             // exactly featureSize bytes.
             byte[] feature = new byte[detectedFaces0Feature.featureSize];

@@ -749,19 +749,19 @@ namespace POS.Core.Dish.Vision
             else
             {
                 list.ForEach(x => x.IsValuation = false);
-                Commoditie d5temp = null;
+                Commoditie priciest = null;
                 foreach (var guid in result)
                 {
                     Commoditie d5 = Dish5List.Find(x => x.CDR_NO == guid);
                     // A strict greater-than means that among items with equal price, the first
                     // found in Dish5List wins. Dish5List is sorted by price in descending order.
                     // The first match is taken whatever its price, so a free one is priced too.
-                    if (d5temp == null || d5?.UnitPrice > d5temp.UnitPrice)
+                    if (priciest == null || d5?.UnitPrice > priciest.UnitPrice)
                     {
-                        d5temp = d5;
+                        priciest = d5;
                     }
                 }
-                VideoDishInfo dish = list.Find(x => x.Active?.dish_id == d5temp?.CDR_NO);
+                VideoDishInfo dish = list.Find(x => x.Active?.dish_id == priciest?.CDR_NO);
                 if (dish != null) dish.IsValuation = true;
             }
         }
