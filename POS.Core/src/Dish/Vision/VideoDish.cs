@@ -72,7 +72,7 @@ namespace POS.Core.Dish.Vision
 
         private VideoDish()
         {
-            NutritionManager.IngestionInfoChanged += new Action<IngestionInfoArgs>(NutritionManager_IngestionInfoChanged);
+            NutritionManager.IngestionInfoChanged += NutritionManager_IngestionInfoChanged;
         }
         /// <summary>
         /// 单例
@@ -180,8 +180,8 @@ namespace POS.Core.Dish.Vision
                     // May be set to null when the camera reports no capabilities.
                     VideoCaptureDevice.VideoResolution = videoResolution;
 
-                    VideoCaptureDevice.NewFrame += new NewFrameEventHandler(VideoCaptureDevice_NewFrame2);
-                    VideoCaptureDevice.PlayingFinished += new PlayingFinishedEventHandler(VideoCaptureDevice_PlayingFinished);
+                    VideoCaptureDevice.NewFrame += VideoCaptureDevice_NewFrame2;
+                    VideoCaptureDevice.PlayingFinished += VideoCaptureDevice_PlayingFinished;
                 }
             }
             SetDishInfoList();
@@ -583,7 +583,7 @@ namespace POS.Core.Dish.Vision
         public void SetDishInfoList(List<VideoDishInfo> NewDishInfoList)
         {
             // 2、插座餐具模式：对AI返回的餐具进行关联
-            if (DataCache.ConfigCould.Recognition_Mode == 2) ExeSetChild(ref NewDishInfoList);
+            if (DataCache.ConfigCould.Recognition_Mode == RecognitionMode.MixMode) ExeSetChild(ref NewDishInfoList);
             // 1、对修正数据进行修正
             lock (locker) ExeCorrect(ref NewDishInfoList);
             // 0.2、去除重复项
@@ -628,11 +628,11 @@ namespace POS.Core.Dish.Vision
             // new list is used unchanged.
             var oldids = oldList.Select(x => x.Active?.dish_id).ToList();
             var newids = newList.Select(x => x.Active?.dish_id).ToList();
-            var ids1 = oldids.Except(newids).ToList();
-            var ids2 = newids.Except(oldids).ToList();
+            var removedIds = oldids.Except(newids).ToList();
+            var addedIds = newids.Except(oldids).ToList();
 
 
-            if (ids1.Count == 0 && ids2.Count == 0) return newList;
+            if (removedIds.Count == 0 && addedIds.Count == 0) return newList;
 
             // Previous ids are kept first in their old order. Null ids and the PRICING id are
             // dropped from this ordering. Each kept id consumes one matching new id, and the
@@ -647,7 +647,7 @@ namespace POS.Core.Dish.Vision
             ids_all.AddRange(newids);
 
 
-            List<VideoDishInfo> fottyList = new List<VideoDishInfo>();
+            List<VideoDishInfo> merged = new List<VideoDishInfo>();
             foreach (var item in ids_all)
             {
                 // Entries from the new result are preferred. Only when none is left for an id is
@@ -657,7 +657,7 @@ namespace POS.Core.Dish.Vision
                 VideoDishInfo dish = newList.Find(x => x.Active?.dish_id == item);
                 if (dish != null)
                 {
-                    fottyList.Add(dish);
+                    merged.Add(dish);
                     // This removes items from the caller's new and old lists, so both inputs are
                     // changed by the call.
                     newList.Remove(dish);
@@ -666,13 +666,13 @@ namespace POS.Core.Dish.Vision
                 dish = oldList.FindLast(x => x.Active?.dish_id == item);
                 if (dish != null)
                 {
-                    fottyList.Add(dish);
+                    merged.Add(dish);
                     oldList.Remove(dish);
                     continue;
                 }
             }
-            newList = fottyList;
-            return fottyList;
+            newList = merged;
+            return merged;
         }
 
         /// <summary>
@@ -749,19 +749,19 @@ namespace POS.Core.Dish.Vision
             else
             {
                 list.ForEach(x => x.IsValuation = false);
-                Commoditie d5temp = null;
+                Commoditie priciest = null;
                 foreach (var guid in result)
                 {
                     Commoditie d5 = Dish5List.Find(x => x.CDR_NO == guid);
                     // A strict greater-than means that among items with equal price, the first
                     // found in Dish5List wins. Dish5List is sorted by price in descending order.
                     // The first match is taken whatever its price, so a free one is priced too.
-                    if (d5temp == null || d5?.UnitPrice > d5temp.UnitPrice)
+                    if (priciest == null || d5?.UnitPrice > priciest.UnitPrice)
                     {
-                        d5temp = d5;
+                        priciest = d5;
                     }
                 }
-                VideoDishInfo dish = list.Find(x => x.Active?.dish_id == d5temp?.CDR_NO);
+                VideoDishInfo dish = list.Find(x => x.Active?.dish_id == priciest?.CDR_NO);
                 if (dish != null) dish.IsValuation = true;
             }
         }
@@ -783,25 +783,25 @@ namespace POS.Core.Dish.Vision
         /// <returns></returns>
         public List<VideoDishInfo> GetUnrecognized()
         {
-            List<VideoDishInfo> fottyList = new List<VideoDishInfo>();
+            List<VideoDishInfo> unrecognized = new List<VideoDishInfo>();
             switch (DataCache.ConfigCould.Recognition_Mode)
             {
-                case 0:
+                case RecognitionMode.DishMode:
                     // Which type counts as unrecognized depends on the mode: dish boxes in mode 0,
                     // plate boxes in modes 1 and 2. Unknown modes return an empty list. Items that
                     // are not priced are never reported.
-                    fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Dish);
+                    unrecognized = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Dish);
                     break;
-                case 1:
-                    fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
+                case RecognitionMode.PanMode:
+                    unrecognized = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
                     break;
-                case 2:
-                    fottyList = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
+                case RecognitionMode.MixMode:
+                    unrecognized = DishInfoList?.FindAll(x => x.IsValuation && x.Active == null && x.ActiveType == VisionDishType.Pan);
                     break;
                 default:
                     break;
             }
-            return fottyList;
+            return unrecognized;
         }
 
         /// <summary>
@@ -870,13 +870,13 @@ namespace POS.Core.Dish.Vision
             {
                 switch (DataCache.ConfigCould.Recognition_Mode)
                 {
-                    case 0:
+                    case RecognitionMode.DishMode:
                         DishModeDraw(bitmap, MatchList);
                         break;
-                    case 1:
+                    case RecognitionMode.PanMode:
                         PanModeDraw(bitmap, MatchList);
                         break;
-                    case 2:
+                    case RecognitionMode.MixMode:
                         MixModeDraw(bitmap, MatchList);
                         break;
                     default:

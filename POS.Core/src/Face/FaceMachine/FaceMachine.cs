@@ -280,11 +280,10 @@ namespace POS.Core.Face.FaceMachine
                         // ignored without an error.
                         while (TakeMessage(ref pending, out reqData))
                         {
-                            FM_Res_Pay res_ = default;
-                            if (reqData.TryFromJson(out res_))
+                            if (reqData.TryFromJson(out FM_Res_Pay pay))
                             {
-                                Logger.Info($"人脸机-收到支付结果: person_no={res_?.person_no}");
-                                PayCallback?.Invoke(res_);
+                                Logger.Info($"人脸机-收到支付结果: person_no={pay?.person_no}");
+                                PayCallback?.Invoke(pay);
                             }
                         }
                     }
@@ -361,13 +360,12 @@ namespace POS.Core.Face.FaceMachine
         public Task OpenFace(int count, int amount)
         {
             // amount is in fen, as FM_Req_OpenFace documents.
-            var f = new FM_Req_OpenFace()
+            return DataSend(new FM_Req_OpenFace()
             {
                 method = "open/face",
                 count = count,
                 amount = amount
-            };
-            return DataSend(f);
+            });
         }
 
         /// <summary>
@@ -376,25 +374,22 @@ namespace POS.Core.Face.FaceMachine
         /// <returns></returns>
         public Task PaySuccess(FM_Req_Data data)
         {
-            var f = FM_Req.GetResultSuccess("支付成功", data);
-            return DataSend(f);
+            return DataSend(FM_Req.GetResultSuccess("支付成功", data));
         }
 
         public Task PayFail(string msg)
         {
             // Code 0001 is failure; data has type "1" and amount 0.
-            var f = new FM_Req("0001", msg, new FM_Req_Data()
+            return DataSend(new FM_Req("0001", msg, new FM_Req_Data()
             {
                 type = "1",
                 amount = 0
-            });
-            return DataSend(f);
+            }));
         }
 
         public Task PayCancel()
         {
-            var f = new FM_Req("0002");
-            return DataSend(f);
+            return DataSend(new FM_Req("0002"));
         }
 
         /// <summary>
@@ -405,9 +400,9 @@ namespace POS.Core.Face.FaceMachine
         {
             return Task.Run(() =>
             {
-                string jsonr = dto.ToJson() + EndStr;
+                string json = dto.ToJson() + EndStr;
 
-                byte[] request_content = Encoding.UTF8.GetBytes(jsonr);
+                byte[] request_content = Encoding.UTF8.GetBytes(json);
                 for (int i = 1; i <= 2; i++)
                 {
                     try  
@@ -421,7 +416,7 @@ namespace POS.Core.Face.FaceMachine
                         }
                         var netStream = DataTcpClient.GetStream();
                         netStream.Write(request_content, 0, request_content.Length);
-                        Logger.Info("人脸机-数据 ↑ " + jsonr);
+                        Logger.Info("人脸机-数据 ↑ " + json);
                         // Success ends the task at once; no reply is awaited on this socket.
                         return;
                     }
