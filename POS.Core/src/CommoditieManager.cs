@@ -50,15 +50,13 @@ namespace POS.Core
         public static List<POS.Data.Entity.Commoditie> GetCommodityAll(int page, int pageSize)
         {
             var data = ErpCommodityDBM.GetAllByAttr("0", page, pageSize);
-            var list = DbToComm(data);
-            return list;
+            return DbToComm(data);
         }
 
         public static List<POS.Data.Entity.Commoditie> GetCommodityByType(string typeid)
         {
             var data = ErpCommodityDBM.GetAllByType("0", typeid);
-            var list = DbToComm(data);
-            return list;
+            return DbToComm(data);
         }
 
         public static List<POS.Data.Entity.Commoditie> GetCommodityByMeal(List<string> typeid = null)
@@ -69,8 +67,7 @@ namespace POS.Core
                 return null;
             }
             var data = ErpCommodityDBM.GetAllByMeal(DateTime.Now, mealtimes.MT_ID, typeid);
-            var list = DbToComm(data);
-            return list;
+            return DbToComm(data);
         }
 
         public static POS.Data.Entity.Commoditie GetErpCommodityById(string CI_ID)

@@ -17,8 +17,7 @@ namespace POS.Core
         {
             // Loads every commodity row and converts it in one pass, with no paging.
             var list = DbBaseManager.GetAll<commodity_record>();
-            var dishes = DbToComm(list);
-            return dishes;
+            return DbToComm(list);
         }
 
         /// <summary>
@@ -28,8 +27,7 @@ namespace POS.Core
         {
             // Paging is left entirely to the database layer, including how page numbering starts.
             var list = DbBaseManager.GetOfLimit(page, pageSize);
-            var dishes = DbToComm(list);
-            return dishes;
+            return DbToComm(list);
         }
 
         /// <summary>

@@ -18,8 +18,7 @@ namespace POS.Core
             try
             {
                 if (string.IsNullOrWhiteSpace(ci_id)) return null;
-                var norm = NormDBM.GetNorms(ci_id, dishArea);
-                return norm;
+                return NormDBM.GetNorms(ci_id, dishArea);
             }
             catch (System.Exception e)
             {

@@ -82,8 +82,7 @@ namespace POS.Core
         /// <returns></returns>
         public static ZennedexDetailsResp GetDishDetails(DetailsDto dto)
         {
-            var data = OccService.GetDishDetails(dto);
-            return data;
+            return OccService.GetDishDetails(dto);
         }
 
         public static Task<ZennedexDetailsResp> GetNutritionDetails(string miid)
@@ -91,8 +90,7 @@ namespace POS.Core
             return Task.Factory.StartNew(() =>
             {
                 var dto = new { miid = miid, clientCode = DataCache.ConfigCould.clientCode, storeCode = DataCache.ConfigCould.storeCode };
-                var data = OccService.GetIngestionInfo(dto);
-                return data;
+                return OccService.GetIngestionInfo(dto);
             });
         }
     }

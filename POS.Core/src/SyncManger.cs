@@ -136,7 +136,7 @@ namespace POS.Core
 
                     try
                     {
-                        int i = DbBaseManager.Execute(sql.ToString());
+                        DbBaseManager.Execute(sql.ToString());
                     }
                     catch (System.Data.Common.DbException ex)
                     {

@@ -195,14 +195,12 @@ namespace POS.Core.Pay
             {
                 CCR.PAY_REMARK = "卡号：" + cardNo + "，金额：" + COR_MONERY;
             }
-            var consume = new ConsumeOnline
+            return new ConsumeOnline
             {
                 tf_consume_card_record = CCR,
                 tf_consume_order_record = COR,
                 tf_consume_details_record = CDRS
             };
-
-            return consume;
         }
 
         internal bool SetAddSave(ConsumeOnline consume, bool? PayStatus = null, bool? ISM_STATUS = null)

@@ -101,7 +101,7 @@ namespace POS.Core.Sync
 
             foreach (var type in Local_Types)
             {
-                List<DBTableColumn> list = DBManager.CreateTable(type);
+                DBManager.CreateTable(type);
             }
 
             #endregion
