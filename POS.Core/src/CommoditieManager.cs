@@ -23,9 +23,9 @@ namespace POS.Core
             return Task.Run(() =>
             {
                 WriteHelper.Info("菜品纠错", "上传菜品图片...");
-                var b = OccService.AIImgUpload(dto);
-                WriteHelper.Info("菜品纠错", "上传菜品图片 " + (b ? "成功" : "失败"));
-                return b;
+                var uploaded = OccService.AIImgUpload(dto);
+                WriteHelper.Info("菜品纠错", "上传菜品图片 " + (uploaded ? "成功" : "失败"));
+                return uploaded;
             });
         }
 

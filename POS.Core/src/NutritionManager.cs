@@ -23,7 +23,7 @@ namespace POS.Core
         }
         public static event Action<IngestionInfoArgs> IngestionInfoChanged;
 
-        private static void Face_FaceChecked(object arg1, FaceCheckedArgs args)
+        private static void Face_FaceChecked(object sender, FaceCheckedArgs args)
         {
             Task.Factory.StartNew(() =>
             {
@@ -59,7 +59,7 @@ namespace POS.Core
                     data.Add(comm);
                 }
 
-                var rest = new IngestionInfoDto()
+                var dto = new IngestionInfoDto()
                 {
                     miId = miid,
                     clientCode = DataCache.ConfigCould.clientCode,
@@ -67,7 +67,7 @@ namespace POS.Core
                     machineNo = DataCache.ConfigCould.machineNo,
                     commodityInfo = data
                 };
-                var info = OccService.GetIngestionInfo(rest);
+                var info = OccService.GetIngestionInfo(dto);
 
                 NLog.LogManager.GetCurrentClassLogger().Trace("禁忌食物：" + string.Join("、", info.forbidFood.Select(x => x.NUTRITION_ID).ToList()));
                 IngestionInfoChanged?.Invoke(new IngestionInfoArgs { IngestionInfo = info });

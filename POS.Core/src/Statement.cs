@@ -71,7 +71,7 @@ namespace POS.Core
             foreach (tf_mealtimes item in DataCache.MealtimeList.OrderBy(x => int.Parse(x.MT_ID)))
             {
                 var cards_meal = cards.FindAll(x => x.MT_ID == item.MT_ID);
-                var cardList = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "0");
+                var cardcash = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "0");
                 var cardvip = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "1" || x.CCR_PAY_TYPE == "6");
                 var cardwx = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "2");
                 var cardzfb = cards_meal.FindAll(x => x.CCR_PAY_TYPE == "3");//支付宝支付记录
@@ -81,8 +81,8 @@ namespace POS.Core
                     MoneyTotal = (double)cards_meal.Sum(x => x.CCR_MONEY).Value,
                     OrderCount = cards_meal.Count,
                     MemberCount = cards_meal.Where(x => !string.IsNullOrEmpty(x.MI_ID)).GroupBy(x => x.MI_ID).Count(),
-                    CashTotal = (double)cardList.Sum(x => x.CCR_MONEY).Value,
-                    CashCount = cardList.Count,
+                    CashTotal = (double)cardcash.Sum(x => x.CCR_MONEY).Value,
+                    CashCount = cardcash.Count,
                     CardTotal = (double)cardvip.Sum(x => x.CCR_MONEY).Value,
                     CardCount = cardvip.Count,
                     WxTotal = (double)cardwx.Sum(x => x.CCR_MONEY).Value,

@@ -181,8 +181,8 @@ namespace POS.Core
         {
             FaceVideo.Singleton.InitEngines();
 
-            var data2 = FaceDBM.GetFaceAllNoSDK();
-            foreach (var item in data2)
+            var faces = FaceDBM.GetFaceAllNoSDK();
+            foreach (var item in faces)
             {
                 if (!IsFileNameSegment(item.MI_ID))
                 {
@@ -202,8 +202,8 @@ namespace POS.Core
                     File.Delete(strFaceFile);
                     File.Move(strTaskPath, strFaceFile);
 
-                    var fff = FaceVideo.Singleton.GetFace(strFaceFile);
-                    if (fff != null)
+                    var feature = FaceVideo.Singleton.GetFace(strFaceFile);
+                    if (feature != null)
                     {
                         var faceData = new tf_face()
                         {
@@ -212,7 +212,7 @@ namespace POS.Core
                             CREATETIME = item.CREATETIME,
                             UPDATETIME = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
                             PHOTR_LOCAL_URL = strFaceFile,
-                            SDK_Face = fff
+                            SDK_Face = feature
                         };
                         var count = DBManager.GetCount("tf_face", "SEQNO", item.SEQNO);
                         if (count > 0)
@@ -328,8 +328,8 @@ namespace POS.Core
                 EnsureTable();
                 try
                 {
-                    var obj = DbBaseManager.ExecuteScalar($"SELECT WATERMARK FROM sync_checkpoint WHERE TABLENAME='{Quote(tableName)}'");
-                    return obj != null ? obj.ToString() : null;
+                    var watermark = DbBaseManager.ExecuteScalar($"SELECT WATERMARK FROM sync_checkpoint WHERE TABLENAME='{Quote(tableName)}'");
+                    return watermark != null ? watermark.ToString() : null;
                 }
                 catch (Exception ex)
                 {

@@ -32,8 +32,8 @@ namespace POS.Core.Pay
             try
             {
                 LogManager.GetCurrentClassLogger().Trace($"刷卡支付开始：" + CardNo);
-                var member = CardDbm.QueryCard(CardNo);
-                if (member == null)
+                var card = CardDbm.QueryCard(CardNo);
+                if (card == null)
                 {
                     payResult = PayFail(PayType, string.Empty, "未识别卡");
                 }
@@ -41,18 +41,18 @@ namespace POS.Core.Pay
                 {
                     // Only status 0 lets the payment go on; 1 and 2 get their own messages and any
                     // other value is reported as an abnormal card.
-                    switch (member.IC_STATUS)
+                    switch (card.IC_STATUS)
                     {
                         case 0:
                             break;
                         case 1:
-                            payResult = PayFail(PayType, member.MI_ID, "挂失卡");
+                            payResult = PayFail(PayType, card.MI_ID, "挂失卡");
                             break;
                         case 2:
-                            payResult = PayFail(PayType, member.MI_ID, "注销卡");
+                            payResult = PayFail(PayType, card.MI_ID, "注销卡");
                             break;
                         default:
-                            payResult = PayFail(PayType, member.MI_ID, "异常卡");
+                            payResult = PayFail(PayType, card.MI_ID, "异常卡");
                             break;
                     }
                 }
@@ -61,13 +61,13 @@ namespace POS.Core.Pay
                 if (payResult != null) return;
                 if (AppManager.HasHeartbeat)
                 {
-                    // Member is non-null here, because every null-member path set a failure result
+                    // The card is non-null here, because every null-card path set a failure result
                     // and returned above.
-                    payResult = MemberOnlinePay(PayType.Card, args.PayMoney, args.Commodities, member.MI_ID, CardNo);
+                    payResult = MemberOnlinePay(PayType.Card, args.PayMoney, args.Commodities, card.MI_ID, CardNo);
                 }
                 else
                 {
-                    payResult = MemberOfflinePay(PayType.Card, args.PayMoney, args.Commodities, member.MI_ID, CardNo);
+                    payResult = MemberOfflinePay(PayType.Card, args.PayMoney, args.Commodities, card.MI_ID, CardNo);
                 }
             }
             catch (PayException ex)
@@ -91,16 +91,16 @@ namespace POS.Core.Pay
         /// </summary>
         internal static tf_cardinfo CheckedCard(string CardNo)
         {
-            var member = CardDbm.QueryCard(CardNo);
-            if (member == null)
+            var card = CardDbm.QueryCard(CardNo);
+            if (card == null)
             {
                 throw new PayException("该会员卡不存在");
             }
-            if (member.IC_STATUS != 0)
+            if (card.IC_STATUS != 0)
             {
-                throw new PayException(member.IC_STATUS == 1 ? "该会员卡已挂失" : "该会员卡已注销");
+                throw new PayException(card.IC_STATUS == 1 ? "该会员卡已挂失" : "该会员卡已注销");
             }
-            return member;
+            return card;
         }
     }
 }

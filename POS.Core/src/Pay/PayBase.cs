@@ -222,9 +222,9 @@ namespace POS.Core.Pay
             {
                 consume.tf_consume_card_record.ISM_STATUS = ISM_STATUS.Value ? "1" : "0";
                 consume.tf_consume_order_record.ISM_STATUS = ISM_STATUS.Value ? "1" : "0";
-                foreach (var a in consume.tf_consume_details_record)
+                foreach (var detail in consume.tf_consume_details_record)
                 {
-                    a.ISM_STATUS = ISM_STATUS.Value ? "1" : "0";
+                    detail.ISM_STATUS = ISM_STATUS.Value ? "1" : "0";
                 }
             }
 

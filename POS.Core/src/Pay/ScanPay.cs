@@ -65,20 +65,20 @@ namespace POS.Core.Pay
                 // is taken from the first line only.
                 foreach (var item in commodities)
                 {
-                    var the = dto.commodityDetils.Find(x=>x.ciId == item.CDR_NO);
-                    if (the == null)
+                    var detail = dto.commodityDetils.Find(x=>x.ciId == item.CDR_NO);
+                    if (detail == null)
                     {
-                        the = new ScanCommodityDetil()
+                        detail = new ScanCommodityDetil()
                         {
                             ciId = item.CDR_NO,
                             ciUnitPrice = item.UnitPrice,
                             ciNumber = item.Number,
                         };
-                        dto.commodityDetils.Add(the);
+                        dto.commodityDetils.Add(detail);
                     }
                     else
                     {
-                        the.ciNumber += item.Number;
+                        detail.ciNumber += item.Number;
                     }
                 }
                 if (OccService.QrScan(dto))

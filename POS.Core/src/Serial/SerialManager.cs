@@ -76,10 +76,10 @@ namespace POS.Core.Serial
         }
         public static bool D3State { set; get; } = false;
 
-        private static void D3SP_CallBack(string obj)
+        private static void D3SP_CallBack(string cardNo)
         {
-            WriteHelper.Info("D3读卡器", obj);
-            CardOut?.Invoke(obj);
+            WriteHelper.Info("D3读卡器", cardNo);
+            CardOut?.Invoke(cardNo);
 
         }
 
@@ -132,9 +132,9 @@ namespace POS.Core.Serial
         /// the width of uint.MaxValue. For example, bytes 01 00 00 00 give "0000000001". Fewer than
         /// four bytes throws.
         /// </summary>
-        private static void D8_DataReceived(object arg1, byte[] arg2)
+        private static void D8_DataReceived(object sender, byte[] data)
         {
-            uint cardnoLong = BitConverter.ToUInt32(arg2, 0);
+            uint cardnoLong = BitConverter.ToUInt32(data, 0);
             var cardNo = cardnoLong.ToString().PadLeft(10, '0');
             WriteHelper.Info("D8读卡器", cardNo);
             CardOut?.Invoke(cardNo);

@@ -240,14 +240,14 @@ namespace POS.Core.Sync
                         sbSql.Append(DbBaseManager.GetInsert(type.Name, dic));
                     }
 
-                    Stopwatch sw2 = new Stopwatch();
-                    sw2.Start();
+                    Stopwatch sw = new Stopwatch();
+                    sw.Start();
                     // All inserts for the page go out as one batch. The name GetInsert suggests a
                     // replace-insert, so a re-fetched row would overwrite the existing one.
                     DbBaseManager.Execute(sbSql.ToString());
-                    WriteHelper.Info("数据同步", string.Format("[{0}] 添加 {1} 条数据，耗时：{2}ms.", type.Name, lsSyncTableData.Count, sw2.ElapsedMilliseconds));
-                    LogManager.GetCurrentClassLogger().Debug($"数据同步 → [{type.Name}] 添加 {lsSyncTableData.Count} 条数据，耗时：{sw2.ElapsedMilliseconds}ms.");
-                    sw2.Stop();
+                    WriteHelper.Info("数据同步", string.Format("[{0}] 添加 {1} 条数据，耗时：{2}ms.", type.Name, lsSyncTableData.Count, sw.ElapsedMilliseconds));
+                    LogManager.GetCurrentClassLogger().Debug($"数据同步 → [{type.Name}] 添加 {lsSyncTableData.Count} 条数据，耗时：{sw.ElapsedMilliseconds}ms.");
+                    sw.Stop();
 
                     #endregion
 
