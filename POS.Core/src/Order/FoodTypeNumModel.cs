@@ -12,7 +12,7 @@ namespace POS.Core.Order
         /// <summary>
         /// 素
         /// </summary>
-        public int WhiteCount { get; set; }
+        public int VegetableCount { get; set; }
         /// <summary>
         /// 包子
         /// </summary>

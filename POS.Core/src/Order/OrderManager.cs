@@ -217,7 +217,7 @@ namespace POS.Core.Order
             FoodTypeNumModel foodTypeNumModel = GetFoodTypeCount(Commodities);
             // The third count is fixed at 0; only the FoodType 0, 1 and 4 counts choose the set
             // meal.
-            var selmeal = SetmealManager.GetAllByNum(foodTypeNumModel.MeatCount, foodTypeNumModel.WhiteCount, 0, foodTypeNumModel.BaoCount);
+            var selmeal = SetmealManager.GetAllByNum(foodTypeNumModel.MeatCount, foodTypeNumModel.VegetableCount, 0, foodTypeNumModel.BaoCount);
             if (selmeal != null)
             {
                 // PRICE_TYPE 0: the set-meal price replaces dishes of types 0 and 1, and every
@@ -281,7 +281,7 @@ namespace POS.Core.Order
             // 计算畜肉类数量
             foodTypeNumModel.MeatCount = Commodities.FindAll(x => x.FoodType == 0).Sum(x => x.Number);
             // 计算素菜类数量
-            foodTypeNumModel.WhiteCount = Commodities.FindAll(x => x.FoodType == 1).Sum(x => x.Number);
+            foodTypeNumModel.VegetableCount = Commodities.FindAll(x => x.FoodType == 1).Sum(x => x.Number);
             // 计算主食类数量
             foodTypeNumModel.BaoCount = Commodities.FindAll(x => x.FoodType == 4).Sum(x => x.Number);
             // Counts sum Number, not rows, so one row with Number 3 counts as three.
