@@ -81,7 +81,7 @@ namespace POS.ViewModels
                         {
                             if (double.TryParse(value, out double r2))
                             {
-                                var sp = value.ToString().Split('.');
+                                var sp = value.Split('.');
                                 if (sp.Length >= 2 && sp[1].Length > InputDigit)
                                 {
                                     _InputPrice = sp[0] + "." + sp[1].Substring(0, InputDigit);

@@ -161,7 +161,7 @@ namespace POS.ViewModels
                 {
                     MsgBox.ShowDialog("保存成功", "提示");
                 }
-                else if (((BaseDataErrorInfo)Config).Errors.Values.Count == 0)
+                else if (Config.Errors.Values.Count == 0)
                 {
                     // The edited copy itself becomes the cache, and Init then replaces Config with
                     // a new clone, so later edits on the page do not reach the cache.
@@ -212,7 +212,7 @@ namespace POS.ViewModels
             {
                 // A camera index that does not parse leaves index at 0, which selects the first
                 // camera. An index out of range leaves the list empty.
-                int.TryParse(((ConfigBase)Config).CI_CAMERA_INDEX, out int index);
+                int.TryParse(Config.CI_CAMERA_INDEX, out int index);
                 FilterInfoCollection videoDevices = new FilterInfoCollection(FilterCategory.VideoInputDevice);
                 if (index >= 0 && index < videoDevices.Count)
                 {

@@ -113,7 +113,7 @@ namespace POS.ViewModels.Trade
                     }
                     else if (double.TryParse(value, out double s))
                     {
-                        var ss = value.ToString().Split('.');
+                        var ss = value.Split('.');
                         // Worked example with InputDigit 2: "12.345" fails long.TryParse, passes
                         // double.TryParse and splits into "12" and "345". Because 345 has three
                         // digits it becomes "12.34", while "12.3" is kept as it is.
