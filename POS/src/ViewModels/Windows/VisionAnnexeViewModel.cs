@@ -424,9 +424,9 @@ namespace POS.ViewModels.Windows
                     SetVisionTips("识别中...");
                     break;
                 case VisionState.UnRecognized:
-                    // Recognition_Mode 0 reports unrecognised dishes, and any other mode reports
+                    // DishMode reports unrecognised dishes, and any other mode reports
                     // unmodelled tableware.
-                    SetVisionTips(DataCache.ConfigCould.Recognition_Mode == 0 ? "存在未识别菜品" : "存在未建模餐具");
+                    SetVisionTips(DataCache.ConfigCould.Recognition_Mode == RecognitionMode.DishMode ? "存在未识别菜品" : "存在未建模餐具");
                     break;
                 default:
                     SetVisionTips(args.Message);
