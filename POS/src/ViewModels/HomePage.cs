@@ -129,8 +129,7 @@ namespace POS.ViewModels
 
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            bool result = true;
-            continuationCallback(result);
+            continuationCallback(true);
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)

@@ -242,8 +242,7 @@ namespace POS.ViewModels
         /// </summary>
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            bool res = true;
-            continuationCallback(res);
+            continuationCallback(true);
         }
 
         /// <summary>

@@ -133,8 +133,7 @@ namespace POS.ViewModels
         #region implements
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            var result = true;
-            continuationCallback(result);
+            continuationCallback(true);
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)

@@ -350,9 +350,8 @@ namespace POS.ViewModels
 
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            bool result = true;
             // Navigation away from this page is never refused.
-            continuationCallback(result);
+            continuationCallback(true);
         }
         public bool IsNavigationTarget(NavigationContext navigationContext)
         {

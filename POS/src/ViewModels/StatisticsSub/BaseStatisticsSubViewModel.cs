@@ -69,8 +69,7 @@ namespace POS.ViewModels.StatisticsSub
         #region implements
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            var result = true;
-            continuationCallback(result);
+            continuationCallback(true);
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)

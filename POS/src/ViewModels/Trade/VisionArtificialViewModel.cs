@@ -460,8 +460,7 @@ namespace POS.ViewModels.Trade
         #region implements
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            var result = true;
-            continuationCallback(result);
+            continuationCallback(true);
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
