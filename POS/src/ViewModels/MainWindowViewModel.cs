@@ -96,21 +96,21 @@ namespace POS.ViewModels
             // The returned task is not awaited; the loop keeps running for the life of the
             // process.
             ShowTime();
-			AppManager.NetChanged += SysManager_NetChanged;
+			AppManager.NetChanged += AppManager_NetChanged;
 			// The NetChanged handler is attached before the check starts, so the first network
 			// result is not lost.
 			AppManager.RunNetCheck();
-			AppManager.Heartbeat += SysManager_Heartbeat;
+			AppManager.Heartbeat += AppManager_Heartbeat;
 
 			AppManager.UpdatingChanged += AppManager_UpdatingChanged;
 
-			UserPos.FaceIconChanged += Singleton_FaceIconChanged;
+			UserPos.FaceIconChanged += UserPos_FaceIconChanged;
 
 			DataDown.SyncIconChanged += DataDown_SyncIconChanged;
 			SyncManger.SyncIconChanged += SyncManger_SyncIconChanged;
 		}
 
-        private void SysManager_NetChanged(bool arg1, long arg2) => HasNet = arg1;
+        private void AppManager_NetChanged(bool arg1, long arg2) => HasNet = arg1;
 		private void AppManager_UpdatingChanged(bool obj) => IsUploding = obj;
 
 		/// <summary>
@@ -118,7 +118,7 @@ namespace POS.ViewModels
 		/// Code 0 is also logged as an error with its message, and every call records the message
 		/// in the info log.
 		/// </summary>
-		private void Singleton_FaceIconChanged(int arg1, string arg2)
+		private void UserPos_FaceIconChanged(int arg1, string arg2)
 		{
 			switch (arg1)
 			{
@@ -174,7 +174,7 @@ namespace POS.ViewModels
 		/// A negative fps value marks a failed heartbeat. For example, -1 shows the network-error
 		/// text, while 25 shows "25".
 		/// </summary>
-		private void SysManager_Heartbeat(bool obj, long fps)
+		private void AppManager_Heartbeat(bool obj, long fps)
 		{
 			if (fps >= 0)
 			{

@@ -57,18 +57,18 @@ namespace POS.ViewModels
 
             // Subscribes to the static progress event for the life of the view model, so progress
             // arrives whenever DataDown reports, not only during SyncData.
-            DataDown.SyncPar += SyncDataManager_SyncPar;
+            DataDown.SyncPar += DataDown_SyncPar;
         }
 
         /// <summary>
-        /// arg1 is the count done and arg2 the total. For example, 30 and 120 show "30/120", and
-        /// once arg1 reaches or passes arg2 the completion text is shown instead.
+        /// For example, done 30 and total 120 show "30/120", and once done reaches or passes total
+        /// the completion text is shown instead.
         /// </summary>
-        private void SyncDataManager_SyncPar(long arg1, long arg2)
+        private void DataDown_SyncPar(long done, long total)
         {
-            if (arg1 < arg2)
+            if (done < total)
             {
-                Tips = $"数据同步中 {arg1}/{arg2}";
+                Tips = $"数据同步中 {done}/{total}";
             }
             else
             {
