@@ -222,12 +222,12 @@ namespace POS.ViewModels
         /// <summary>
         /// 执行价格Command
         /// </summary>
-        /// <param name="obj"></param>
-        internal virtual void ExecutePriceCommand(string obj)
+        /// <param name="priceText"></param>
+        internal virtual void ExecutePriceCommand(string priceText)
 		{
 			// Each valid price adds one separate line with the store's PRICING code, and then
 			// clears the keypad. Text that does not parse is ignored and left in the keypad.
-			if (double.TryParse(obj, out double price))
+			if (double.TryParse(priceText, out double price))
 			{
 				OrderManager.AddOrder(new Commoditie(CommoditieSource.KeyboardPriceAdd)
 				{
@@ -242,14 +242,14 @@ namespace POS.ViewModels
         /// <summary>
         /// 执行自定义固价Command
         /// </summary>
-        /// <param name="obj"></param>
-        internal virtual void ExecuteFixedPriceCommand(string obj)
+        /// <param name="priceText"></param>
+        internal virtual void ExecuteFixedPriceCommand(string priceText)
 		{
 			// Replaces the single KeyboardFix line. For example, with FixedPrice 10, entering 12
 			// removes the old line, inserts a 12 line at index 0 and stores 12. Entering 0 or a
 			// negative value removes the line and stores that value, so refresh no longer adds a
 			// fixed-price line. Entering the current price only clears the keypad.
-			if (double.TryParse(obj, out double price))
+			if (double.TryParse(priceText, out double price))
 			{
 				InputPrice = "";
 				if (FixedPrice == price)
@@ -405,33 +405,33 @@ namespace POS.ViewModels
         /// <summary>
         /// 扫码内容
         /// </summary>
-        /// <param name="obj">扫码结果</param>
-        internal void OnQrCode(string obj)
+        /// <param name="code">扫码结果</param>
+        internal void OnQrCode(string code)
         {
-            WriteHelper.Info("扫码内容", obj ?? "");
+            WriteHelper.Info("扫码内容", code ?? "");
             // Codes shorter than 9 characters are dropped. The code is then routed by length and
             // its first two characters: 10 characters or a "18" prefix is treated as a card
             // number, "13" is paid as WeChat and "28" as Alipay. For example, "1300000000000000"
             // becomes a WeChat scan payment. Any other prefix is ignored.
-            if (string.IsNullOrWhiteSpace(obj))
+            if (string.IsNullOrWhiteSpace(code))
                 return;
-            if (obj.Length < 9)
+            if (code.Length < 9)
                 return;
             if (PayManager.PayState != PayState.WaitPay)
                 return;
 
-            string prefix = obj.Substring(0, 2);
-            if (obj.Length == 10 || prefix == "18")
+            string prefix = code.Substring(0, 2);
+            if (code.Length == 10 || prefix == "18")
             {
-                SerialManager_CardOut(obj);
+                SerialManager_CardOut(code);
             }
             else if (prefix == "13")
             {
-                Pay(new ScanPay(obj, PayType.WeChat), null);
+                Pay(new ScanPay(code, PayType.WeChat), null);
             }
             else if (prefix == "28")
             {
-                Pay(new ScanPay(obj, PayType.Alipay), null);
+                Pay(new ScanPay(code, PayType.Alipay), null);
             }
         }
 

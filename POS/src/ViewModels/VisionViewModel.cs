@@ -91,9 +91,9 @@ namespace POS.ViewModels
             // The command parameter is ignored: the page follows AiChecked, which is then flipped,
             // so the property names the page the next toggle will open. For example, OnNavigatedTo
             // sets it to true, the vision sub-page opens and AiChecked becomes false.
-            bool YES = AiChecked;
-            WriteHelper.Info("切换页面", YES ? "打开视频识别界面" : "打开人工操作界面");
-            if (YES)
+            bool openVision = AiChecked;
+            WriteHelper.Info("切换页面", openVision ? "打开视频识别界面" : "打开人工操作界面");
+            if (openVision)
             {
                 _regionManager.RequestNavigate(NameLocator.TradeRegion, NameLocator.VisionSubPage);
             }
@@ -101,7 +101,7 @@ namespace POS.ViewModels
             {
                 _regionManager.RequestNavigate(NameLocator.TradeRegion, NameLocator.VisionArtificialSubPage);
             }
-            AiChecked = !YES;
+            AiChecked = !openVision;
         }
         internal override void ExecuteRefreshCommand()
         {
@@ -210,7 +210,7 @@ namespace POS.ViewModels
         {
             // Every update starts by removing all vision-sourced items, so the order mirrors the
             // latest recognition instead of accumulating.
-            int times = OrderManager.Remove(CommoditieSource.Vision);
+            int removed = OrderManager.Remove(CommoditieSource.Vision);
             // Only results that have an Active match and count for pricing are kept. This also
             // guarantees that Active is non-null when SetDishNorm reads it.
             dishinfos = dishinfos?.FindAll(x => x.Active != null && x.IsValuation);
@@ -218,7 +218,7 @@ namespace POS.ViewModels
             {
                 // Delete is raised only when something was actually removed, for example an empty
                 // tray right after two dishes had been recognised.
-                if (times > 0)
+                if (removed > 0)
                 {
                     OrderManager.OnOrderChangedInvokeAsync(OpTar.Delete);
                 }
@@ -240,7 +240,7 @@ namespace POS.ViewModels
             }
             if (commodities.IsNullOrZero())
             {
-                if (times > 0) OrderManager.OnOrderChangedInvokeAsync(OpTar.Delete);
+                if (removed > 0) OrderManager.OnOrderChangedInvokeAsync(OpTar.Delete);
                 return;
             }
             //有未识别成功的菜品，待验证后再把所有菜品加入购物车
@@ -248,7 +248,7 @@ namespace POS.ViewModels
             {
                 // The vision items removed above stay removed, so the order holds none of them
                 // until every dish on the tray is recognised; the removal is still announced.
-                if (times > 0) OrderManager.OnOrderChangedInvokeAsync(OpTar.Delete);
+                if (removed > 0) OrderManager.OnOrderChangedInvokeAsync(OpTar.Delete);
                 return;
             }
             OrderManager.AddOrder(commodities);

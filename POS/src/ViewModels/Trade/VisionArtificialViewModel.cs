@@ -406,24 +406,24 @@ namespace POS.ViewModels.Trade
             }
         }
 
-        private void ExecuteClickAddCommand(Commoditie obj)
+        private void ExecuteClickAddCommand(Commoditie commoditie)
         {
-            if (obj == null) return;
+            if (commoditie == null) return;
 
             // Mutates the tapped commodity itself, setting source and quantity 1, before handing
             // that same object to the order.
-            obj.Type = CommoditieSource.OtherArtificial;//将来源改为人工选择
-            obj.Number = 1;
-            OrderManager.AddOrder(obj, true);
+            commoditie.Type = CommoditieSource.OtherArtificial;//将来源改为人工选择
+            commoditie.Number = 1;
+            OrderManager.AddOrder(commoditie, true);
 
             // Removing an earlier entry with the same CDR_NO before inserting at the front keeps
             // one entry per commodity, newest first.
-            var index = RecentList.FindIndex(x => x.CDR_NO == obj.CDR_NO);
+            var index = RecentList.FindIndex(x => x.CDR_NO == commoditie.CDR_NO);
             if (index >= 0)
             {
                 RecentList.RemoveAt(index);
             }
-            RecentList.Insert(0, obj);
+            RecentList.Insert(0, commoditie);
         }
 
         private void ExecuteClickRemoveCommand(Commoditie commoditie)

@@ -58,9 +58,9 @@ namespace POS.ViewModels.Windows
             AppDebug = AppManager.IsDebug;
         }
 
-        private void AppManager_DebugChanged(bool obj)
+        private void AppManager_DebugChanged(bool isDebug)
         {
-            AppDebug = obj;
+            AppDebug = isDebug;
         }
 
         /// <summary>
@@ -526,8 +526,8 @@ namespace POS.ViewModels.Windows
                 var start = DateTime.Now;
                 while (PayState == payState)
                 {
-                    var result = DateTime.Now - start;
-                    if (result.TotalSeconds > AutoTIme)
+                    var elapsed = DateTime.Now - start;
+                    if (elapsed.TotalSeconds > AutoTIme)
                     {
                         PayInit(OpTar.Vision);
                         break;
@@ -535,10 +535,10 @@ namespace POS.ViewModels.Windows
                     switch (payState)
                     {
                         case PayState.Paid:
-                            BackText = $"{msg} ({(int)(AutoTIme - result.TotalSeconds) + 1})";
+                            BackText = $"{msg} ({(int)(AutoTIme - elapsed.TotalSeconds) + 1})";
                             break;
                         case PayState.Fail:
-                            BackText = $"{msg} ({(int)(AutoTIme - result.TotalSeconds) + 1})";
+                            BackText = $"{msg} ({(int)(AutoTIme - elapsed.TotalSeconds) + 1})";
                             break;
                         case PayState.VisionCheck:
                             break;
