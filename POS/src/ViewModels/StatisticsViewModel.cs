@@ -76,9 +76,9 @@ namespace POS.ViewModels
         /// Passes the string straight to RequestNavigate, so a name with no registered view simply
         /// fails to navigate.
         /// </summary>
-        private void ExecuteRadioCommand(string quer)
+        private void ExecuteRadioCommand(string page)
         {
-            _regionManager.RequestNavigate(NameLocator.StatisticsRegion, quer);
+            _regionManager.RequestNavigate(NameLocator.StatisticsRegion, page);
         }
 
         #region implements

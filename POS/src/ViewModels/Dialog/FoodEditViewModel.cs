@@ -117,21 +117,21 @@ namespace POS.ViewModels.Dialog
 
         }
 
-        private void ExecuteMenuCommand(string obj)
+        private void ExecuteMenuCommand(string menu)
         {
             // The two fixed labels select a whole list; any other string is treated as a
             // point-sale key.
-            if (obj == "相似菜品")
+            if (menu == "相似菜品")
             {
                 MatchList = AIMatchs;
             }
-            else if (obj == "当餐菜品")
+            else if (menu == "当餐菜品")
             {
                 MatchList = PlatoonMatchs;
             }
             else
             {
-                List<tf_erp_point_sale_commodity> teps = PointManager.GetByTeps(obj);
+                List<tf_erp_point_sale_commodity> teps = PointManager.GetByTeps(menu);
                 // Keeps only current-meal dishes whose dish_id equals a CI_ID among the
                 // commodities returned for that key, so a dish not in the current meal never
                 // appears here.
