@@ -113,7 +113,7 @@ namespace POS.ViewModels.Trade
                     }
                     else if (double.TryParse(value, out double s))
                     {
-                        var ss = value.ToString().Split('.');
+                        var ss = value.Split('.');
                         // Worked example with InputDigit 2: "12.345" fails long.TryParse, passes
                         // double.TryParse and splits into "12" and "345". Because 345 has three
                         // digits it becomes "12.34", while "12.3" is kept as it is.
@@ -406,24 +406,24 @@ namespace POS.ViewModels.Trade
             }
         }
 
-        private void ExecuteClickAddCommand(Commoditie obj)
+        private void ExecuteClickAddCommand(Commoditie commoditie)
         {
-            if (obj == null) return;
+            if (commoditie == null) return;
 
             // Mutates the tapped commodity itself, setting source and quantity 1, before handing
             // that same object to the order.
-            obj.Type = CommoditieSource.OtherArtificial;//将来源改为人工选择
-            obj.Number = 1;
-            OrderManager.AddOrder(obj, true);
+            commoditie.Type = CommoditieSource.OtherArtificial;//将来源改为人工选择
+            commoditie.Number = 1;
+            OrderManager.AddOrder(commoditie, true);
 
             // Removing an earlier entry with the same CDR_NO before inserting at the front keeps
             // one entry per commodity, newest first.
-            var index = RecentList.FindIndex(x => x.CDR_NO == obj.CDR_NO);
+            var index = RecentList.FindIndex(x => x.CDR_NO == commoditie.CDR_NO);
             if (index >= 0)
             {
                 RecentList.RemoveAt(index);
             }
-            RecentList.Insert(0, obj);
+            RecentList.Insert(0, commoditie);
         }
 
         private void ExecuteClickRemoveCommand(Commoditie commoditie)
@@ -460,8 +460,7 @@ namespace POS.ViewModels.Trade
         #region implements
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            var result = true;
-            continuationCallback(result);
+            continuationCallback(true);
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
