@@ -149,22 +149,22 @@ namespace POS.Business
             {
                 // The selected column is always UPDATETIME; only the ORDER BY uses the parameter.
                 string strWhere = $"SELECT UPDATETIME FROM \'{TableName}\' ORDER BY {updatetimeColName} DESC";
-                var obj = ExecuteScalar(strWhere)?.ToString();
+                var latest = ExecuteScalar(strWhere)?.ToString();
 
-                if (obj == null)
+                if (latest == null)
                 {
                     last = DateTime.MinValue;
                 }
-                else if (long.TryParse(obj, out long seconds))
+                else if (long.TryParse(latest, out long milliseconds))
                 {
-                    last = seconds.ToDateTime();
+                    last = milliseconds.ToDateTime();
                 }
-                else if (DateTime.TryParse(obj, out last))
+                else if (DateTime.TryParse(latest, out last))
                 {
                 }
                 else
                 {
-                    // Text that is neither whole-number seconds nor a date falls back to the
+                    // Text that is neither whole-number milliseconds nor a date falls back to the
                     // current time.
                     last = DateTime.Now;
                 }

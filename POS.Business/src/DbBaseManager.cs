@@ -192,14 +192,14 @@ namespace POS.Business
                 // ExecuteScalar returns only the first row, which is the latest value because of
                 // the DESC order.
                 string strWhere = $"SELECT {TimeColName} FROM \'{TableName}\' ORDER BY {TimeColName} DESC";
-                var obj = ExecuteScalar(strWhere)?.ToString();
-                // A whole number is read as seconds and converted by ToDateTime. Otherwise the
+                var latest = ExecuteScalar(strWhere)?.ToString();
+                // A whole number is read as milliseconds and converted by ToDateTime. Otherwise the
                 // value is parsed as a date string. If both fail, DateTime.MinValue is kept.
-                if (long.TryParse(obj, out long seconds))
+                if (long.TryParse(latest, out long milliseconds))
                 {
-                    last = seconds.ToDateTime();
+                    last = milliseconds.ToDateTime();
                 }
-                else if (DateTime.TryParse(obj, out last))
+                else if (DateTime.TryParse(latest, out last))
                 {
                 }
             }
