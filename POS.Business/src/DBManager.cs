@@ -44,8 +44,7 @@ namespace POS.Business
         public static int GetCount(string TableName, string Propertie, string Vaule)
         {
             var sql = $"select count(*) from {TableName} where {Propertie}='{SqlEscape(Vaule)}';";
-            object obj;
-            obj = ExecuteScalar(sql);
+            object obj = ExecuteScalar(sql);
             // This throws if the scalar result is null. -1 means the count could not be parsed.
             if (Int32.TryParse(obj.ToString(), out int count))
             {
@@ -95,7 +94,7 @@ namespace POS.Business
                 colsstr.Add($"PRIMARY KEY (\"{primaryKey}\")");
             }
             string sql = $"CREATE TABLE \"{TableName}\" ({string.Join(",", colsstr)})";
-            object obj = DbBaseManager.ExecuteScalar(sql);
+            DbBaseManager.ExecuteScalar(sql);
         }
 
         /// <summary>
@@ -111,7 +110,7 @@ namespace POS.Business
                 // Added columns are always TEXT. Any failure, including "duplicate column", gives
                 // false.
                 string sql = $"ALTER TABLE {TableName} ADD COLUMN {ColumnName} TEXT";
-                object obj = DbBaseManager.ExecuteScalar(sql);
+                DbBaseManager.ExecuteScalar(sql);
                 return true;
             }
             catch (Exception) { }
@@ -131,7 +130,7 @@ namespace POS.Business
                 // Col.Type is written as its ToString text. When only Name is set, the type is
                 // whatever the model defaults to.
                 string sql = $"ALTER TABLE {TableName} ADD COLUMN {Col.Name} {Col.Type}";
-                object obj = DbBaseManager.ExecuteScalar(sql);
+                DbBaseManager.ExecuteScalar(sql);
                 return true;
             }
             catch (Exception) { }

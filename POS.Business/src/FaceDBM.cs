@@ -17,8 +17,7 @@ namespace POS.Business
         /// <returns></returns>
         public static List<tf_face> GetAll()
         {
-            var ret = DbBaseManager.GetAll<tf_face>();
-            return ret;
+            return DbBaseManager.GetAll<tf_face>();
         }
 
         /// <summary>
@@ -44,8 +43,7 @@ namespace POS.Business
         /// <returns></returns>
         public static List<tf_face_database> GetFaceAll()
         {
-            var ret = DbBaseManager.GetAll<tf_face_database>();
-            return ret;
+            return DbBaseManager.GetAll<tf_face_database>();
         }
 
         /// <summary>

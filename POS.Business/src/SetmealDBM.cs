@@ -18,8 +18,7 @@ namespace POS.Business
             try
             {
                 var strsql = string.Format("SELECT * FROM setmeal_record WHERE MEAT_DIET_NUM = '{0}' AND VEGETABLES_NUM = '{1}' AND SOUP_NUM = '{2}' AND MAIN_NUM = '{3}';", MEAT_DIET_NUM, VEGETABLES_NUM, SOUP_NUM, MAIN_NUM);
-                var result = Query<setmeal_record>(strsql);
-                return result;
+                return Query<setmeal_record>(strsql);
           }
             catch (Exception e)
             {

@@ -125,8 +125,7 @@ namespace POS.Business.DBContext
             using (IDbConnection conn = SqlDapper.GetDbConnection())
             {
                 LogManager.GetCurrentClassLogger().Trace("ORM -> " + System.Reflection.MethodBase.GetCurrentMethod().Name + " -> " + typeof(T).Name + " -> " + t.ToJson());
-                var result = conn.Delete(t);
-                return result;
+                return conn.Delete(t);
             }
         }
 
@@ -147,8 +146,7 @@ namespace POS.Business.DBContext
             using (IDbConnection conn = SqlDapper.GetDbConnection())
             {
                 LogManager.GetCurrentClassLogger().Trace("ORM -> " + System.Reflection.MethodBase.GetCurrentMethod().Name + " -> " + typeof(T).Name);
-                var result = conn.DeleteAll<T>();
-                return result;
+                return conn.DeleteAll<T>();
             }
         }
         #endregion
@@ -176,8 +174,7 @@ namespace POS.Business.DBContext
                 LogManager.GetCurrentClassLogger().Trace("ORM -> " + System.Reflection.MethodBase.GetCurrentMethod().Name + " -> " + sql);
                 // Returns the first column of the first row, or null when there is none. COUNT(*)
                 // callers convert it through ToString.
-                var reuslt = conn.ExecuteScalar(sql);
-                return reuslt;
+                return conn.ExecuteScalar(sql);
             }
         }
         #endregion
