@@ -140,8 +140,8 @@ namespace POS.Business
             try
             {
                 var data = card.ToDictionary();
-                var str = GetInsert("tf_consume_card_record", data);
-                return Execute(str);
+                var sql = GetInsert("tf_consume_card_record", data);
+                return Execute(sql);
             }
             catch (Exception e)
             {
@@ -163,28 +163,28 @@ namespace POS.Business
         /// Unlike the card and detail inserts, nothing is caught here, so a failed insert reaches
         /// the caller as an exception.
         /// </summary>
-        public static int AddConsumeOrder(Data.Request.ConsumeOrder card)
+        public static int AddConsumeOrder(Data.Request.ConsumeOrder order)
         {
-            var data = card.ToDictionary();
-            var str = GetInsert("tf_consume_order_record", data);
-            return Execute(str);
+            var data = order.ToDictionary();
+            var sql = GetInsert("tf_consume_order_record", data);
+            return Execute(sql);
         }
 
         public static int AddConsumeDetails(List<Data.Request.ConsumeDetail> details)
         {
             try
             {
-                var str = "";
+                var sql = "";
 
                 foreach (var detail in details)
                 {
                     var data = detail.ToDictionary();
                     // Each detail's INSERT text is appended, so the whole list goes out in one
                     // Execute call. An empty list sends an empty string.
-                    str += GetInsert("tf_consume_details_record", data);
+                    sql += GetInsert("tf_consume_details_record", data);
                 }
 
-                return Execute(str);
+                return Execute(sql);
             }
             catch (Exception e)
             {
