@@ -234,15 +234,15 @@ namespace POS.Business
                 }
                 if (!Exits(type.Name))
                 {
-                    var ss = new List<string>();
-                    foreach (var e in DBCollection)
+                    var colsstr = new List<string>();
+                    foreach (var column in DBCollection)
                     {
-                        var s = $"\"{e.Name}\" {e.Type}";
-                        if (e.IsPrimaryKey)
+                        var col = $"\"{column.Name}\" {column.Type}";
+                        if (column.IsPrimaryKey)
                         {
-                            s += " NOT NULL";
+                            col += " NOT NULL";
                         }
-                        ss.Add(s);
+                        colsstr.Add(col);
                     }
                     // Every property marked with an attribute named ExplicitKeyAttribute gets NOT
                     // NULL, but Find puts only the first one into the PRIMARY KEY clause. For
@@ -251,10 +251,10 @@ namespace POS.Business
                     var prim = DBCollection.Find(x => x.IsPrimaryKey == true);
                     if(prim != null)
                     {
-                        ss.Add($"PRIMARY KEY (\"{prim.Name}\")");
+                        colsstr.Add($"PRIMARY KEY (\"{prim.Name}\")");
                     }
                     // The table takes the CLR type name, not any name given in the TableAttribute.
-                    var sql = $@"CREATE TABLE ""{type.Name}"" ({string.Join(",", ss)})";
+                    var sql = $@"CREATE TABLE ""{type.Name}"" ({string.Join(",", colsstr)})";
                     ExecuteScalar(sql);
                 }
                 return DBCollection;
