@@ -44,8 +44,7 @@ namespace POS.Business
         public static int GetCount(string TableName, string Propertie, string Vaule)
         {
             var sql = $"select count(*) from {TableName} where {Propertie}='{SqlEscape(Vaule)}';";
-            object obj;
-            obj = ExecuteScalar(sql);
+            object obj = ExecuteScalar(sql);
             // This throws if the scalar result is null. -1 means the count could not be parsed.
             if (Int32.TryParse(obj.ToString(), out int count))
             {
@@ -95,7 +94,7 @@ namespace POS.Business
                 colsstr.Add($"PRIMARY KEY (\"{primaryKey}\")");
             }
             string sql = $"CREATE TABLE \"{TableName}\" ({string.Join(",", colsstr)})";
-            object obj = DbBaseManager.ExecuteScalar(sql);
+            DbBaseManager.ExecuteScalar(sql);
         }
 
         /// <summary>
@@ -111,7 +110,7 @@ namespace POS.Business
                 // Added columns are always TEXT. Any failure, including "duplicate column", gives
                 // false.
                 string sql = $"ALTER TABLE {TableName} ADD COLUMN {ColumnName} TEXT";
-                object obj = DbBaseManager.ExecuteScalar(sql);
+                DbBaseManager.ExecuteScalar(sql);
                 return true;
             }
             catch (Exception) { }
@@ -131,7 +130,7 @@ namespace POS.Business
                 // Col.Type is written as its ToString text. When only Name is set, the type is
                 // whatever the model defaults to.
                 string sql = $"ALTER TABLE {TableName} ADD COLUMN {Col.Name} {Col.Type}";
-                object obj = DbBaseManager.ExecuteScalar(sql);
+                DbBaseManager.ExecuteScalar(sql);
                 return true;
             }
             catch (Exception) { }
@@ -149,22 +148,22 @@ namespace POS.Business
             {
                 // The selected column is always UPDATETIME; only the ORDER BY uses the parameter.
                 string strWhere = $"SELECT UPDATETIME FROM \'{TableName}\' ORDER BY {updatetimeColName} DESC";
-                var obj = ExecuteScalar(strWhere)?.ToString();
+                var latest = ExecuteScalar(strWhere)?.ToString();
 
-                if (obj == null)
+                if (latest == null)
                 {
                     last = DateTime.MinValue;
                 }
-                else if (long.TryParse(obj, out long seconds))
+                else if (long.TryParse(latest, out long milliseconds))
                 {
-                    last = seconds.ToDateTime();
+                    last = milliseconds.ToDateTime();
                 }
-                else if (DateTime.TryParse(obj, out last))
+                else if (DateTime.TryParse(latest, out last))
                 {
                 }
                 else
                 {
-                    // Text that is neither whole-number seconds nor a date falls back to the
+                    // Text that is neither whole-number milliseconds nor a date falls back to the
                     // current time.
                     last = DateTime.Now;
                 }
@@ -235,15 +234,15 @@ namespace POS.Business
                 }
                 if (!Exits(type.Name))
                 {
-                    var ss = new List<string>();
-                    foreach (var e in DBCollection)
+                    var colsstr = new List<string>();
+                    foreach (var column in DBCollection)
                     {
-                        var s = $"\"{e.Name}\" {e.Type}";
-                        if (e.IsPrimaryKey)
+                        var col = $"\"{column.Name}\" {column.Type}";
+                        if (column.IsPrimaryKey)
                         {
-                            s += " NOT NULL";
+                            col += " NOT NULL";
                         }
-                        ss.Add(s);
+                        colsstr.Add(col);
                     }
                     // Every property marked with an attribute named ExplicitKeyAttribute gets NOT
                     // NULL, but Find puts only the first one into the PRIMARY KEY clause. For
@@ -252,10 +251,10 @@ namespace POS.Business
                     var prim = DBCollection.Find(x => x.IsPrimaryKey == true);
                     if(prim != null)
                     {
-                        ss.Add($"PRIMARY KEY (\"{prim.Name}\")");
+                        colsstr.Add($"PRIMARY KEY (\"{prim.Name}\")");
                     }
                     // The table takes the CLR type name, not any name given in the TableAttribute.
-                    var sql = $@"CREATE TABLE ""{type.Name}"" ({string.Join(",", ss)})";
+                    var sql = $@"CREATE TABLE ""{type.Name}"" ({string.Join(",", colsstr)})";
                     ExecuteScalar(sql);
                 }
                 return DBCollection;
