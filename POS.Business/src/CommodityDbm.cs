@@ -31,7 +31,7 @@ namespace POS.Business
         public static List<tf_erp_commodity> GetAllByAttr(string attr, int page, int pageSize)
         {
             string strWhere = $"select * from tf_erp_commodity WHERE CI_ATTR = '{SqlEscape(attr)}' Limit {pageSize} Offset {((page - 1) * pageSize)}";
-            return Query<tf_erp_commodity>(strWhere); ;
+            return Query<tf_erp_commodity>(strWhere);
         }
 
         public static List<tf_erp_commodity> GetAllByType(string attr, string typeid)
@@ -45,7 +45,7 @@ namespace POS.Business
         public static List<tf_erp_commodity> GetByType(string typeid, int page, int pageSize)
         {
             string strWhere = $"SELECT * FROM tf_erp_commodity WHERE CI_TYPE = '{SqlEscape(typeid)}' Limit {pageSize} Offset {((page - 1) * pageSize)}";
-            return Query<tf_erp_commodity>(strWhere); ;
+            return Query<tf_erp_commodity>(strWhere);
         }
 
         public static List<commodity_type_record> GetCommodityChildType(string attr, string P_ID)
@@ -173,7 +173,7 @@ namespace POS.Business
         public static List<commodity_record> GetByType(string typeid)
         {
             string strWhere = $"SELECT * FROM commodity_record WHERE CT_ID = '{SqlEscape(typeid)}'";
-            return Query<commodity_record>(strWhere); ;
+            return Query<commodity_record>(strWhere);
         }
 
         public static List<commodity_type_record> GetCommodityChildType(string P_ID)
@@ -233,7 +233,7 @@ namespace POS.Business
                             $"WHERE tc.CP_NO like '{SqlEscape(rfid)}' AND tmcr.MT_ID = '{SqlEscape(mt_id)}'";
             // No match gives a null ID, which is passed on to the ID lookup.
             var CI_ID = ExecuteScalar(strWhere)?.ToString();
-            return GetCommodity(CI_ID); ;
+            return GetCommodity(CI_ID);
         }
 
         /// <summary>
